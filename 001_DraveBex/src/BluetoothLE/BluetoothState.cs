@@ -1,0 +1,17 @@
+namespace DraveBex.BluetoothLE
+{
+    public enum BluetoothState
+    {
+        New,
+        Error,
+        Connecting,
+        Bonding,
+        Disconnecting,
+        Connected,
+        ConnectionFailed,
+        Disconnected,
+        UnknownError,
+        DeviceDisconnected,
+        DeviceDisconnectedOutOfRange
+    }
+}

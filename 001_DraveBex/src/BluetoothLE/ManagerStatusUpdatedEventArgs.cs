@@ -1,0 +1,9 @@
+using System;
+
+namespace DraveBex.BluetoothLE
+{
+    public class ManagerStatusUpdatedEventArgs : EventArgs
+    {
+        public ManagerStatusUpdate Status { get; set; }
+    }
+}

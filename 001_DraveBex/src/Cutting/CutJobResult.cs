@@ -1,0 +1,11 @@
+namespace DraveBex.Cutting
+{
+    public enum CutJobResult
+    {
+        Success,
+        RegMarksError,
+        InvalidJob,
+        UnexpectedError,
+        Stopped
+    }
+}

@@ -1,0 +1,11 @@
+namespace DraveBex.Cutting
+{
+    public class CutJobSettings
+    {
+	    private bool useBinary = true;
+
+        public CutJobSettings()
+        {
+        }
+    }
+}

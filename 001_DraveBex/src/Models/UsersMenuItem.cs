@@ -1,0 +1,16 @@
+namespace DraveBex.Models
+{
+    public class UsersMenuItem
+    {
+        public string Name
+        {
+            get;
+            set;
+        }
+        public string Email
+        {
+            get;
+            set;
+        }
+    }
+}

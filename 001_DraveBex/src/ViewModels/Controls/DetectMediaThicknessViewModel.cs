@@ -1,0 +1,70 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using DraveBex.BluetoothLE;
+using DraveBex.Cutting;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace DraveBex.ViewModels.Controls
+{
+    public partial class DetectMediaThicknessViewModel : ViewModelBase
+    {
+        private readonly ISRTBluetoothManager btManager;
+        private readonly ICutJobManager cutJobManager;
+        private bool isOperationInProgress;
+        public bool IsOperationInProgress
+        {
+            get { return isOperationInProgress; }
+            set
+            {
+                // Notifies only on an actual change.
+                if (isOperationInProgress != value)
+                {
+                    isOperationInProgress = value;
+                    OnPropertyChanged(nameof(IsOperationInProgress));
+                }
+            }
+        }
+
+        [ObservableProperty]
+        private string mediaThickness = string.Empty;
+
+        public DetectMediaThicknessViewModel(ICutJobManager cutJobManager, ISRTBluetoothManager btManager)
+        {
+            this.btManager = btManager;
+            this.cutJobManager = cutJobManager;
+            // Tool 0 is dereferenced unchecked, while tool 1 may be null.
+            var tool0 = cutJobManager.ActiveCutJob.GetTool(0);
+            var tool1 = cutJobManager.ActiveCutJob.GetTool(1);
+            // The preheat subscription is made only if a heat pen is loaded when this view model
+            // is created. Tools loaded later are not tracked.
+            if (tool0.Name == "tooltype-heatpen" || (tool1 != null && tool1.Name == "tooltype-heatpen"))
+            {
+                MessagingCenter.Subscribe<LoadToolsViewModel, PreheatButtonStates>(this, "PreheatStateChanged", OnPreheatStateChanged);
+            }
+        }
+
+        [RelayCommand]
+        private async void DetectMediaThickness()
+        {
+            // Busy is set for the whole detect-then-read sequence. Both calls use the device that
+            // was active at its start.
+            IsOperationInProgress = true;
+            var device = btManager.getActiveDevice();
+            await cutJobManager.ActiveCutJob.DetectMediaThickness(device);
+            MediaThickness = await cutJobManager.ActiveCutJob.RetrieveMediaThickness(device);
+            IsOperationInProgress = false;
+        }
+
+        private void OnPreheatStateChanged(LoadToolsViewModel sender, PreheatButtonStates HeatpenStatus)
+        {
+            // Heating marks the view busy, and any other preheat state clears it.
+            IsOperationInProgress = HeatpenStatus == PreheatButtonStates.Heating;
+        }
+
+        public async void Nudge(string command)
+        {
+            await cutJobManager.ActiveCutJob.Nudge(command, btManager.getActiveDevice());
+        }
+    }
+}

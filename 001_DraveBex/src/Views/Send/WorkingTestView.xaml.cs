@@ -1,0 +1,17 @@
+using System.Diagnostics.CodeAnalysis;
+using Xamarin.CommunityToolkit.UI.Views.Options;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DraveBex.Views.Send
+{
+    [SuppressMessage("ReSharper", "UnknownXmlNamespace")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class WorkingTestView : ContentPage
+    {
+        public WorkingTestView()
+        {
+            InitializeComponent();
+        }
+    }
+}

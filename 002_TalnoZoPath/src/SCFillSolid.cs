@@ -1,0 +1,46 @@
+using SkiaSharp;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace TalnoZo.Path
+{
+    public class SCFillSolid : SCFill
+    {
+        public SCFillSolid()
+        {
+        }
+        public SCFillSolid(SKColor color)
+        {
+            this.color = color;
+        }
+        public override SCFill Clone()
+        {
+            return CloneSolid();
+        }
+        private SCFillSolid CloneSolid()
+        {
+            var copy = new SCFillSolid()
+            {
+                color = this.color
+            };
+            return copy;
+        }
+        public override SKPaint GetPaint()
+        {
+            if (color == SKColors.Transparent)
+                return new SKPaint
+                {
+                    Color = color
+                };
+            else
+                return new SKPaint
+                {
+                    IsAntialias = true,
+                    Color = color,
+                    Style = SKPaintStyle.Fill
+                };
+        }
+        public override Task Read(Stream reader) { return Task.CompletedTask; }
+        public override Task Write(Stream reader) { return Task.CompletedTask; }
+    }
+}

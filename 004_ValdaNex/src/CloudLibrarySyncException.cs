@@ -1,0 +1,24 @@
+namespace ValdaNex
+{
+	public class CloudLibrarySyncException : CloudException
+	{
+		public enum SyncErrorCause {
+			TooManyActiveDevices,
+			TooManyDevices,
+			InsufficientStorage,
+			OtherServerError,
+			OtherError
+		}
+
+		public SyncErrorCause Cause { get; }
+
+		public uint Code { get; }
+
+
+		public CloudLibrarySyncException (string message, SyncErrorCause cause, uint code) : base (message)
+		{
+			Cause = cause;
+			Code = code;
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using TalnoZo.File;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace DraveBex.Studio3
+{
+    public class S3_InternalShapePolyFreehand : S3_InternalShape
+    {
+        bool changed = false;
+        public S3_InternalShapePolyFreehand()
+        {
+        }
+
+        public override async Task Read(Stream reader)
+        {
+            S3_Debug.Group("InternalShapePolyFreehand");
+            await ReadPathType(reader);
+            S3_Debug.GroupEnd();
+        }
+
+        public override async Task Write(Stream writer)
+        {
+            await WritePathType(writer, S3_InternalTypes.it_polygonFreehand);
+        }
+
+        public override async Task FastWriteInternalShape(Stream writer)
+        {
+            await writer.FastWrite(changed, internalShapePtr, Write, '?', '?');
+        }
+
+        public override async Task FastReadInternalShape(Stream fastfile, Stream cachefile)
+        {
+            await fastfile.FastRead(cachefile, internalShapePtr, Read);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using TalnoZo.File;
+
+namespace DraveBex.Studio3
+{
+    public class S3_InternalShapePopup : S3_InternalShape
+    {
+        bool changed;
+        long ptr;
+        byte[] store;
+
+        public S3_InternalShapePopup()
+        {
+
+        }
+
+        public override async Task Read(Stream reader)
+        {
+            store = await reader.CopyBlock();
+            Print();
+        }
+
+        public override async Task Write(Stream writer)
+        {
+            await writer.WriteBytesAsync(store);
+        }
+
+        public override async Task FastWriteInternalShape(Stream writer)
+        {
+            await writer.FastWrite(changed, ptr, Write);
+        }
+        public override async Task FastReadInternalShape(Stream fastfile, Stream cachefile)
+        {
+            await fastfile.FastRead(cachefile, ptr, Read);
+        }
+
+        private void Print()
+        {
+            S3_Debug.Group("InternalShapePopup - not implemented");
+
+            S3_Debug.GroupEnd();
+        }
+    }
+}

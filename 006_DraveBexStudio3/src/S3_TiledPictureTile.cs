@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+using static TalnoZo.File.StreamExtension;
+using static DraveBex.Studio3.S3_Debug;
+using SkiaSharp;
+
+namespace DraveBex.Studio3
+{
+    class S3_TiledPictureTile
+    {
+        long ptr = 0;
+        UInt64 resize_level;
+        UInt64 x_coordinate;
+        UInt64 y_coordinate;
+        bool power_2;
+
+        public S3_TiledPictureTile() { }
+        public async Task<S3_TiledPictureTile> Read(Stream reader)
+        {
+            ptr = await reader.StartBlock64();
+            Group("TiledPictureTile");
+            resize_level = await reader.ReadUInt64();
+            x_coordinate = await reader.ReadUInt64();
+            y_coordinate = await reader.ReadUInt64();
+            power_2 = await reader.S3Bool();
+            string type = await reader.S3String64();
+            UInt64 size = await reader.ReadUInt64();
+            string data = await reader.S3String64();
+            Property("resize_level", resize_level.ToString());
+            Property("x_coordinate", x_coordinate.ToString());
+            Property("y_coordinate", y_coordinate.ToString());
+            Property("power_2", power_2.ToString());
+            Property("type", type);
+            Property("size", size.ToString());
+            if (type == "zlib")
+            {
+                // ZlibData
+            } else if (type == "rgba") {
+                RawDataSet(data);
+            }
+            GroupEnd();
+            reader.EndBlock();
+            return this;
+        }
+        public async Task Write(Stream writer)
+        {
+            long startpos = await writer.StartBlockWrite();
+            await writer.EndBlock(startpos);
+            return;
+        }
+
+        public SKBitmap AsImage()
+        {
+            SKBitmap temp = new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque);
+            return temp;
+        }
+
+        void RawDataSet(string data)
+        {
+        }
+    }
+}
