@@ -1,0 +1,11 @@
+// Stand-in for SkiaSharp.Views.Forms.Extensions: colour conversion between Forms and SkiaSharp.
+using Xamarin.Forms;
+
+namespace SkiaSharp.Views.Forms
+{
+    public static class Extensions
+    {
+        public static SKColor ToSKColor(this Color color) =>
+            new SKColor((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
+    }
+}
