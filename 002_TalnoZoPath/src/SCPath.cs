@@ -345,7 +345,8 @@ namespace TalnoZo.Path
                         p++;
                         break;
                 }
-                current = points[p - 1].Point;
+                if (points[p - 1].GetPathVerb != SKPathVerb.Done) // not a conic weight
+                    current = points[p - 1].Point;
 
             }
 
@@ -537,17 +538,15 @@ namespace TalnoZo.Path
             for (int i = 1; i < points.Count; i++)
             {
                 var point = points[i];
-                if (point.GetPathVerb == SKPathVerb.Cubic)
-                    continue;
                 if (point.GetPathVerb == SKPathVerb.Line && LineTouch(last, point.Point, tp, dist))
                 {
-                    var t = (point.Point - last).Length / (tp - last).Length;
+                    var t = (tp - last).Length / (point.Point - last).Length;
                     var tp2 = new SKPoint((point.Point.X - last.X) * t, (point.Point.Y - last.Y) * t);
                     points.Insert(i, new SCPoint(SKPathVerb.Line, last + tp2));
                     return i + 1;
                 }
-
-
+                if (point.IsValidPoint)
+                    last = point.Point;
             }
 
             return -1;

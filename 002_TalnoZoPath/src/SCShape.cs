@@ -102,6 +102,13 @@ public class SCShape
 
         LayerID = shape.LayerID;
         ParentLayerID = shape.ParentLayerID;
+        layername = shape.layername;
+        s3flags = shape.s3flags;
+        AutoParams = new Dictionary<string, string>(shape.AutoParams);
+        ShapeEffects = new List<Dictionary<string, string>?>(shape.ShapeEffects);
+        textStyle = shape.textStyle;
+        PlaceHolderMatrix = shape.PlaceHolderMatrix;
+        parallelogram = new SCParallelogram(shape.parallelogram);
 
         // Necessary to keep the icon correct and avoid data loss.
         InternalShapeType = shape.InternalShapeType;
@@ -1952,5 +1959,6 @@ public class SCShape
         Top,
         Middle,
         Bottom,
+        Center = Centre,
     }
 }

@@ -9,5 +9,7 @@ namespace ValdaNex
         InProgress,
         Succeed,
         Failed,
+        Waiting = InProgress,
+        Error = Failed,
     }
 }

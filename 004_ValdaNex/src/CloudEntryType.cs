@@ -11,5 +11,13 @@ namespace ValdaNex
         SpecialFolder = 3,
         LocalFile = 4,
         Invalid = 5,
+        Embedded = LocalFile,
+        Free = LocalFile,
+        UserCreated = UserCreatedFile,
+        User = UserCreatedFile,
+        Store = PurchasedFile,
+        Shared = PurchasedFile,
+        Temp = SpecialFolder,
+        Collection = Folder,
     }
 }

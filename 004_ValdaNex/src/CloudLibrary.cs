@@ -75,7 +75,7 @@ namespace ValdaNex
 
             await Sync(true);
             await libData.LibEntryCache.RemoveNewEntryAsync(e.CacheItem);
-            await Cloud.Cache.Designs.AddAsync(new DesignData() { Id = e.Entry.Id, Data = e.CacheItem.FileData });
+            await Cloud.Cache.Designs.AddAsync(new Cache.DesignData() { Id = e.Entry.Id, Data = e.CacheItem.FileData });
             await Cloud.Cache.AddThumbAsync(e.Entry.Id, e.CacheItem.ThumbData);
             OnEntrySyncStatusChange(e.Entry, CloudEntrySyncStatus.Succeed);
         }
@@ -118,6 +118,7 @@ namespace ValdaNex
                         libData.UserId = responseObj["user_id"].Value<long>();
                         IsUserLoggedIn = true;
                         StoreToken = responseObj["token"]?.Value<string>();
+                        await libData.LibEntryCache.InitializeAsync(libData.UserId);
                         uploads.StartUploads();
                         return true;
                     }
@@ -222,8 +223,8 @@ namespace ValdaNex
                 else
                 {
                     clientDiff = indexAtSync.ComputeDiff(Index);
-                    method.parameters.Add("diff", clientDiff);
-                    method.parameters.Add("new_index_hash", Index.Hash);
+                    method.Add("diff", clientDiff);
+                    method.Add("new_index_hash", Index.Hash);
                 }
 
                 CloudRequest request = new CloudRequest(firstSync ? "library_compare_index" : "library_compare_index_and_merge", method, true);
@@ -746,6 +747,21 @@ namespace ValdaNex
                     await SafeSync(true);
             }
             return entry;
+        }
+
+        public async Task ToggleEntryFlagsAsync(string entryId, CloudEntryFlags flags)
+        {
+            var entry = Index.FindDisplayEntryById(entryId);
+            if (entry == null)
+            {
+                // designs that ship with the app are not in the index; their flags live in the entry cache
+                if (CloudEntry.GetTypeFromId(entryId) == CloudEntryType.LocalFile)
+                    await libData.LibEntryCache.SetEntryFlagAsync(entryId, libData.LibEntryCache.GetEntryFlags(entryId) ^ flags);
+            }
+            else if ((GetEntryFlags(entry) & flags) == flags)
+                await UnsetEntryFlagsAsync(entry, flags);
+            else
+                await SetEntryFlagsAsync(entry, flags);
         }
 
         /// <summary>

@@ -9,7 +9,16 @@ namespace ValdaNex
 			ServerError,
 			InvalidEmailAddress,
 			AccountNotFound,
-			AlreadyRegistered
+			AlreadyRegistered,
+			Offline,
+			Connection = ConnectionFailure,
+			ConnectionFailed = ConnectionFailure,
+			Http = HttpError,
+			RcSpecific = ParsingError,
+			Server = ServerError,
+			InvalidEmail = InvalidEmailAddress,
+			ResetEmailUnknown = AccountNotFound,
+			Registration = AlreadyRegistered
 		}
 
 		public string Code { get; set; }

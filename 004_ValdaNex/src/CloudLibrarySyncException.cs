@@ -7,7 +7,9 @@ namespace ValdaNex
 			TooManyDevices,
 			InsufficientStorage,
 			OtherServerError,
-			OtherError
+			OtherError,
+			NetworkUnavailable,
+			Server = OtherServerError
 		}
 
 		public SyncErrorCause Cause { get; }

@@ -7,8 +7,10 @@ namespace ValdaNex
 
 		}
 
-		public static string ApiUrl = "https://api.vendor.example";
-		public static string DownloadUrl = "https://www.vendor.example/webservice/download";
+		// The service's address comes from the setting DRAVEBEX_CLOUD_URL (default: a service on this machine).
+		static string BaseUrl => (System.Environment.GetEnvironmentVariable("DRAVEBEX_CLOUD_URL") is string url && url != "" ? url : "http://127.0.0.1:5080").TrimEnd('/');
+		public static string ApiUrl => BaseUrl + "/api";
+		public static string DownloadUrl => BaseUrl + "/webservice/download";
 
 		public static int UploadChunkSize = 10000;
 		public static int UploadMaxChunksPerRequest = 300;

@@ -44,11 +44,12 @@ namespace DraveBex.Studio3 {
 		}
 
 		public static bool operator ==(S3_Vertex a, S3_Vertex b) {
+			if (a is null || b is null) return a is null && b is null;
 			return a.x == b.x && a.y == b.y;
 		}
 
 		public static bool operator !=(S3_Vertex a, S3_Vertex b) {
-			return a.x != b.x || a.y != b.y;
+			return !(a == b);
 		}
 
 		public static float Cross(S3_Vertex a, S3_Vertex b) {

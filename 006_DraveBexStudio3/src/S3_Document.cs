@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using StreamExtensions;
 using System.Linq.Expressions;
 
 namespace DraveBex.Studio3
@@ -103,7 +102,8 @@ namespace DraveBex.Studio3
 	{
 		vector = 0,
 		text = 1,
-		letter = 2
+		letter = 2,
+		None = 255		// no shape type: set by no code, kept apart from the three above
 	}
 
 }

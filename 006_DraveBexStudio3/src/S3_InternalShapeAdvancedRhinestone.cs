@@ -140,7 +140,7 @@ namespace DraveBex.Studio3
         }
 
         public async override Task FastWriteInternalShape(Stream writer)  {
-            await writer.FastWrite(changed, ptr, Write, S3_PathTypes.Internalshapes, S3_InternalTypes.it_advancedRhinestone);
+            await writer.FastWrite(changed, ptr, Write, 'I', (char)S3_InternalTypes.it_advancedRhinestone);
         }
 
         public override async Task FastReadInternalShape(Stream fastfile, Stream cachefile)  {

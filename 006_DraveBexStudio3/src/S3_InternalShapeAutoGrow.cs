@@ -18,7 +18,7 @@ namespace DraveBex.Studio3
             Print();
         }
         public override async Task Write(Stream writer) {
-            await writer.WriteBytesAsync(store);
+            await WriteStore(writer, store);
         }
         public override async Task FastWriteInternalShape(Stream writer) {
             await writer.FastWrite(this.afm, internalShapePtr, this.Write, 'A', 'G');

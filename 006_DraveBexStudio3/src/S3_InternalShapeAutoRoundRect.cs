@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using SCPath;
 
 namespace DraveBex.Studio3
 {
@@ -38,7 +37,7 @@ namespace DraveBex.Studio3
         public override async Task Write(Stream writer)
         {
             var startpos = await writer.StartBlockWrite();
-            await writer.WriteByteAsync((byte)S3_InternalTypes.it_autoround);
+            await writer.WriteByteAsync((byte)S3_InternalTypes.it_autoRoundRect);
 
             await base.WriteProps(writer, S3_ShapeType.vector);
 

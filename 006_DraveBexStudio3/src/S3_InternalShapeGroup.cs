@@ -15,7 +15,7 @@ namespace DraveBex.Studio3
 
         public S3_InternalShapeGroup()
         {
-            itype = S3_InternalTypes.it_group;
+            afn = S3_InternalTypes.it_group;
         }
 
         public override async Task Read(Stream reader)

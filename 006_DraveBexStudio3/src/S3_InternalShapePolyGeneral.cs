@@ -2,7 +2,6 @@ using TalnoZo.File;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using SCPath;
 
 namespace DraveBex.Studio3
 {

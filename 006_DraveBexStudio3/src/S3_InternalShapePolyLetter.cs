@@ -3,7 +3,6 @@ using TalnoZo.File;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using SCPath;
 using SkiaSharp;
 
 namespace DraveBex.Studio3

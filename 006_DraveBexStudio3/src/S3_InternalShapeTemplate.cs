@@ -27,7 +27,7 @@ namespace DraveBex.Studio3
 
         public override async Task Write(Stream writer)
         {
-            await writer.WriteBytesAsync(store);
+            await WriteStore(writer, store);
         }
 
         public override async Task FastWriteInternalShape(Stream writer)

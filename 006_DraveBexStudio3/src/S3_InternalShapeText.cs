@@ -88,7 +88,7 @@ namespace DraveBex.Studio3
         public override async Task Write(Stream writer)
         {
             long startpos = await writer.StartBlockWrite();
-            await writer.WriteByteAsync((byte)S3_InternalTypes.text);
+            await writer.WriteByteAsync((byte)S3_InternalTypes.it_text);
             await WriteGroup(writer, S3_ShapeType.text);
             await origin.Write(writer);
             await writer.WriteInt(psel1);

@@ -10,6 +10,7 @@ namespace DraveBex.Studio3
     {
         private bool changed;
         private long ptr;
+        private byte[] store;
 
         public S3_InternalShapeWarpConical()
         {
@@ -17,11 +18,13 @@ namespace DraveBex.Studio3
 
         public override async Task Read(Stream reader)
         {
+            store = await reader.CopyBlock();
             Print();
         }
 
         public override async Task Write(Stream writer)
         {
+            await WriteStore(writer, store);
         }
 
         public override async Task FastWriteInternalShape(Stream writer)

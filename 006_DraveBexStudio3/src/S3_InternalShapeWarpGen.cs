@@ -42,7 +42,7 @@ namespace DraveBex.Studio3
 
 
         public async override Task FastWriteInternalShape(Stream writer)  {
-            await writer.FastWrite(changed, ptr, Write, S3_PathTypes.Internalshapes, S3_InternalTypes.it_warpGen);
+            await writer.FastWrite(changed, ptr, Write, 'I', (char)S3_InternalTypes.it_warpGen);
         }
 
         public override async Task FastReadInternalShape(Stream fastfile, Stream cachefile)  {
@@ -68,7 +68,7 @@ namespace DraveBex.Studio3
         protected S3_PathAttach pathAttach = new S3_PathAttach();
         protected S3_ShapeBezierPath bezierpath = new S3_ShapeBezierPath();
 
-        protected bool changed_file;
+        protected bool afm;
         protected long internalShapePtr;
         protected long shapePropsPtr;
 
@@ -193,7 +193,19 @@ namespace DraveBex.Studio3
 
         public virtual async Task Write(Stream writer)
         {
-            await writer.WriteBytesAsync(store);
+            await WriteStore(writer, store);
+        }
+
+        /// <summary>
+        /// Writes the block kept from the file; a shape made here (by export) has none, so it is
+        /// written in the path layout under its own type.
+        /// </summary>
+        protected async Task WriteStore(Stream writer, byte[] store)
+        {
+            if (store != null)
+                await writer.WriteBytesAsync(store);
+            else
+                await WritePathType(writer, afn);
         }
 
         public async Task WritePathType(Stream writer, S3_InternalTypes type)

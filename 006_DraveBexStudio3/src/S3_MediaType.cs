@@ -24,7 +24,7 @@ namespace DraveBex.Studio3
         string blade_cameo;
         float adjustable_blade_extension = 0.0f;
         public S3_MediaType()
-        { }
+        { setDefaults(); }
 
         public async Task<S3_MediaType> Read(System.IO.Stream reader)
         {

@@ -38,6 +38,7 @@ namespace DraveBex.Studio3
 
             if (!reader.CheckLimits(9))
             {
+                reader.EndBlock();
                 return;
             }
 
@@ -47,6 +48,7 @@ namespace DraveBex.Studio3
 
             if (!reader.CheckLimits(4))
             {
+                reader.EndBlock();
                 return;
             }
 

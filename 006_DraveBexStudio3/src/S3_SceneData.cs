@@ -178,8 +178,6 @@ namespace DraveBex.Studio3 {
 			if( props.has_layer_info )
 				await props.layer_info.Write( writer );
 
-			await writer.S3Bool( false );
-
 			await writer.S3Bool( props.has_nesting );
 			if( props.has_nesting )
 				await props.nesting.Write( writer );

@@ -61,11 +61,11 @@ namespace DraveBex.Studio3
             }
             if (await reader.GetS3Bool(false))
             {
-                props.ruler_v = await new S3_ScenePageRuler().Read(reader);
+                props.ruler_h = await new S3_ScenePageRuler().Read(reader);
             }
             if (await reader.GetS3Bool(false))
             {
-                props.ruler_h = await new S3_ScenePageRuler().Read(reader);
+                props.ruler_v = await new S3_ScenePageRuler().Read(reader);
             }
             props.crosshairs =  await reader.GetS3Bool(false);
             await reader.GetS3Bool(false);

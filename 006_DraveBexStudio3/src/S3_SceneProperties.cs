@@ -224,6 +224,10 @@ namespace DraveBex.Studio3
 
             await writer.S3Bool(padlock_locked);
 
+            await writer.S3String(cutter_class_id);
+            await writer.S3String(tray_id);
+            await writer.S3String(feed_id);
+
             await writer.EndBlock(startpos);
         }
 

@@ -25,7 +25,7 @@ namespace DraveBex.Studio3
 
         public S3_Shape(S3_Shape shape)
         {
-            props = shape.props;
+            props = shape.props.Clone();
             InternalShape = new S3_InternalShape(shape.InternalShape);
         }
 

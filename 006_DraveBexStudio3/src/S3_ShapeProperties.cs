@@ -286,7 +286,7 @@ namespace DraveBex.Studio3
 						pprops.mask = await new S3_TexturePicRef().ReadInit(reader);
 						break;
 					case 4 :												// pattern
-						pprops.mask = await new S3_Pattern().Read(reader);
+						pprops.mask = await new S3_Pattern().ReadInit(reader);
 						break;
 					default :
 						break;
@@ -333,7 +333,7 @@ namespace DraveBex.Studio3
 				pprops.ink = null;
 			}
 
-			int filters_arr_count = await reader.GetInt32();							// filter_param count
+			int filters_arr_count = await reader.GetInt32() + 1;						// filter_param ubound
 			if (filters_arr_count>=0 && filters_arr_count <= int.MaxValue / 4 && reader.CheckLimits(filters_arr_count * 4))
 			{
 				pprops.filter_param = new float[filters_arr_count];

@@ -32,5 +32,6 @@ namespace DraveBex.Studio3
         public string creation_string = "";
         public int additional_backward_compatibility_versions_ubound = -1;
         public S3_Shape_Props() { }
+        public S3_Shape_Props Clone() { return (S3_Shape_Props)MemberwiseClone(); }
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.IO;
 using SkiaSharp;
 using TalnoZo.File;
-using SCPath;
 using Newtonsoft.Json;
 
 namespace DraveBex.Studio3 {

@@ -376,7 +376,7 @@ namespace TalnoZo.File.Studio3
                 S3_Shape shape = shapeA.Shapes[i];
                 TalnoZo.Path.SCShape scshape = new TalnoZo.Path.SCShape();
 
-                scshape.ShapeType = (S3_ShapeType)shape.ShapeType;
+                scshape.ShapeType = (TalnoZo.Path.SCShapeType)shape.ShapeType;
                 S3_InternalTypes shapeType = (S3_InternalTypes)shape.InternalShapeType;
                 scshape.InternalShapeType = (uint)shapeType;
 

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using SkiaSharp;
+using TalnoZo.Path;
+using Xunit;
+
+namespace Geo.Tests
+{
+    public class PathShapeTests
+    {
+        private static SCShape Rect(float l, float t, float r, float b) =>
+            new SCShape(new SCPath(SCPathCreate.Rect(new SKRect(l, t, r, b))), SKColors.Red, SKColors.Black);
+
+        private static SCShape Scene(params SCShape[] shapes)
+        {
+            var root = new SCShape();
+            foreach (var s in shapes)
+                root.AddChild(s);
+            return root;
+        }
+
+        private static void AssertRect(SKRect expected, SKRect actual)
+        {
+            Assert.Equal(expected.Left, actual.Left, 3);
+            Assert.Equal(expected.Top, actual.Top, 3);
+            Assert.Equal(expected.Right, actual.Right, 3);
+            Assert.Equal(expected.Bottom, actual.Bottom, 3);
+        }
+
+        // J34: select by rectangle, then move, scale, rotate, flip and align the selection; bounds follow.
+        [Fact]
+        public void SelectionTransformsMoveTheBounds()
+        {
+            var a = Rect(0, 0, 20, 10);
+            var root = Scene(a, Rect(100, 100, 110, 110));
+
+            Assert.Equal(1, root.SelectWithRect(new SKRect(-1, -1, 5, 5)));
+            root.MoveSelections(new SKPoint(5, 0));
+            AssertRect(new SKRect(5, 0, 25, 10), root.GetRectFromSelections());
+
+            root.ScaleSelections(2, 2, new SKPoint(5, 0));
+            AssertRect(new SKRect(5, 0, 45, 20), root.GetRectFromSelections());
+
+            root.RotateSelections(MathF.PI / 2, new SKPoint(25, 10));
+            AssertRect(new SKRect(15, -10, 35, 30), root.GetRectFromSelections());
+            Assert.Equal(MathF.PI / 2, root.GetSelectionRotationAngle(), 3);
+
+            // A triangle flipped about its middle: the corner on the left moves to the right.
+            var tri = new SCPath();
+            tri.FromSVG("M0 0 L10 0 L0 10 Z");
+            var t = new SCShape(tri, SKColors.Red, SKColors.Black) { Selected = true };
+            var flipScene = Scene(t);
+            flipScene.FlipSelections();
+            var flipped = t.GetTransformedPath(t.Matrix);
+            Assert.True(flipped.Contains(9, 9));
+            Assert.False(flipped.Contains(1, 9));
+
+            root.SetSelections(false);
+            a.Selected = true;
+            root.AlignSelection(new SKRect(50, 50, 200, 200), SCShape.SCAlignPosition.Left);
+            Assert.Equal(50, root.GetRectFromSelections().Left, 3);
+        }
+
+        // J34: grouping makes one selected group of copies; ungrouping puts them back where the group was moved.
+        [Fact]
+        public void GroupAndUngroupKeepGeometry()
+        {
+            var root = Scene(Rect(0, 0, 10, 10), Rect(20, 0, 30, 10));
+            root.SetSelections(true);
+            root.Group();
+
+            var group = root.Children.Single(c => c.NotDeletedAndVisible);
+            Assert.Equal((uint)SCInternalTypes.Group, group.InternalShapeType);
+            Assert.Equal(2, group.Children.Count);
+            AssertRect(new SKRect(0, 0, 30, 10), root.GetRectFromSelections());
+            Assert.False(root.NoUngroups());
+
+            root.MoveSelections(new SKPoint(5, 5));
+            root.Ungroup();
+            var parts = root.Children.Where(c => c.NotDeletedAndVisible).ToList();
+            Assert.Equal(2, parts.Count);
+            Assert.All(parts, p => Assert.True(p.Selected));
+            AssertRect(new SKRect(5, 5, 35, 15), root.GetRectFromSelections());
+            Assert.True(root.NoUngroups());
+        }
+
+        // J34: reorder under the app's names (Front/Back/Forward/Backward).
+        [Fact]
+        public void ReorderMovesTheSelectedShape()
+        {
+            SCShape a = Rect(0, 0, 1, 1), b = Rect(0, 0, 2, 2), c = Rect(0, 0, 3, 3);
+            var root = Scene(a, b, c);
+            string Order() => string.Concat(root.Children.Select(s => s == a ? "a" : s == b ? "b" : "c"));
+
+            a.Selected = true;
+            root.ReorderShapes(SCShapeOrder.Front);
+            Assert.Equal("bca", Order());
+            root.ReorderShapes(SCShapeOrder.Backward);
+            Assert.Equal("bac", Order());
+            root.ReorderShapes(SCShapeOrder.Back);
+            Assert.Equal("abc", Order());
+            root.ReorderShapes(SCShapeOrder.Forward);
+            Assert.Equal("bac", Order());
+        }
+
+        // J34: undo and redo swap whole snapshots of the tree; a new change drops what was undone.
+        [Fact]
+        public void UndoRedoRestoresSnapshots()
+        {
+            var history = new SCUndoRedoManager();
+            var text = SCShapeCreate.CreateTextShape("Ab");
+            var scene = Scene(Rect(0, 0, 10, 10), text);
+            Assert.Null(history.Undo(scene));
+
+            history.Push(scene);
+            scene.Children[0].Selected = true;
+            scene.MoveSelections(new SKPoint(10, 0));
+            history.Push(scene);
+            scene.DeleteSelections();
+            Assert.Equal(2, history.GetRemainingUndoCount());
+
+            var undone = history.Undo(scene);
+            Assert.False(undone.Children[0].Deleted);
+            AssertRect(new SKRect(10, 0, 20, 10), undone.Children[0].GetBounds);
+            undone = history.Undo(undone);
+            AssertRect(new SKRect(0, 0, 10, 10), undone.Children[0].GetBounds);
+            Assert.Equal("Ab", undone.Children[1].TextStyle?.Text);
+            Assert.Null(history.Undo(undone));
+            Assert.Equal(0, history.GetRemainingUndoCount());
+
+            var redone = history.Redo(undone);
+            AssertRect(new SKRect(10, 0, 20, 10), redone.Children[0].GetBounds);
+            Assert.Equal(1, history.GetRemainingUndoCount());
+            Assert.Equal(2, history.Count());
+
+            history.Push(redone);
+            Assert.Equal(2, history.Count());
+            Assert.Null(history.Redo(redone));
+        }
+    }
+}

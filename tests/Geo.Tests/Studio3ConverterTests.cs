@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DraveBex.Studio3;
+using SkiaSharp;
+using TalnoZo.File.Studio3;
+using TalnoZo.Path;
+using Xunit;
+
+namespace Geo.Tests
+{
+    public class Studio3ConverterTests
+    {
+        static SCShape Rect(SKRect r, SKColor fill) => new SCShape(new SCPath(SCPathCreate.Rect(r)), fill, SKColors.Black, 0.5f);
+
+        static SCShape Design()
+        {
+            var root = new SCShape();
+            var rect = Rect(new SKRect(10, 20, 30, 50), SKColors.Red);
+            rect.Name = "rect";
+            rect.Matrix = SKMatrix.CreateTranslation(5, 7);
+            root.AddChild(rect);
+
+            var group = new SCShape();
+            group.AddChild(Rect(new SKRect(0, 0, 2, 2), SKColors.Green));
+            var picture = Rect(new SKRect(3, 3, 4, 9), SKColors.Blue);
+            picture.Paint.SetFillImage("tex1", SKMatrix.Identity, SKMatrix.CreateScale(2, 2));
+            group.AddChild(picture);
+            root.AddChild(group);
+
+            root.AddChild(SCShapeCreate.CreateTextShape("Hi"));
+
+            var round = Rect(new SKRect(0, 0, 10, 5), SKColors.Yellow);
+            round.InternalShapeType = (uint)S3_InternalTypes.it_autoRoundRect;
+            round.AutoParams = new Dictionary<string, string> { { "subtype", "roundrect" }, { "p1", "0,0" }, { "p2", "10,5" }, { "x", "1" }, { "y", "1" } };
+            root.AddChild(round);
+
+            var grow = Rect(new SKRect(40, 40, 60, 45), SKColors.Yellow);
+            grow.InternalShapeType = (uint)S3_InternalTypes.it_autoGrow;
+            root.AddChild(grow);
+            return root;
+        }
+
+        static async Task<MemoryStream> Save(SCShape design, Dictionary<string, SKImage> images)
+        {
+            var ms = new MemoryStream();
+            using var thumb = new SKBitmap(20, 30);
+            await new S3_StudioFile().WriteToBinaryStream(ms, ConverterSF2SC.ExportStudio3(design, false, SKMatrix.Identity), images, thumb);
+            ms.Position = 0;
+            return ms;
+        }
+
+        // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
+        [Fact]
+        public async Task DesignSurvivesStudio3File()
+        {
+            using var bitmap = new SKBitmap(8, 4);
+            var file = new S3_StudioFile();
+            await file.Open(await Save(Design(), new Dictionary<string, SKImage> { { "tex1", SKImage.FromBitmap(bitmap) } }));
+            var shapes = ConverterSF2SC.ImportStudio3(file.GetScene(), file.GetTextures());
+
+            Assert.Equal(new uint[] { 2, 5, 7, 8, 12 }, shapes.Select(s => s.InternalShapeType));
+            var rect = shapes[0];
+            Assert.Equal(("rect", SKMatrix.CreateTranslation(5, 7)), (rect.Name, rect.Matrix));
+            Assert.Equal(new SKRect(10, 20, 30, 50), rect.Path.Path.Bounds);
+            Assert.Equal((SKColors.Red, SKColors.Black, 0.5f), (rect.Paint.FillColor, rect.Paint.StrokeColor, rect.Paint.StrokeWidth));
+
+            Assert.Equal(new[] { new SKRect(0, 0, 2, 2), new SKRect(3, 3, 4, 9) }, shapes[1].Children.Select(c => c.Path.Path.Bounds));
+            Assert.Equal(SKColors.Green, shapes[1].Children[0].Paint.FillColor);
+            var fill = Assert.IsType<SCFillImage>(shapes[1].Children[1].Paint.Fill);
+            Assert.Equal(("tex1", SKMatrix.CreateScale(2, 2)), (fill.BitmapRef, fill.UVMatrix));
+
+            var text = shapes[2];
+            Assert.True(text.IsTextShape);
+            Assert.Equal("Hi", new string(text.Children.Where(c => c.LetterStyle.Character != 0).Select(c => c.LetterStyle.Char).ToArray()));
+            Assert.All(text.Children, c => Assert.Equal(c.LetterStyle.Character > ' ', c.Path.Path.PointCount > 0));
+
+            Assert.Equal("10,5", shapes[3].AutoParams["p2"]);
+            Assert.Equal(new SKRect(0, 0, 10, 5), shapes[3].Path.Path.Bounds);
+            Assert.Equal(new SKRect(40, 40, 60, 45), shapes[4].Path.Path.Bounds);
+            Assert.Equal(new SKSizeI(8, 4), file.GetTextures()["tex1"].Info.Size);
+        }
+    }
+}
