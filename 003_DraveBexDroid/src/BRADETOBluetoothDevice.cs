@@ -14,7 +14,6 @@ using System.Text;
 using System.Threading.Tasks;
 using DraveBex.BluetoothLE;
 using Android.Bluetooth.LE;
-using Android.Telephony;
 using Xamarin.Essentials;
 using System.Collections.Concurrent;
 
@@ -74,9 +73,9 @@ namespace DraveBex.Droid
         private Queue<byte> transmitBuffer;
 
         private byte[] lastPacket;
-        private CutterStateCode cutterStatus = CutterStateCode.Unknown;
+        private CutterStateCode cutterStatus = CutterStateCode.unknown;
         private BluetoothState myState;
-        private bool writing;
+        private readonly SemaphoreSlim writing = new SemaphoreSlim(1);
         private BluetoothSignalStrength signalStrength;
         private int signalStrengthRaw;
         private Queue<rssiRecord> SessionRssi;
@@ -103,7 +102,7 @@ namespace DraveBex.Droid
             this.MyDevice = Device;
             this.Name = Device.Name;
             SetState(BluetoothState.New);
-            this.signalStrength = BluetoothSignalStrength.IsNone;
+            this.signalStrength = BluetoothSignalStrength.None;
             transmitBuffer = new Queue<byte>();
             SessionRssi = new Queue<rssiRecord>();
 
@@ -128,10 +127,10 @@ namespace DraveBex.Droid
                 case BluetoothState.Connecting:
                     return "Connecting";
 
-                case BluetoothState.Disconncting:
+                case BluetoothState.Disconnecting:
                     return "Disconncting";
 
-                case BluetoothState.Connnected:
+                case BluetoothState.Connected:
                     return "Connnected";
 
                 case BluetoothState.ConnectionFailed:
@@ -173,15 +172,15 @@ namespace DraveBex.Droid
 
         /// <summary>
         /// Returns false while a connection attempt is already running. When already connected, it
-        /// re-raises Connnected on the caller's thread instead of through SetState.
+        /// re-raises Connected on the caller's thread instead of through SetState.
         /// </summary>
         public bool TryConnect()
         {
             if (myState == BluetoothState.Connecting)
                 return false;
-            if (MyGattDevice != null && myState == BluetoothState.Connnected)
+            if (MyGattDevice != null && myState == BluetoothState.Connected)
             {
-                StateChanged?.Invoke(this, BluetoothState.Connnected);
+                StateChanged?.Invoke(this, BluetoothState.Connected);
                 return true;
             }
 
@@ -272,10 +271,7 @@ namespace DraveBex.Droid
 
         public async Task<bool> SendData(byte[] Data, bool waitForReady, CancellationToken cancellationToken)
         {
-            if (writing)
-            {
-                return true;
-            }
+            await writing.WaitAsync(cancellationToken);
             try
             {
                 // Reset on every call, so a StopSend issued before SendData starts has no effect.
@@ -336,12 +332,13 @@ namespace DraveBex.Droid
             }
             finally
             {
-                writing = false;
+                writing.Release();
             }
         }
 		
         public async Task<bool> SendStream(Stream stream, IProgress<double> progress, CancellationToken cancellation)
         {
+            await writing.WaitAsync(cancellation);
             MyGattDevice.RequestConnectionPriority(GattConnectionPriority.High);
 
             try
@@ -379,6 +376,7 @@ namespace DraveBex.Droid
             {
                 // Runs even after a failed write or cancellation, so the link never stays at high
                 // priority.
+                writing.Release();
                 MyGattDevice.RequestConnectionPriority(GattConnectionPriority.Balanced);
             }
 
@@ -393,7 +391,7 @@ namespace DraveBex.Droid
         /// </summary>
         private async Task<bool> WaitTillNotBusy(CancellationToken cancellation)
         {
-            cutterStatus = CutterStateCode.Busy;
+            cutterStatus = CutterStateCode.busy;
 
             while (true)
             {
@@ -414,7 +412,7 @@ namespace DraveBex.Droid
                     statusPending = false;
                 }
 
-                if ((cutterStatus != CutterStateCode.Busy && cutterStatus != CutterStateCode.Ready3) || MyGattDevice == null)
+                if ((cutterStatus != CutterStateCode.busy && cutterStatus != CutterStateCode.paused) || MyGattDevice == null)
                     break;
 
                 await Task.Delay(100, cancellation).ConfigureAwait(false);
@@ -494,14 +492,14 @@ namespace DraveBex.Droid
             CameoWritePipe = tmpCharacteristic;
 
             // Reports Connected right away when already bonded or when RegisterBroadcastReceiver
-            // returns false. Otherwise it reports Pairing and starts bonding.
+            // returns false. Otherwise it reports Bonding and starts bonding.
             if (MyGattDevice.Device.BondState == Bond.Bonded || !BRADETOBluetoothManager.RegisterBroadcastReceiver())
             {
-                SetState(BluetoothState.Connnected);
+                SetState(BluetoothState.Connected);
             }
             else
             {
-                SetState(BluetoothState.Pairing);
+                SetState(BluetoothState.Bonding);
                 MyGattDevice.Device.CreateBond();
             }
 
@@ -530,7 +528,7 @@ namespace DraveBex.Droid
             }
             else if (newState == ProfileState.Disconnecting)
             {
-                SetState(BluetoothState.Disconncting);
+                SetState(BluetoothState.Disconnecting);
                 Android.Util.Log.Debug("BTStateChange", newState.ToString());
             }
             else if (newState == ProfileState.Connecting)
@@ -563,27 +561,27 @@ namespace DraveBex.Droid
             if (status == "0")
             {
                 Android.Util.Log.Debug("BTRead", "Set Ready1");
-                cutterStatus = CutterStateCode.Ready1;
+                cutterStatus = CutterStateCode.ready1;
             }
             else if (status == "1")
             {
                 Android.Util.Log.Debug("BTRead", "Set Busy");
-                cutterStatus = CutterStateCode.Busy;
+                cutterStatus = CutterStateCode.busy;
             }
             else if (status == "2")
             {
                 Android.Util.Log.Debug("BTRead", "Set Ready2");
-                cutterStatus = CutterStateCode.Ready2;
+                cutterStatus = CutterStateCode.ready2;
             }
             else if (status == "3")
             {
                 Android.Util.Log.Debug("BTRead", "Set Pause");
-                cutterStatus = CutterStateCode.Ready3;
+                cutterStatus = CutterStateCode.paused;
             }
             else if (status == "4")
             {
                 Android.Util.Log.Debug("BTRead", "Set cancel");
-                cutterStatus = CutterStateCode.Ready4;
+                cutterStatus = CutterStateCode.cancel;
             }
             else
             {
@@ -768,7 +766,10 @@ namespace DraveBex.Droid
 		
         public void Sync()
         {
-            receivedBuffer.Clear();
+            while (receivedSemaphore.Wait(0))
+            {
+                receivedBuffer.TryDequeue(out _);
+            }
         }
     }
 }

@@ -3,7 +3,6 @@ using Android.Bluetooth;
 using Android.Bluetooth.LE;
 using Android.Content;
 using Android.OS;
-using Java.Util.Concurrent.Locks;
 using Plugin.CurrentActivity;
 using DraveBex;
 using DraveBex.BluetoothLE;
@@ -121,7 +120,7 @@ namespace DraveBex.Droid
 
                 List<ScanFilter> filter_list = null;
                 BLEScanner.StartScan(filter_list, settings_builder.Build(), ScanningCallback);
-                OnStatusUpdated(ManagerStatusUpdate.StartedScan);
+                OnStatusUpdated(ManagerStatusUpdate.ScanStarted);
             }
             catch (Exception ex)
             {
@@ -182,6 +181,12 @@ namespace DraveBex.Droid
                     {
                         BRADETOBluetoothDevice brivate_d = d as BRADETOBluetoothDevice;
                         brivate_d.SetState(BluetoothState.Disconnected);
+                    }
+                    else if (state == BluetoothState.Bonding)
+                    {
+                        // Pairing has ended: the link is ready once bonded.
+                        BRADETOBluetoothDevice brivate_d = d as BRADETOBluetoothDevice;
+                        brivate_d.SetState(device.BondState == Bond.Bonded ? BluetoothState.Connected : BluetoothState.Disconnected);
                     }
                     break;
                 }
@@ -295,7 +300,7 @@ namespace DraveBex.Droid
             {
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    OnStatusUpdated(ManagerStatusUpdate.StoppedScan);
+                    OnStatusUpdated(ManagerStatusUpdate.ScanStopped);
                 });
                 
                 if(BLEScanner != null)

@@ -5,6 +5,8 @@ using DraveBex.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ExtendedEditor), typeof(DraveBex.Droid.ExtendedEditorRenderer))]
+
 namespace DraveBex.Droid
 {
     class ExtendedEditorRenderer: EditorRenderer

@@ -5,16 +5,6 @@ using Xamarin.Essentials;
 
 namespace DraveBex.ArrangeWidgets
 {
-    public enum TouchHandle
-    {
-        None,
-        Transform,
-        Scale,
-        Rotate,
-        Copy,
-        Delete
-    };
-
     public class EditBox : IDisposable
     {
         private bool disposed;

@@ -115,7 +115,7 @@ namespace DraveBex.Cloud
 			return str.EndsWith(endsWith, StringComparison.InvariantCultureIgnoreCase);
 		}
 
-		private async Task<DesignData> FetchAsync()
+		private async Task<ValdaNex.Cache.DesignData> FetchAsync()
 		{
 			if (entry == null || entry?.Type == CloudEntryType.Embedded || cloud == null)
 			{
@@ -138,7 +138,7 @@ namespace DraveBex.Cloud
 					throw new SPFNotFoundException(entry);
 				}
 
-				data = new DesignData {Id = entry.Id, Data = design};
+				data = new ValdaNex.Cache.DesignData {Id = entry.Id, Data = design};
 				await cloud.Cache.Designs.AddAsync(data);
 			}
 

@@ -153,23 +153,23 @@ namespace DraveBex.Cutting
             }
         }
 
-        private async void LoadJson()
+        private void LoadJson()
         {
             var assembly = Assembly.GetExecutingAssembly();
             using (var reader = new StreamReader(assembly.GetManifestResourceStream("DraveBex.Resources.Media.cutterToolActionMapping.json"), Encoding.UTF8))
             {
-                cutterToolActionMapping = JObject.Parse(await reader.ReadToEndAsync());
+                cutterToolActionMapping = JObject.Parse(reader.ReadToEnd());
             }
 
             using (var reader = new StreamReader(assembly.GetManifestResourceStream("DraveBex.Resources.Media.draveBexMaterials.json"), Encoding.UTF8))
             {
-                string strJsonDraveBexMaterials = await reader.ReadToEndAsync();
+                string strJsonDraveBexMaterials = reader.ReadToEnd();
                 draveBexMaterials = JObject.Parse(strJsonDraveBexMaterials);
             }
 
             using (var reader = new StreamReader(assembly.GetManifestResourceStream("DraveBex.Resources.Media.toolActionMapping.json"), Encoding.UTF8))
             {
-                string strToolActionMapping = await reader.ReadToEndAsync();
+                string strToolActionMapping = reader.ReadToEnd();
                 toolActionMapping = JObject.Parse(strToolActionMapping);
             }
 
@@ -865,7 +865,7 @@ namespace DraveBex.Cutting
             {
                 RegMarkSettings regSettings = new RegMarkSettings();
                 var m0 = new SKPoint(-regSettings.Left, -regSettings.Top); //use left-top tickmark for movingpoint (regmarks will be one inch smaller)
-                App.mainscene.GetCutData(this.MediaSpec.MediaRect, m0, toolId, generateRegMarks: false, readSensor:true);
+                App.mainscene.GetCutData(this.MediaSpec.MediaRect, m0, toolId, ipt: false, readSensor:true);
                 var startPoint = App.mainscene.GetStartPoint;
                 await CheckMediaThickness(toolId, startPoint);
             }

@@ -13,7 +13,7 @@ namespace DraveBex.Localization
 
 		public static string GetFolderDisplayName(this CloudEntry folder, ITranslator translator)
 		{
-			if (folder.Type == CloudEntryType.Folder)
+			if (folder.Type == CloudEntryType.SpecialFolder)
 			{
 				if (folder.Id == HomeId)
 				{
@@ -45,7 +45,7 @@ namespace DraveBex.Localization
 					var entryType = CloudEntry.GetTypeFromId(tokens[1]);
 					switch (entryType)
 					{
-						case CloudEntryType.Folder:
+						case CloudEntryType.SpecialFolder:
 							pathString.Append(GetSpecialFolderDisplayName(tokens[0], translator));
 							break;
 						default:
@@ -53,7 +53,7 @@ namespace DraveBex.Localization
 							break;
 					}
 
-					if (entryType != CloudEntryType.Folder && entryType != CloudEntryType.Collection) break;
+					if (entryType != CloudEntryType.SpecialFolder && entryType != CloudEntryType.Folder) break;
 				}
 			}
 			catch (Exception)

@@ -1,9 +1,11 @@
 using Xamarin.Forms;
 using ValdaNex;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace DraveBex.Models
 {
-    public class CloudItem
+    // Thumbnail, LoadingStarted, SyncStatus and IsFavourite change after the item is bound.
+    public class CloudItem : ObservableObject
     {
         public CloudItem(CloudEntry entry)
         {
@@ -13,15 +15,21 @@ namespace DraveBex.Models
         public string Id { get { return Entry.Id; } }
 
         // name that will be displayed
-        public string Name { get; set; }
+        public string Name { get => name; set => SetProperty(ref name, value); }
+        string name;
 
         // thumbnail to display
-        public ImageSource Thumbnail { get; set; }
-        public bool LoadingStarted { get; internal set; }
+        public ImageSource Thumbnail { get => thumbnail; set => SetProperty(ref thumbnail, value); }
+        ImageSource thumbnail;
+        public bool LoadingStarted { get => loadingStarted; internal set => SetProperty(ref loadingStarted, value); }
+        bool loadingStarted;
         public CloudEntry Entry { get; set; }
-        public CloudEntrySyncStatus? SyncStatus { get; set; }
-        public bool IsFavourite { get; set; }
-        public bool IsNew { get; set; }
+        public CloudEntrySyncStatus? SyncStatus { get => syncStatus; set => SetProperty(ref syncStatus, value); }
+        CloudEntrySyncStatus? syncStatus;
+        public bool IsFavourite { get => isFavourite; set => SetProperty(ref isFavourite, value); }
+        bool isFavourite;
+        public bool IsNew { get => isNew; set => SetProperty(ref isNew, value); }
+        bool isNew;
 
         public bool IsFolder { get { return Entry.IsFolder; } }
 

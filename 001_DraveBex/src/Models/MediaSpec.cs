@@ -39,7 +39,7 @@ namespace DraveBex.Models
         public MediaSpec(MediaType mediaType)
         {
             SetMedia(mediaType);
-            Image = ImageSource.FromResource("DraveBex.Resources.Images.Media." + MediaSpecID +".png", null);
+            Image = ImageSource.FromResource("DraveBex.Resources.Images.Media." + MediaSpecID +".png", typeof(MediaSpec).Assembly);
         }
 
         /// <summary>

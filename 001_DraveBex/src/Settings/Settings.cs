@@ -1,5 +1,4 @@
 using BRADETO.XamarinFormsUtils.Settings;
-using BRADETO.XamarinFormsUtils.Utility;
 using System;
 using System.Collections.Generic;
 using DraveBexFontItem = DraveBex.ViewModels.Arrange.FontFamilyItem;

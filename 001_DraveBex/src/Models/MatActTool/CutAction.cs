@@ -13,7 +13,7 @@ namespace DraveBex.Models.MatActTool
         {
             CutActionID = id;
             Name = id;
-            Image = ImageSource.FromResource("DraveBex.Resources.Images.MatActTool." + id + ".png", null);
+            Image = ImageSource.FromResource("DraveBex.Resources.Images.MatActTool." + id + ".png", typeof(CutAction).Assembly);
         }
         public override string ToString() => Name;
     }

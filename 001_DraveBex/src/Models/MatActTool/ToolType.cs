@@ -36,7 +36,7 @@ namespace DraveBex.Models.MatActTool
         {
             ToolTypeID = id;
             Name = id;
-            Image = ImageSource.FromResource("DraveBex.Resources.Images.MatActTool." + id + ".png", null);
+            Image = ImageSource.FromResource("DraveBex.Resources.Images.MatActTool." + id + ".png", typeof(ToolType).Assembly);
         }
 
         public override string ToString() => Name;

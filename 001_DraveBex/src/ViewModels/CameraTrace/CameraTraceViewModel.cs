@@ -3,8 +3,6 @@ using SkiaSharp;
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Xamarin.CommunityToolkit.ObjectModel;
-using Plugin.Media;
 using System.Threading.Tasks;
 using ValdaNex;
 using Xamarin.Forms;

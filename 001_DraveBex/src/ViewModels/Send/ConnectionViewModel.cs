@@ -58,7 +58,7 @@ namespace DraveBex.ViewModels.Send
             // Set before navigating so that later TryConnect calls return at once until OnComeBack
             // clears it.
             leaving = true;
-            return NavigationService.NavigateToAsync<BluetoothLEViewModel>(nextViewModel, showError: false);
+            return NavigationService.NavigateToAsync<BluetoothLEViewModel>(nextViewModel, setMainPage: false);
         }
 
         protected async Task TryConnect()

@@ -1,23 +1,13 @@
 using System.Runtime.CompilerServices;
 using DraveBex.ViewModels;
-using SCTracer;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
-using Nito.AsyncEx;
-using Microsoft.AppCenter.Crashes;
 
 namespace DraveBex.Views.BluetoothLE
 {
     public partial class BluetoothLEView : ContentPage
     {
-        private static bool firstLocationPrermissionRequest = true;
-
         private DataTemplate CreateMachineItemTemplate()
         {
             return new DataTemplate(() =>

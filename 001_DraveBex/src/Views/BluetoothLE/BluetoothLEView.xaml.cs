@@ -30,6 +30,8 @@ namespace DraveBex.Views.BluetoothLE
             InitializeComponent();
 
             _viewModel = (BluetoothLEViewModel)this.BindingContext;
+            availableMachinesList.ItemTemplate = CreateMachineItemTemplate();
+            foundNamesList.ItemTemplate = CreateNameItemTemplate();
         }
 
         protected override void OnParentSet()
@@ -84,7 +86,7 @@ namespace DraveBex.Views.BluetoothLE
                     if (showRationale)
                     {
                         Analytics.TrackEvent("BluetoothLELocationRequested");
-                        await DisplayAlert(Resources.Lang.BluetoothLELocationRequestedTitle, Resources.Lang.BluetoothLELocationRequestedBody, "OK");
+                        await DisplayAlert(DraveBex.Resources.Lang.BluetoothLELocationRequestedTitle, DraveBex.Resources.Lang.BluetoothLELocationRequestedBody, "OK");
                     }
 
                     // Prompt to allow permission and request result
@@ -118,12 +120,12 @@ namespace DraveBex.Views.BluetoothLE
                         break;
                     case PermissionStatus.Denied:
                     case PermissionStatus.Restricted:
-                        await DisplayAlert(Resources.Lang.BluetoothLELocationDeniedTitle, alwaysDenied ? Resources.Lang.BluetoothLELocationAlwaysDeniedBody : Resources.Lang.BluetoothLELocationDeniedBody, "OK");
+                        await DisplayAlert(DraveBex.Resources.Lang.BluetoothLELocationDeniedTitle, alwaysDenied ? DraveBex.Resources.Lang.BluetoothLELocationAlwaysDeniedBody : DraveBex.Resources.Lang.BluetoothLELocationDeniedBody, "OK");
                         Analytics.TrackEvent(permissionStatus == PermissionStatus.Denied ? "BluetoothLELocationDenied" : "BluetoothLELocationRestricted");
                         _viewModel.IsConnected = false;
                         return;
                     case PermissionStatus.Disabled:
-                        await DisplayAlert(Resources.Lang.BluetoothLELocationDisabledTitle, Resources.Lang.BluetoothLELocationDisabledBody, "OK");
+                        await DisplayAlert(DraveBex.Resources.Lang.BluetoothLELocationDisabledTitle, DraveBex.Resources.Lang.BluetoothLELocationDisabledBody, "OK");
                         _viewModel.IsConnected = false;
                         Analytics.TrackEvent("BluetoothLELocationDisabled");
                         return;

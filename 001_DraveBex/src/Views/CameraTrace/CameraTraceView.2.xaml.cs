@@ -224,7 +224,7 @@ namespace DraveBex.Views.CameraTrace {
             Grid.SetRow(TraceFillColorWheel, 0);
             Grid.SetColumn(TraceFillColorWheel, 0);
             Grid.SetRowSpan(TraceFillColorWheel, 3);
-            TraceFillColorWheel.SetValue(Layout.PaddingProperty, new Thickness(15d, 0d, 20d, 0d));
+            TraceFillColorWheel.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(15d, 0d, 20d, 0d));
             TraceFillColorWheel.SetValue(ColorWheel.ShowAlphaSliderProperty, true);
             TraceFillColorWheel.SetValue(ColorWheel.ShowLuminositySliderProperty, true);
             TraceFillColorWheel.SetValue(ColorWheel.ShowLuminosityWheelProperty, false);

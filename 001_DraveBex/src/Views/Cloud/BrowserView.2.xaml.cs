@@ -12,15 +12,16 @@ using BRADETO.XamarinFormsUtils.Localization;
 
 namespace DraveBex.Views.Cloud
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BrowserView : ContentPage
     {
-        public BrowserView()
-        {
-            DraveBex.Util.Track.Event(ID);
+        private const string ID = "Library";
 
-            InitializeComponent();
-        }
+        private BrowserView page;
+        private Grid mainGrid;
+        private CollectionView folderView;
+        private Button mergeButton;
+        private ImageTextButton Filters;
+        private ImageTextButton Library;
 
         private void InitializeComponent()
         {

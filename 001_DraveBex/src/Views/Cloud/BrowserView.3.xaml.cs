@@ -4,7 +4,7 @@ namespace DraveBex.Views.Cloud
 {
     public partial class BrowserView : ContentPage
     {
-        private View BuildTabButtonTemplate()
+        private View LoadImageTextTemplate()
         {
             var layout = new StackLayout
             {
@@ -57,13 +57,6 @@ namespace DraveBex.Views.Cloud
             layout.Children.Add(label);
 
             return layout;
-        }
-
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -1,18 +1,16 @@
-using DraveBex.Utils;
 using DraveBex.ViewModels;
-using DraveBex.Views.Cloud.iOS.CameraView;
 using BRADETO.XamarinFormsUtils;
 using BRADETO.XamarinFormsUtils.Effects;
 using BRADETO.XamarinFormsUtils.Localization;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.Xaml;
 
 namespace DraveBex.Views.Cloud
 {
     public partial class BrowserView : ContentPage
     {
-        private object LoadFolderItemTemplate()
+        private object LoadFolderDataTemplate()
         {
             var layout = new StackLayout
             {

@@ -1,6 +1,7 @@
 using DraveBex.Models;
 using DraveBex.ViewModels;
-using BRADETO.XamarinFormsUtils.Localization;
+using BRADETO.XamarinFormsUtils;
+using ValdaNex;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,21 +9,15 @@ using Microsoft.AppCenter.Analytics;
 
 namespace DraveBex.Views.Cloud
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BrowserView : ContentPage
     {
-        public BrowserView()
-        {
-            InitializeComponent();
-        }
-
-        private View CreateEmptyView()
+        private View LoadFooterTemplate()
         {
             var rootLayout = new StackLayout();
 
             var noDesignsLabel = new Label
             {
-                Text = Translate("NoDesignsFound"),
+                Text = TranslateText("NoDesignsFound"),
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -60,14 +55,14 @@ namespace DraveBex.Views.Cloud
             var titleLabel = new Label
             {
                 FontAttributes = FontAttributes.Bold,
-                Text = Translate("StoreSuggestionsHeaderTitle")
+                Text = TranslateText("StoreSuggestionsHeaderTitle")
             };
             titleLabel.SetAppThemeColor(Label.TextColorProperty, GetColorResource("GreyText"), GetColorResource("LightGrey"));
             suggestionsLayout.Children.Add(titleLabel);
 
             var messageLabel = new Label
             {
-                Text = Translate("StoreSuggestionsHeaderMessage")
+                Text = TranslateText("StoreSuggestionsHeaderMessage")
             };
             messageLabel.SetAppThemeColor(Label.TextColorProperty, GetColorResource("GreyText"), GetColorResource("LightGrey"));
             suggestionsLayout.Children.Add(messageLabel);
@@ -88,9 +83,46 @@ namespace DraveBex.Views.Cloud
             return rootLayout;
         }
 
-        private static string Translate(string key)
+        // A store design (StoreItem): thumbnail that buys or opens it, cart and cut-type icons, price.
+        private View CreateSuggestionItemView()
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            var thumbnail = new Frame
+            {
+                Padding = new Thickness(10d),
+                BorderColor = GetColorResource("LightGreyText"),
+                HasShadow = false,
+                Content = new Image { Aspect = Aspect.AspectFit, HeightRequest = 80d, WidthRequest = 80d }
+            };
+            thumbnail.Content.SetBinding(Image.SourceProperty, "Thumbnail");
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.BuyStoreDesignAsyncCommand", source: this));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "Id");
+            thumbnail.GestureRecognizers.Add(tap);
+
+            var infoLayout = new StackLayout { Padding = new Thickness(1d), Orientation = StackOrientation.Horizontal };
+            infoLayout.Children.Add(CreateIcon("shopping-cart.png", null));
+            infoLayout.Children.Add(CreateIcon("cuttype-3d.png", DesignCutType.Cut3D));
+            infoLayout.Children.Add(CreateIcon("cuttype-sketch.png", DesignCutType.Sketch));
+            var priceLabel = new Label { HorizontalOptions = LayoutOptions.EndAndExpand };
+            priceLabel.SetBinding(Label.TextProperty, "Price");
+            priceLabel.SetAppThemeColor(Label.TextColorProperty, GetColorResource("GreyText"), GetColorResource("LightGrey"));
+            infoLayout.Children.Add(priceLabel);
+
+            return new StackLayout { Padding = new Thickness(10d), Children = { thumbnail, infoLayout } };
+        }
+
+        // an icon shown always, or only for designs of the given cut type
+        private Image CreateIcon(string source, DesignCutType? cutType)
+        {
+            var icon = new Image
+            {
+                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = source }).ProvideValue(null),
+                Aspect = Aspect.AspectFit,
+                WidthRequest = 20d
+            };
+            if (cutType != null)
+                icon.SetBinding(VisualElement.IsVisibleProperty, new Binding("Type", converter: (IValueConverter)FindStaticResource("IsEqualTo"), converterParameter: cutType.Value));
+            return icon;
         }
 
         private Color GetColorResource(string key)

@@ -23,6 +23,8 @@ namespace DraveBex.Views.Cloud
         
         public BrowserView()
         {
+            DraveBex.Util.Track.Event(ID);
+
             InitializeComponent();
             viewModel = (BrowserViewModel)BindingContext;
         }

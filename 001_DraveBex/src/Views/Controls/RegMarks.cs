@@ -2,10 +2,11 @@ using SkiaSharp;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using DraveBex.Models;
 
-namespace DraveBex.Views.Controls
+namespace DraveBex.Models
 {
-    public struct SCRegMarkSettings
+    public struct RegMarkSettings
     {
         private float? left;
         private float? right;
@@ -14,7 +15,7 @@ namespace DraveBex.Views.Controls
         private float? lineLength;
         private float? boxSize;
 
-        public float getBottom(bool nomat)
+        public float GetBottom(bool nomat)
         {
             if (nomat) { return 25; }
             else { return 15; }
@@ -32,20 +33,34 @@ namespace DraveBex.Views.Controls
         }
         public float getRegMarkHeight(SKSize mediaRect, bool nomat)
         {
-            return mediaRect.Height - Top - getBottom(nomat);
+            return mediaRect.Height - Top - GetBottom(nomat);
+        }
+        public SKSize GetRegMarkSize(SKSize mediaMM, bool nomat)
+        {
+            return new SKSize(getRegMarkWidth(mediaMM), getRegMarkHeight(mediaMM, nomat));
+        }
+        /// <summary>
+        /// Distances of the marks from the media edges: Left, Top, Right and Bottom.
+        /// </summary>
+        public SKRect GetOffsets(bool nomat)
+        {
+            return new SKRect(Left, Top, Right, GetBottom(nomat));
         }
     }
+}
 
+namespace DraveBex.Views.Controls
+{
     public class RegMarks
     {
         public RegMarks() { }
         public void Draw(SKCanvas canvas, SKRect mediaRect, SKPoint offset, bool border)
         {
-            SCRegMarkSettings regMarkSettings = new SCRegMarkSettings();
+            RegMarkSettings regMarkSettings = new RegMarkSettings();
             float BoxLeft = regMarkSettings.Left - mediaRect.Left + offset.X;
             float BoxRight = regMarkSettings.Right - mediaRect.Left - offset.X;
             float BoxTop = regMarkSettings.Top - mediaRect.Top + offset.Y;
-            float BoxBottom = regMarkSettings.getBottom(border) - mediaRect.Top - offset.Y;
+            float BoxBottom = regMarkSettings.GetBottom(border) - mediaRect.Top - offset.Y;
             float BoxLength = regMarkSettings.LineLength;
             float BoxThickness = regMarkSettings.LineThickness/2;
             float width = mediaRect.Width;

@@ -1,0 +1,10 @@
+using System.Reflection;
+
+namespace BRADETO.XamarinFormsUtils
+{
+    public interface IAssemblyService
+    {
+        Assembly GetAssembly();
+        Assembly GetNativeAssembly();
+    }
+}

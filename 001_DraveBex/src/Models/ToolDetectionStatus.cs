@@ -1,0 +1,10 @@
+namespace DraveBex.Models
+{
+    public enum ToolDetectionStatus
+    {
+        DetectingTool,
+        NoToolDetected,
+        ToolDetected,
+        IncorrectToolDetected
+    }
+}

@@ -1,0 +1,8 @@
+namespace DraveBex.Models
+{
+    public enum ToolNumber
+    {
+        TOOL1 = 0,
+        TOOL2 = 1
+    }
+}

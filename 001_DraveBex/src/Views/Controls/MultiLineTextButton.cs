@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DraveBex.Views.Controls
+{
+    public class MultiLineTextButton : Button
+    {
+        public MultiLineTextButton()
+        {
+        }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for the renderer side of Xamarin.Forms.Platform.Android that 003 builds on: the
+// ExportRenderer attribute, EditorRenderer and the native EditText it drives. The renderer keeps
+// the EditText's text in step with the Editor in both directions, as on the phone.
+using System;
+using System.ComponentModel;
+using Android.Content;
+
+namespace Xamarin.Forms
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
+    }
+}
+
+namespace Android.Widget
+{
+    public class EditText : Java.Lang.Object
+    {
+        string text = "";
+
+        public EditText(Context context) { }
+
+        internal event EventHandler TextChanged;
+
+        /// <summary>Setting the text puts the cursor at its start.</summary>
+        public string Text
+        {
+            get => text;
+            set
+            {
+                text = value ?? "";
+                SelectionStart = SelectionEnd = 0;
+                TextChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public int SelectionStart { get; private set; }
+        public int SelectionEnd { get; private set; }
+
+        public void SetSelection(int index) => SetSelection(index, index);
+
+        public void SetSelection(int start, int stop)
+        {
+            if (start < 0 || stop < 0 || start > text.Length || stop > text.Length)
+                throw new IndexOutOfRangeException($"setSelection({start}, {stop}) out of range for length {text.Length}");
+            SelectionStart = Math.Min(start, stop);
+            SelectionEnd = Math.Max(start, stop);
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public interface IVisualElementRenderer
+    {
+        VisualElement Element { get; }
+        void SetElement(VisualElement element);
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : IVisualElementRenderer where TView : View where TNativeView : class
+    {
+        protected ViewRenderer(Context context) { Context = context; }
+
+        protected Context Context { get; }
+        public TView Element { get; private set; }
+        public TNativeView Control { get; private set; }
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            if (old != null)
+                old.PropertyChanged -= OnElementPropertyChanged;
+            Element = (TView)element;
+            if (Element != null)
+                Element.PropertyChanged += OnElementPropertyChanged;
+            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
+        }
+
+        protected void SetNativeControl(TNativeView control) => Control = control;
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+    }
+
+    public class EditorRenderer : ViewRenderer<Editor, global::Android.Widget.EditText>
+    {
+        bool updating;
+
+        public EditorRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Editor> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null)
+                return;
+            if (Control == null)
+            {
+                SetNativeControl(new global::Android.Widget.EditText(Context));
+                Control.TextChanged += (s, a) =>
+                {
+                    if (!updating && Element != null)
+                        ((IElementController)Element).SetValueFromRenderer(Editor.TextProperty, Control.Text);
+                };
+            }
+            UpdateText();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == Editor.TextProperty.PropertyName)
+                UpdateText();
+        }
+
+        void UpdateText()
+        {
+            var newText = Element.Text ?? "";
+            if (Control.Text == newText)
+                return;
+            updating = true;
+            Control.Text = newText;
+            updating = false;
+            Control.SetSelection(newText.Length);
+        }
+    }
+}
