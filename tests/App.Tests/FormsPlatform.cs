@@ -7,9 +7,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xunit;
 
 namespace App.Tests
 {
+    /// <summary>
+    /// Tests that set Application.Current or DependencyService run in this collection, alone.
+    /// </summary>
+    [CollectionDefinition("Forms", DisableParallelization = true)]
+    public class FormsCollection
+    {
+    }
+
     /// <summary>
     /// Xamarin.Forms off the device needs the platform's services: this gives it what a test uses. Work for
     /// the main thread runs at once, and animations finish at once (the ticker reports the system's

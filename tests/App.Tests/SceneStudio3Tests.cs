@@ -29,6 +29,17 @@ namespace App.Tests
             Assert.Equal(new SKRect(50, 60, 80, 90), Round(bounds[1]));
         }
 
+        // The free designs ship as resources of the app; each opens in the scene.
+        [Fact]
+        public async Task FreeDesignsOpenInTheScene()
+        {
+            var asm = typeof(Scene).Assembly;
+            var designs = new ValdaNex.EmbeddedDesigns(new System.Resources.ResourceManager("DraveBex.Resources.Design", asm),
+                new System.Resources.ResourceManager("DraveBex.Resources.DesignThumb", asm));
+            Assert.Equal(15, designs.Entries.Count);
+            await new Scene().OpenStudio3(designs.GetDesign("flowers"));
+        }
+
         [Fact]
         public async Task OpenRejectsWhatIsNotAStudio3File()
         {

@@ -20,8 +20,8 @@ namespace DraveBex.BluetoothLE
     }
     public enum StateChangeResult
     {
-        Success,
-        CanceledByUser,
+        Ok,
+        Canceled,
         UserActionRequired,
         Error
     }

@@ -12,6 +12,13 @@ namespace DraveBex.BluetoothLE
         Disconnected,
         UnknownError,
         DeviceDisconnected,
-        DeviceDisconnectedOutOfRange
+        DeviceDisconnectedOutOfRange,
+        Failed,
+        NotAvailable,
+        NotAuthorized,
+        PoweredOff,
+        PairingFailure,
+        IncompatibleDevice,
+        DetectingSoftwareFeatures
     }
 }

@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Acr.UserDialogs;
-using Xamarin.CommunityToolkit.ObjectModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;

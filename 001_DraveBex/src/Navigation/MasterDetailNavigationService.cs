@@ -2,11 +2,6 @@ using System.Runtime.CompilerServices;
 
 using Xamarin.Forms;
 
-using DraveBex.Services.Interfaces;
-using DraveBex.Services.Implementation;
-
-using Plugin.Media;
-
 using ValdaNex;
 using Application = Xamarin.Forms.Application;
 

@@ -327,6 +327,13 @@ namespace SceneElements
                     points.Add(measure.GetPosition(length * i / steps));
                 if (measure.IsClosed)
                     points[points.Count - 1] = points[0];
+                // points in line with their neighbours add nothing to the cut
+                for (int i = points.Count - 2; i > 0; i--)
+                {
+                    SKPoint a = points[i - 1], b = points[i + 1], d = b - a;
+                    if (d.Length > 0 && Math.Abs(d.X * (points[i].Y - a.Y) - d.Y * (points[i].X - a.X)) / d.Length < 0.01f)
+                        points.RemoveAt(i);
+                }
                 contours.Add(points);
             } while (measure.NextContour());
             return contours;

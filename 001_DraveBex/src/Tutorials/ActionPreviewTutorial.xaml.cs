@@ -1,4 +1,3 @@
-using DraveBex.Controls;
 using BRADETO.XamarinFormsUtils.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,11 +1,9 @@
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BRADETO.XamarinFormsUtils;
 using BRADETO.XamarinFormsUtils.Animations;
 using BRADETO.XamarinFormsUtils.Localization;
-using FontManager;
 
 namespace DraveBex.Tutorials
 {

@@ -1,4 +1,3 @@
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BRADETO.XamarinFormsUtils;

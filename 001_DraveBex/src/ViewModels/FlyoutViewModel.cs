@@ -23,7 +23,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Net.Http;
 
-namespace DraveBex.ViewModels
+namespace DraveBex.ViewModels.Arrange
 {
     partial class FlyoutViewModel : ViewModelBase, IPersistentViewModel
     {

@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DraveBex.Services.Interfaces;
-using DraveBex.Services.Implementation;
 
 namespace DraveBex.Resources.Styles
 {

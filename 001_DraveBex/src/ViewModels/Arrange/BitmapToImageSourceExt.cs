@@ -27,7 +27,7 @@ namespace DraveBex.ViewModels.Arrange {
           tcs.TrySetResult(null);
         }
       });
-      return tcs.Task.Result ?? ImageSource.FromResource("DraveBex.Resources.portrait.png", null);
+      return tcs.Task.Result ?? ImageSource.FromResource("DraveBex.Resources.portrait.png", typeof(BitmapToImageSourceExt).Assembly);
     }
   }
 }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DraveBex.ViewModels.Cut;
 using SkiaSharp;
 using TalnoZo.Text.FontManager;
 using System;

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.AppCenter.Analytics;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
-using DraveBex.Factories;
 using DraveBex.Models;
 using DraveBex.Resources;
 using DraveBex.Settings;
@@ -105,9 +104,8 @@ namespace DraveBex.ViewModels.BluetoothLE
                             if (confirm)
                             {
                                 cutJobManager.ActiveCutJob.SetCutter(cutteSpec.CutterSpecID);
-                                // The spec ID is stored as an int in settings. The cutterChanged
-                                // message tells subscribers that the job's cutter changed.
-                                settings.MachineType = (int)cutteSpec.CutterSpecID;
+                                // The cutterChanged message tells subscribers that the job's cutter changed.
+                                settings.MachineType = cutteSpec.CutterSpecID;
                                 MessagingCenter.Send(this, "cutterChanged");
 
                                 if (cutter.Warning)

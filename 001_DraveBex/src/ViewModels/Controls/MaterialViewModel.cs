@@ -1,9 +1,6 @@
-using Plugin.Permissions.Abstractions;
 using DraveBex.Cutting;
 using DraveBex.BluetoothLE;
 using DraveBex.Models;
-using DraveBex.Views.Dialogs;
-using DraveBex.Common;
 using Xamarin.Forms;
 using DraveBex.Models.MatActTool;
 using CommunityToolkit.Mvvm.ComponentModel;

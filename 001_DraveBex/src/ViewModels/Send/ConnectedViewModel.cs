@@ -11,7 +11,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static DraveBex.Models.MatActTool;
+using DraveBex.Models.MatActTool;
 
 namespace DraveBex.ViewModels.Send
 {
@@ -265,7 +265,7 @@ namespace DraveBex.ViewModels.Send
                 Slides.Add(SendSlide.Curio2ChooseTray);
             }
 
-            if (trayType == TrayType.Standard)
+            if (trayType == TrayType.Electrostatic)
             {
                 Slides.Add(SendSlide.Curio2UseProtectiveSheet);
             }
@@ -280,8 +280,8 @@ namespace DraveBex.ViewModels.Send
 
             Slides.Add(SendSlide.Curio2LoadTools);
             Slides.Add(SendSlide.Curio2LoadToolsContinued);
-            // Any tray other than Standard gets the debris-tray loading slide.
-            if (trayType == TrayType.Standard)
+            // Any tray other than Electrostatic gets the debris-tray loading slide.
+            if (trayType == TrayType.Electrostatic)
             {
                 Slides.Add(SendSlide.Curio2LoadElectrostaticTray);
             }

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
 using DraveBex.Models;
-using DraveBex.Services.InProductMessages;
 using DraveBex.Settings;
 using DraveBex.ViewModels.BluetoothLE;
 using System;

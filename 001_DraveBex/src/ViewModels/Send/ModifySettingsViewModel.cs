@@ -177,7 +177,7 @@ namespace DraveBex.ViewModels.Send
 			var dialogConfig = new PromptConfig()
 			{
 				Message = Lang.SaveMaterialDialogMessage,
-				OnAction = (r) => SaveSettings(r, toolId),
+				OnAction = (r) => { if (r.Ok) SaveSettings(r.Text, toolId); },
 				OkText = Lang.OK,
 				CancelText = Lang.Cancel
 			};

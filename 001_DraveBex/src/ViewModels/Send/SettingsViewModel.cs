@@ -159,39 +159,39 @@ internal partial class SettingsViewModel : ViewModelBase
 
         // When the job has no material for a carriage, that carriage's texts keep their previous
         // values.
-        var materialCarriage1 = cutjob.GetMaterial(carriageNumber: 0);
+        var materialCarriage1 = cutjob.GetMaterial(toolIndex: 0);
         if (materialCarriage1 != null)
         {
             this.MaterialCarriage1 = materialCarriage1.IsCustom ? materialCarriage1.Name : Translator.GetString(materialCarriage1.Name);
-            this.ActionCarriage1 = cutjob.GetAction(carriageNumber: 0).Name;
-            this.ToolCarriage1 = cutjob.GetTool(carriageNumber: 0).Name;
+            this.ActionCarriage1 = cutjob.GetAction(toolIndex: 0).Name;
+            this.ToolCarriage1 = cutjob.GetTool(toolIndex: 0).Name;
 
             // if any are null, there must have been an incompatible configuration
             if (this.ActionCarriage1 is null || this.ToolCarriage1 is null)
             {   // default to the first valid material found and transition to a good state
-                cutjob.SetMaterial(carriageNumber: 0, cutjob.GetValidMaterials(carriageNumber: 0).FirstOrDefault().ToString());
+                cutjob.SetMaterial(toolIndex: 0, cutjob.GetValidMaterials(toolIndex: 0).FirstOrDefault().ToString());
                 // and update UI again
-                this.ActionCarriage1 = cutjob.GetAction(carriageNumber: 0).Name;
-                this.ToolCarriage1 = cutjob.GetTool(carriageNumber: 0).Name;
+                this.ActionCarriage1 = cutjob.GetAction(toolIndex: 0).Name;
+                this.ToolCarriage1 = cutjob.GetTool(toolIndex: 0).Name;
             }
         }
         // Without a second carriage, its texts stay null.
         if (IsCarriage2Visible)
         {
-            var materialCarriage2 = cutjob.GetMaterial(carriageNumber: 1);
+            var materialCarriage2 = cutjob.GetMaterial(toolIndex: 1);
             if (materialCarriage2 != null)
             {
                 this.MaterialCarriage2 = materialCarriage2.IsCustom ? materialCarriage2.Name : Translator.GetString(materialCarriage2.Name);
-                this.ActionCarriage2 = cutjob.GetAction(carriageNumber: 1).Name;
-                this.ToolCarriage2 = cutjob.GetTool(carriageNumber: 1).Name;
+                this.ActionCarriage2 = cutjob.GetAction(toolIndex: 1).Name;
+                this.ToolCarriage2 = cutjob.GetTool(toolIndex: 1).Name;
 
                 // if any are null, there must have been an incompatible configuration
                 if (this.ActionCarriage2 is null || this.ToolCarriage2 is null)
                 {   // default to the first valid material found and transition to a good state
-                    cutjob.SetMaterial(carriageNumber: 1, cutjob.GetValidMaterials(carriageNumber: 1).FirstOrDefault().ToString());
+                    cutjob.SetMaterial(toolIndex: 1, cutjob.GetValidMaterials(toolIndex: 1).FirstOrDefault().ToString());
                     // and update UI again
-                    this.ActionCarriage2 = cutjob.GetAction(carriageNumber: 1).Name;
-                    this.ToolCarriage2 = cutjob.GetTool(carriageNumber: 1).Name;
+                    this.ActionCarriage2 = cutjob.GetAction(toolIndex: 1).Name;
+                    this.ToolCarriage2 = cutjob.GetTool(toolIndex: 1).Name;
                 }
             }
         }
@@ -199,7 +199,7 @@ internal partial class SettingsViewModel : ViewModelBase
         // Runs after any material reset above, so the job summary reflects the repaired state.
         UpdateJobInfo(cutjob);
 
-        var activeTool1 = cutjob.GetMaterial(carriageNumber: 0);
+        var activeTool1 = cutjob.GetMaterial(toolIndex: 0);
         if (activeTool1 != null)
         {
             // Example: carriage 1 material "Heat Transfer", tool "tooltype-autoadjust", no mat and
@@ -207,7 +207,7 @@ internal partial class SettingsViewModel : ViewModelBase
             // case-insensitive; the tool name must match exactly.
             IsAutoCrossCutVisible = cutjob.GetCutter.IsAutoCrossCutSupported
                 && (activeTool1.Name.Contains("Vinyl", StringComparison.OrdinalIgnoreCase) || activeTool1.Name.Contains("Heat", StringComparison.OrdinalIgnoreCase))
-                && cutjob.GetTool(carriageNumber: 0).Name == "tooltype-autoadjust"
+                && cutjob.GetTool(toolIndex: 0).Name == "tooltype-autoadjust"
                 && cutjob.CuttingMat.IsNoneAndNotProtector;
 
             // Both the job and the view model are cleared so Continue cannot go to the cross-cut

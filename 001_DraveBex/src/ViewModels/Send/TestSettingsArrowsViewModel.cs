@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
-using DraveBex.Plugins.Analytics;
 
 namespace DraveBex.ViewModels.Send
 {

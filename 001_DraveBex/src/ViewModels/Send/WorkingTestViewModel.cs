@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using Nito.AsyncEx;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
-using DraveBex.Plugins.Analytics;
 using DraveBex.Resources;
 using SkiaSharp;
 using Xamarin.Forms;

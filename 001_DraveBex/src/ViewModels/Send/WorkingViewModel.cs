@@ -8,7 +8,6 @@ using Plugin.StoreReview;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
 using DraveBex.Models;
-using DraveBex.Plugins.Analytics;
 using DraveBex.Resources;
 using DraveBex.Settings;
 using DraveBex.ViewModels.Arrange;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
@@ -151,7 +150,7 @@ namespace DraveBex.Views.Arrange
             UpdateUndoRedoButtonsState();
         }
 
-        void FadeIn(VisualElement element)
+        void FadeIn(Xamarin.Forms.VisualElement element)
         {
             element.Opacity = 0;
             element.IsVisible = true;
@@ -520,7 +519,7 @@ namespace DraveBex.Views.Arrange
 
         private void MenuButton_Clicked(object sender, EventArgs e)
         {
-            var mainpage = (Application.Current.MainPage as NavigationPage).CurrentPage as FlyoutPage;
+            var mainpage = (Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.NavigationPage).CurrentPage as Xamarin.Forms.FlyoutPage;
             if (mainpage != null)
             {
                 mainpage.IsPresented = true;

@@ -7,7 +7,6 @@ using SceneElements;
 
 using Xamarin.Forms.Internals;
 using SkiaSharp.Views.Forms;
-using Com.PixelCraft.ColorPicker;
 using DraveBex.ViewModels;
 using DraveBex.ArrangeWidgets;
 using System.Diagnostics.CodeAnalysis;
@@ -526,6 +525,24 @@ namespace DraveBex.Views.Controls
             SKPoint touchPointPixel = touchPoint - pixelOffset;
             if (IsTextEditing) return false;
             return editbox.TouchRect(touchPointPixel);
+        }
+
+        /// <summary>
+        /// Hit-tests the top level shapes, topmost first. A hit on a selected shape keeps the selection
+        /// (so it moves together); with select, a hit on another shape selects only that one and a miss
+        /// clears the selection.
+        /// </summary>
+        private bool TouchedSomething(SKPoint touchPointVector, bool select)
+        {
+            var shapes = DraveBex.App.mainscene.Shapes;
+            var hit = shapes.Children.LastOrDefault(s => s.NotDeletedAndVisible && s.Touched(touchPointVector));
+            if (select && (hit == null || !hit.Selected))
+            {
+                shapes.SetSelections(false);
+                if (hit != null)
+                    hit.Selected = true;
+            }
+            return hit != null;
         }
 
         private void SingleTouchPressed(SKPoint touchPointPixel, SKPoint touchPointVector, TouchType touchtype)

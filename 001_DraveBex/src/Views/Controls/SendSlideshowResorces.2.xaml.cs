@@ -122,10 +122,10 @@ namespace DraveBex.Views.Controls
                 {
                     if (parent is ResourceDictionary dictionary && dictionary.TryGetValue(key, out object value))
                         return value;
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object providedValue))
+                    if (parent is VisualElement element && element.Resources.TryGetValue(key, out object providedValue))
                         return providedValue;
                 }
-                if (Application.Current is IResourcesProvider application && application.IsResourcesCreated && application.Resources.TryGetValue(key, out object applicationValue))
+                if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out object applicationValue))
                     return applicationValue;
                 throw new KeyNotFoundException($"StaticResource not found for key {key}");
             }

@@ -6,16 +6,14 @@ using Xamarin.Forms.Xaml;
 
 namespace DraveBex.Views.Controls
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SendSlideshowResorces : ResourceDictionary
 	{
-		public SendSlideshowResorces ()
+		// Cameo: both carriages, blade depth labels for adjustable tools.
+		private sealed partial class bf
 		{
-			InitializeComponent ();
-		}
+			internal object[] parentValues;
+			internal SendSlideshowResorces root;
 
-		private sealed partial class SlideTemplate
-		{
 			internal object LoadDataTemplate()
 			{
 				var slide = new Grid { StyleId = "slide", Margin = new Thickness(0, 16) };

@@ -9,6 +9,9 @@ namespace DraveBex.Views.Controls {
     {
         private sealed partial class bg
         {
+            internal object[] parentValues;
+            internal SendSlideshowResorces root;
+
             internal object LoadDataTemplate()
             {
                 Grid slide = new Grid
@@ -218,7 +221,7 @@ namespace DraveBex.Views.Controls {
                     {
                         return dictionaryValue;
                     }
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object providerValue))
+                    if (parent is VisualElement element && element.Resources.TryGetValue(key, out object providerValue))
                     {
                         return providerValue;
                     }

@@ -1,12 +1,10 @@
 using System;
-using Xamarin.CommunityToolkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace DraveBex.Views.Send
 {
     using ViewModels.Send;
-    using Xamarin.CommunityToolkit.Extensions;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PrintInfoView : ContentPage

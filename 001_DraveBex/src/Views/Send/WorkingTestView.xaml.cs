@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

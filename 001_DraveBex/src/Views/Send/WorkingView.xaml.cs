@@ -1,5 +1,4 @@
 using DraveBex.Resources.Animations;
-using DraveBex.Views.Communication;
 using DraveBex.ViewModels.Send;
 using ValdaNex;
 using System;
@@ -15,7 +14,7 @@ namespace DraveBex.Views.Send
         public WorkingView()
 		{
             InitializeComponent ();
-            MessagingCenter.Subscribe<WorkingViewModel>(this, nameof(WorkingViewModel.ShowGpgl), ShowGpglCode);
+            MessagingCenter.Subscribe<WorkingViewModel>(this, "ShowGpgl", ShowGpglCode);
         }
 
 		private void Cancel_Pressed(object sender, EventArgs e)
@@ -26,7 +25,7 @@ namespace DraveBex.Views.Send
         private async void Repeat_Pressed(object sender, EventArgs e)
         {
             // Resubscribe to gpgl code popup just in case
-            MessagingCenter.Subscribe<WorkingViewModel>(this, nameof(WorkingViewModel.ShowGpgl), ShowGpglCode);
+            MessagingCenter.Subscribe<WorkingViewModel>(this, "ShowGpgl", ShowGpglCode);
 
             await ((WorkingViewModel)BindingContext).StartCutJob();
         }
@@ -95,7 +94,7 @@ namespace DraveBex.Views.Send
         private void CloseGpglWindow(object sender, EventArgs e)
         {
             GpglFrame.IsVisible = false;
-            MessagingCenter.Unsubscribe<WorkingViewModel>(this, nameof(WorkingViewModel.ShowGpgl));
+            MessagingCenter.Unsubscribe<WorkingViewModel>(this, "ShowGpgl");
         }
 
         private void OnTappedOutsidePopup(object sender, EventArgs e)
