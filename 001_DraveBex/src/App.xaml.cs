@@ -116,9 +116,8 @@ namespace DraveBex
             {
 				ViewModels.ViewModelLocator.PrefetchResources();
                 ViewModels.ViewModelBase.TrackNavigationEvent(MainPage, "start");
+                MainPage = new IntroView();
 			}
-
-            MainPage = new IntroView();
 
 			ViewModels.ViewModelLocator.OnStart ();
 			restoring = false;

@@ -1959,6 +1959,5 @@ public class SCShape
         Top,
         Middle,
         Bottom,
-        Center = Centre,
     }
 }

@@ -36,6 +36,8 @@ namespace App.Tests
                 if (initialized)
                     return;
                 Device.PlatformServices = new Services();
+                Device.Info = new Info();
+                Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 initialized = true;
             }
@@ -44,6 +46,13 @@ namespace App.Tests
         public class SystemResources : ISystemResourcesProvider
         {
             public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+        }
+
+        private class Info : DeviceInfo
+        {
+            public override Size PixelScreenSize => new Size(1080, 1920);
+            public override Size ScaledScreenSize => new Size(360, 640);
+            public override double ScalingFactor => 3;
         }
 
         private class NoAnimationTicker : Ticker

@@ -51,7 +51,7 @@ namespace DraveBex.BluetoothLE
         void saveKnownDevices(IList<string> bag);
         void StopScan();
         void ClearActiveDevice();
-        void SaveLastConnectedDevice(ISRTBluetoothDevice lastDevice);
+        void SaveLastConnectedDevice(ISRTBluetoothDevice lastDevice = null);
         ISRTBluetoothDevice GetLastConnectedDevice();
     }
 

@@ -29,9 +29,10 @@ namespace DraveBex.Resources
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var args = values ?? new object[0];
-            if (args.Any(v => v == null || v == BindableProperty.UnsetValue))
+            if (values == null || values.Length == 0 || values[0] == null || values[0] == BindableProperty.UnsetValue)
                 return null;
+            // A value that isn't there yet (e.g. no second tool) formats as empty text.
+            var args = values.Select(v => v == BindableProperty.UnsetValue ? null : v).ToArray();
             var key = string.Format(CultureInfo.InvariantCulture, (string)parameter, args);
             return string.Format(Translator.GetString(key), args);
         }

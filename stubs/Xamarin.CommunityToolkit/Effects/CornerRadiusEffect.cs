@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.CommunityToolkit.Effects.CornerRadiusEffect: the attached corner radius is
-// kept on the view (there is no renderer to clip it). Effects.CornerRadius is the same property
-// under the name ChoosePopupView.xaml gives it.
+// kept on the view (there is no renderer to clip it).
 using Xamarin.Forms;
 
 namespace Xamarin.CommunityToolkit.Effects
@@ -13,14 +12,5 @@ namespace Xamarin.CommunityToolkit.Effects
         public static CornerRadius GetCornerRadius(BindableObject bindable) => (CornerRadius)bindable.GetValue(CornerRadiusProperty);
 
         public static void SetCornerRadius(BindableObject bindable, CornerRadius value) => bindable.SetValue(CornerRadiusProperty, value);
-    }
-
-    public static class Effects
-    {
-        public static readonly BindableProperty CornerRadiusProperty = CornerRadiusEffect.CornerRadiusProperty;
-
-        public static CornerRadius GetCornerRadius(BindableObject bindable) => CornerRadiusEffect.GetCornerRadius(bindable);
-
-        public static void SetCornerRadius(BindableObject bindable, CornerRadius value) => CornerRadiusEffect.SetCornerRadius(bindable, value);
     }
 }

@@ -179,7 +179,7 @@ public partial class CameraTraceViewModel : ViewModelBase
                 shape.Selected = true;
                 App.mainscene.UndoAddShapes();
                 App.mainscene.Shapes.AddChild(shape);
-                App.mainscene.Shapes.AlignSelection(CutBorderRect, SCShape.SCAlignPosition.Center);
+                App.mainscene.Shapes.AlignSelection(CutBorderRect, SCShape.SCAlignPosition.Centre);
                 App.mainscene.Shapes.AlignSelection(CutBorderRect, SCShape.SCAlignPosition.Middle);
                 App.mainscene.UndoFinish();
                 NavigationService.GoBackAsync();

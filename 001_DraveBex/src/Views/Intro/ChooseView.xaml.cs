@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 using BRADETO.XamarinFormsUtils.Localization;
 
-using DraveBex.Services.DataModels;
 using DraveBex.ViewModels;
 using DraveBex.ViewModels.Intro;
 using DraveBex.Cutting;
