@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: hosts a Forms Application in
 // an activity. LoadApplication makes it Application.Current and gives the custom renderers that
 // are exported (ExportRenderer) to the elements of its pages; the activity's life cycle sends the
-// application Start (create -> start), Sleep (pause -> stop) and Resume (restart -> start).
+// application Start (create -> start), Sleep (pause -> stop) and Resume (restart -> start). Its pages'
+// alerts and action sheets are answered by Dialogs.
 using System;
 using System.Runtime.CompilerServices;
 using Android.OS;
@@ -14,6 +15,8 @@ namespace Xamarin.Forms.Platform.Android
 
         Xamarin.Forms.Application application;
         State previousState, currentState;
+        static readonly System.Reflection.PropertyInfo isPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
         readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
         protected void LoadApplication(Xamarin.Forms.Application application)
@@ -24,11 +27,16 @@ namespace Xamarin.Forms.Platform.Android
             Xamarin.Forms.Application.SetCurrentApplication(application);
             application.DescendantAdded += (s, e) => AttachRenderers(e.Element);
             application.DescendantRemoved += (s, e) => DetachRenderer(e.Element);
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage) && application.MainPage != null) AttachRenderers(application.MainPage); };
             AttachRenderers(application);
+            Dialogs.Subscribe(this, application);
         }
 
         void AttachRenderers(Element element)
         {
+            // A page on the screen is platform-enabled: what it held back for the platform (its alerts) goes out.
+            if (element is Page page)
+                isPlatformEnabled.SetValue(page, true);
             if (element is VisualElement ve && !renderers.TryGetValue(ve, out _))
             {
                 var type = Internals.Registrar.Registered.GetHandlerType(ve.GetType());

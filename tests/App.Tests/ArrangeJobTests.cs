@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DraveBex.Resources;
+using DraveBex.Settings;
+using DraveBex.ViewModels;
+using DraveBex.ViewModels.Arrange;
+using DraveBex.Views.Arrange;
+using DraveBex.Views.CameraTrace;
+using DraveBex.Views.Controls;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using TalnoZo.Path;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using static App.Tests.SceneTestShapes;
+using Scene = SceneElements.Scene;
+
+namespace App.Tests
+{
+    // The Arrange page from the start: touches on its canvas, its toolbars, popups and dialogs.
+    public class ArrangeJobTests : AppRun
+    {
+        ArrangeView page;
+        ArrangeViewModel vm;
+        SceneView canvas;
+        SKPoint origin;
+
+        static Scene Scene => DraveBex.App.mainscene;
+        static ISettings Settings => ViewModelLocator.Resolve<ISettings>();
+
+        // Launches to Arrange with a Cameo 4 and its default mat and media, an empty scene, and the canvas laid out.
+        void Start(string machine = "cutter-cameo4")
+        {
+            Main(() =>
+            {
+                Settings.MachineType = machine;
+                Settings.MediaSize = null;
+                Scene.Reset();
+                Scene.ShowRegMarks = false;
+                Dialogs.Shown.Clear();
+                Dialogs.ActionSheetChoice = null;
+            });
+            var system = LaunchToArrange();
+            page = (ArrangeView)system.Shown.Last();
+            vm = (ArrangeViewModel)page.BindingContext;
+            canvas = Main(() => page.FindByName<SceneView>("CanvasView"));
+            Main(() =>
+            {
+                vm.SetDefaultMatMediaTray();
+                canvas.Layout(new Rectangle(0, 0, 360, 560));
+            });
+            Calibrate();
+        }
+
+        // Where the media's corner is on the canvas: a 80 x 60 mm rectangle at 10,10 drawn on the empty scene.
+        void Calibrate()
+        {
+            var empty = Picture();
+            Main(() => { Scene.Shapes.AddChild(Rect(10, 10, 90, 70)); canvas.InvalidateSurface(); });
+            var box = Diff(empty, Picture());
+            var s = canvas.SceneScale;
+            origin = new SKPoint(box.Left - 10 * s, box.Top - 10 * s);
+            Main(() => { Scene.Reset(); canvas.InvalidateSurface(); });
+        }
+
+        // A point of the media, in mm, on the canvas.
+        SKPoint P(float x, float y) => new SKPoint(origin.X + x * canvas.SceneScale, origin.Y + y * canvas.SceneScale);
+
+        SKBitmap Picture() => Main(() => SKBitmap.FromImage(canvas.LastImage));
+
+        // The box of the pixels that differ between two pictures.
+        static SKRectI Diff(SKBitmap a, SKBitmap b)
+        {
+            int l = int.MaxValue, t = int.MaxValue, r = -1, bo = -1;
+            for (int y = 0; y < a.Height; y += 1)
+                for (int x = 0; x < a.Width; x++)
+                    if (a.GetPixel(x, y) != b.GetPixel(x, y)) { l = Math.Min(l, x); t = Math.Min(t, y); r = Math.Max(r, x); bo = Math.Max(bo, y); }
+            return r < 0 ? SKRectI.Empty : new SKRectI(l, t, r + 1, bo + 1);
+        }
+
+        void Touch(SKTouchAction action, SKPoint at, long id = 1) =>
+            Main(() => ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(id, action, at, action != SKTouchAction.Released)));
+
+        void Tap(SKPoint at)
+        {
+            Touch(SKTouchAction.Pressed, at);
+            Touch(SKTouchAction.Released, at);
+        }
+
+        void Drag(SKPoint from, SKPoint to)
+        {
+            Touch(SKTouchAction.Pressed, from);
+            for (int i = 1; i <= 4; i++)
+                Touch(SKTouchAction.Moved, new SKPoint(from.X + (to.X - from.X) * i / 4, from.Y + (to.Y - from.Y) * i / 4));
+            Touch(SKTouchAction.Released, to);
+        }
+
+        static IEnumerable<Element> All(Element root) =>
+            new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(All));
+
+        // Taps a toolbar button of the page by its StyleId, or any named button.
+        void Tool(string id) => Main(() =>
+            ((IButtonController)All(page).OfType<VisualElement>().First(e => e.StyleId == id && e is IButtonController)).SendClicked());
+
+        static void ClickIn(Element root, Func<Button, bool> which) => Main(() => ((IButtonController)All(root).OfType<Button>().First(which)).SendClicked());
+
+        List<SCShape> Visible => Main(() => Scene.Shapes.Children.Where(c => c.NotDeletedAndVisible).ToList());
+
+        SCShape Add(SCShape shape)
+        {
+            Main(() => { Scene.Shapes.AddChild(shape); Scene.Shapes.BoundsRefresh(); canvas.InvalidateSurface(); });
+            return shape;
+        }
+
+        static T Popup<T>() where T : Xamarin.CommunityToolkit.UI.Views.Popup => Main(() => NavigationExtensions.OpenPopups.OfType<T>().Last());
+
+        static void Choose(Element popup, string item) => Main(() => All(popup).OfType<CollectionView>().Single().SelectedItem = item);
+
+        [Fact]
+        public void J17_ShapesAreSelectedMovedGroupedAndUndone()
+        {
+            Start();
+            var a = Add(Rect(10, 10, 90, 70));
+            var b = Add(Rect(110, 10, 150, 50));
+
+            Tap(P(50, 40));
+            Assert.True(a.Selected);
+            Assert.Equal(1, Scene.Shapes.SelectionCount());
+            Tap(P(100, 120));
+            Assert.Equal(0, Scene.Shapes.SelectionCount());
+
+            // A rubber band round both selects both; they group, and ungroup again.
+            Drag(P(2, 2), P(160, 90));
+            Assert.Equal(2, Scene.Shapes.SelectionCount());
+            Tool("GroupButton");
+            Assert.Single(Visible);
+            Tool("UngroupButton");
+            Assert.Equal(2, Visible.Count);
+
+            // One selected can't be grouped: the page says why.
+            Tap(P(100, 120));
+            Tap(P(130, 30));
+            Tool("GroupButton");
+            Assert.Contains(Dialogs.Shown, d => d.Contains(Translator.GetString("GroupMessage")));
+
+            // A drag moves the selection; with the grid on it moves in steps of the grid.
+            var left = Visible[1].Bounds.Left;
+            Drag(P(130, 30), P(140, 35));
+            Assert.Equal(left + 10, Visible[1].Bounds.Left, 1);
+            Tool("SnapToGridButton");
+            Assert.True(canvas.GridSnap);
+            left = Visible[1].Bounds.Left;
+            Drag(P(140, 30), P(148, 30));
+            var step = Visible[1].Bounds.Left - left;
+            Assert.True(step > 0);
+            Assert.Equal(0, Math.IEEERemainder(step, 6.35), 2);
+            Tool("SnapToGridButton");
+
+            // Undo and redo, and the buttons dim when there is nothing to undo or redo.
+            var undo = page.FindByName<ImageButton>("UndoButton");
+            var redo = page.FindByName<ImageButton>("RedoButton");
+            Assert.Equal(1, undo.Opacity);
+            Assert.Equal(0.4, redo.Opacity);
+            Tool("UndoButton");
+            Assert.Equal(left, Visible[1].Bounds.Left, 1);
+            Assert.Equal(1, redo.Opacity);
+            Tool("RedoButton");
+            Assert.Equal(left + step, Visible[1].Bounds.Left, 1);
+            while (Main(() => Scene.UndoRedo.GetRemainingUndoCount()) > 0)
+                Tool("UndoButton");
+            Assert.Equal(0.4, undo.Opacity);
+            Assert.Equal(110, Visible[1].Bounds.Left, 1);
+        }
+    }
+}
