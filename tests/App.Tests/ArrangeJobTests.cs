@@ -28,6 +28,10 @@ namespace App.Tests
         ArrangeViewModel vm;
         SceneView canvas;
         SKPoint origin;
+        DraveBex.DroidHost.AndroidSystem system;
+
+        // The page in front, as the screen shows it.
+        Page Front => system.Shown.Last();
 
         static Scene Scene => DraveBex.App.mainscene;
         static ISettings Settings => ViewModelLocator.Resolve<ISettings>();
@@ -44,7 +48,7 @@ namespace App.Tests
                 Dialogs.Shown.Clear();
                 Dialogs.ActionSheetChoice = null;
             });
-            var system = LaunchToArrange();
+            system = LaunchToArrange();
             page = (ArrangeView)system.Shown.Last();
             vm = (ArrangeViewModel)page.BindingContext;
             canvas = Main(() => page.FindByName<SceneView>("CanvasView"));
@@ -174,6 +178,58 @@ namespace App.Tests
                 Tool("UndoButton");
             Assert.Equal(0.4, undo.Opacity);
             Assert.Equal(110, Visible[1].Bounds.Left, 1);
+        }
+
+        [Fact]
+        public void J18_TextIsAddedTypedColouredAndGivenAFont()
+        {
+            Start();
+            Tool("TextButton");
+            Click(page, "AddTextButton");
+            var text = Assert.Single(Visible);
+            Assert.True(text.IsTextShape);
+
+            // A double tap on the text opens the keyboard; typed and deleted letters change the text.
+            var at = Main(() => P(text.Bounds.MidX, text.Bounds.MidY));
+            Tap(at);
+            Assert.True(vm.IsTextStyleEnabled);
+            Tap(at);
+            Assert.True(canvas.IsTextEditing);
+            var editor = page.FindByName<ExtendedEditor>("DummyEntry");
+            Assert.Equal("New Text", Main(() => editor.Text));
+            Main(() => editor.Text = "New Texts");
+            Until(() => canvas.TextHit.ToString() == "New Texts");
+            Main(() => editor.Text = "New Te");
+            Until(() => canvas.TextHit.ToString() == "New Te" && text.Children.Count(c => c.IsLetterShape) == 6);
+            Tap(P(5, 200));
+            Assert.False(canvas.IsTextEditing);
+
+            // Stroke and fill colours from the wheels of the text toolbar.
+            Tap(at);
+            Assert.Same(text, vm.TextHit.TextShape);
+            var wheels = All(page).OfType<ColorPicker.ColorWheel>().ToList();
+            Main(() => wheels[0].SelectedColor = Color.Red);
+            Main(() => wheels[1].SelectedColor = Color.Blue);
+            Assert.All(text.Children.Where(c => c.IsLetterShape), c => { Assert.Equal(SKColors.Red, c.Paint.StrokeColor); Assert.Equal(SKColors.Blue, c.Paint.FillColor); });
+
+            // The font button opens the font list: search, choose, continue; the letters change and the font is remembered.
+            var before = Main(() => text.Bounds);
+            Main(() => ((IButtonController)All(page.FindByName<StackLayout>("textStyleToolbar")).OfType<ImageButton>().First()).SendClicked());
+            Until(() => Front is FontSelectionView);
+            var fonts = (FontSelectionViewModel)Front.BindingContext;
+            var current = text.GetFirstTextFamily();
+            var other = fonts.AvailableFonts.First(f => f.FontFamily.Name != current).FontFamily.Name;
+            Main(() => { fonts.SearchText = other.Substring(0, 4).ToUpperInvariant(); fonts.PerformSearchCommand.Execute(null); });
+            Assert.All(fonts.AvailableFonts, f => Assert.Contains(other.Substring(0, 4), f.FontFamily.Name, StringComparison.OrdinalIgnoreCase));
+            Main(() => fonts.SelectedFont = fonts.AvailableFonts.First(f => f.FontFamily.Name == other));
+            Click(Front, "Continue");
+            Until(() => Front is ArrangeView);
+            Assert.Equal(other, text.GetFirstTextFamily());
+            Assert.NotEqual(before, Main(() => text.Bounds));
+            Assert.Equal(other, Settings.LastUsedFontName);
+            Main(() => ((IButtonController)All(page.FindByName<StackLayout>("textStyleToolbar")).OfType<ImageButton>().First()).SendClicked());
+            Until(() => Front is FontSelectionView);
+            Assert.Equal(other, ((FontSelectionViewModel)Front.BindingContext).LastUsedFont.FontFamily.Name);
         }
     }
 }
