@@ -55,6 +55,7 @@ namespace App.Tests
             Main(() =>
             {
                 vm.SetDefaultMatMediaTray();
+                vm.IsCustomMediaInch = true;
                 canvas.Layout(new Rectangle(0, 0, 360, 560));
             });
             Calibrate();
@@ -104,11 +105,11 @@ namespace App.Tests
         }
 
         static IEnumerable<Element> All(Element root) =>
-            new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(All));
+            new[] { root }.Concat((root is Xamarin.CommunityToolkit.UI.Views.Popup popup ? new Element[] { popup.Content } : ((IElementController)root).LogicalChildren.ToArray()).SelectMany(All));
 
         // Taps a toolbar button of the page by its StyleId, or any named button.
         void Tool(string id) => Main(() =>
-            ((IButtonController)All(page).OfType<VisualElement>().First(e => e.StyleId == id && e is IButtonController)).SendClicked());
+            ((IButtonController)(page.FindByName<VisualElement>(id) ?? All(page).OfType<VisualElement>().First(e => e.StyleId == id && e is IButtonController))).SendClicked());
 
         static void ClickIn(Element root, Func<Button, bool> which) => Main(() => ((IButtonController)All(root).OfType<Button>().First(which)).SendClicked());
 
@@ -230,6 +231,85 @@ namespace App.Tests
             Main(() => ((IButtonController)All(page.FindByName<StackLayout>("textStyleToolbar")).OfType<ImageButton>().First()).SendClicked());
             Until(() => Front is FontSelectionView);
             Assert.Equal(other, ((FontSelectionViewModel)Front.BindingContext).LastUsedFont.FontFamily.Name);
+        }
+
+        [Fact]
+        public void J19_MatMediaBedAndCustomMediaChangeFromThePopups()
+        {
+            Start("cutter-curio2");
+            Tool("MatMediaSelectorButton");
+            Assert.True(vm.IsMatMediaTrayVisible);
+
+            // Mat: another of the cutter's mats; the canvas redraws.
+            var picture = Picture();
+            Click(page, "CuttingMatSizeButton");
+            var mats = Popup<ChangeMatPopupView>();
+            var mat = Main(() => All(mats).OfType<CollectionView>().Single().ItemsSource.Cast<string>().First(m => m != vm.CuttingMat.Name));
+            Choose(mats, mat);
+            Assert.Equal(mat, vm.CuttingMat.Name);
+            Assert.Equal(mat, Settings.MatSize);
+            Assert.DoesNotContain(mats, NavigationExtensions.OpenPopups);
+            Assert.False(Diff(picture, Picture()).IsEmpty);
+
+            // Media.
+            picture = Picture();
+            Click(page, "MediaSizeButton");
+            var media = Popup<ChangeMediaPopupView>();
+            Choose(media, "media_a4");
+            Assert.Equal("media_a4", vm.MediaSpec.Name);
+            Assert.False(Diff(picture, Picture()).IsEmpty);
+
+            // Bed.
+            Main(() => ((IButtonController)All(page).OfType<Button>().First(b => b.Text == Translator.GetString(vm.Tray.TrayTypeID))).SendClicked());
+            var bed = Popup<ChangeBedPopupView>();
+            var tray = Main(() => All(bed).OfType<CollectionView>().Single().ItemsSource.Cast<string>().First(t => t != vm.Tray.TrayTypeID));
+            Choose(bed, tray);
+            Assert.Equal(tray, vm.Tray.TrayTypeID);
+            Assert.Equal(tray, Settings.TrayType);
+        }
+
+        // Custom media from the media popup: at least 1 in (25.4 mm), at most what the mat (or the cutter) takes.
+        [Fact]
+        public void CustomMediaSizeIsRefusedOutsideItsLimitsInInchesAndMm()
+        {
+            Start();
+            var picture = Picture();
+            Tool("MatMediaSelectorButton");
+            Click(page, "MediaSizeButton");
+            Choose(Popup<ChangeMediaPopupView>(), "media_custom");
+            var custom = Popup<CustomMediaPopupView>();
+            var width = custom.FindByName<Entry>("MediaWidth");
+            var height = custom.FindByName<Entry>("MediaHeight");
+            var error = custom.FindByName<Label>("CustomMediaErrorDialogue");
+            var ok = custom.FindByName<Button>("OKMediaSizeButton");
+            var max = Main(() => vm.CuttingMat.GetMaxMediaWidth() * 1000f / 25.4 / 1000d);
+            var maxHeight = Main(() => vm.CuttingMat.GetMaxMediaHeight() * 1000f / 25.4 / 1000d);
+
+            Main(() => width.Text = "0.5");
+            Assert.Equal(string.Format(Translator.GetString("InvalidMinInch"), 1, max), error.Text);
+            Assert.False(ok.IsEnabled);
+            Main(() => width.Text = (max + 1).ToString());
+            Assert.Equal(string.Format(Translator.GetString("InvalidMaxWidthInch"), 1, max), error.Text);
+            Assert.False(ok.IsEnabled);
+            Main(() => { width.Text = "8"; height.Text = "10"; });
+            Assert.Equal("", error.Text);
+            Assert.True(ok.IsEnabled);
+
+            // In mm the same limits hold, times 25.4.
+            Main(() => ((IButtonController)custom.FindByName<Button>("ToggleCustomUnit")).SendClicked());
+            Assert.Equal("203.2", width.Text);
+            Assert.Equal("254", height.Text);
+            Main(() => height.Text = "20");
+            Assert.Equal(string.Format(Translator.GetString("InvalidMinMM"), 25.4, maxHeight * 25.4), error.Text);
+            Assert.False(ok.IsEnabled);
+            Main(() => height.Text = "100");
+            Assert.True(ok.IsEnabled);
+            Main(() => ((IButtonController)ok).SendClicked());
+            Assert.Equal(new SKSize(203.2f, 100), vm.MediaSpec.MediaSize);
+            Assert.Equal(8, vm.CustomMediaWidth, 3);
+            Assert.Equal("203.2,100", Settings.CustomMediaSize);
+            Assert.DoesNotContain(custom, NavigationExtensions.OpenPopups);
+            Assert.False(Diff(picture, Picture()).IsEmpty);
         }
     }
 }

@@ -340,20 +340,20 @@ namespace DraveBex.Views.Arrange
                 {
                     if (width < MIN_VALUE)
                     {
-                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinInch);
+                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinInch, MIN_VALUE, max_value_width);
                     }
                     else
                     {
-                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthInch, max_value_width);
+                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthInch, MIN_VALUE, max_value_width);
                     }
                 }
                 else if (width < INCH_TO_MM)
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, max_value_width * INCH_TO_MM);
                 }
                 else
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthMM, max_value_width * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthMM, INCH_TO_MM, max_value_width * INCH_TO_MM);
                 }
                 MediaWidth.BackgroundColor = Color.Pink;
             }
@@ -364,20 +364,20 @@ namespace DraveBex.Views.Arrange
                 {
                     if (height < MIN_VALUE)
                     {
-                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinInch);
+                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinInch, MIN_VALUE, max_value_height);
                     }
                     else
                     {
-                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightInch, max_value_height);
+                        CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightInch, MIN_VALUE, max_value_height);
                     }
                 }
                 else if (height < INCH_TO_MM)
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, max_value_height * INCH_TO_MM);
                 }
                 else
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightMM, max_value_height * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightMM, INCH_TO_MM, max_value_height * INCH_TO_MM);
                 }
                 MediaHeight.BackgroundColor = Color.Pink;
             }
