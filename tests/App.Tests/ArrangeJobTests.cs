@@ -274,9 +274,7 @@ namespace App.Tests
         {
             Start();
             var picture = Picture();
-            Tool("MatMediaSelectorButton");
-            Click(page, "MediaSizeButton");
-            Choose(Popup<ChangeMediaPopupView>(), "media_custom");
+            Media("media_custom");
             var custom = Popup<CustomMediaPopupView>();
             var width = custom.FindByName<Entry>("MediaWidth");
             var height = custom.FindByName<Entry>("MediaHeight");
@@ -310,6 +308,52 @@ namespace App.Tests
             Assert.Equal("203.2,100", Settings.CustomMediaSize);
             Assert.DoesNotContain(custom, NavigationExtensions.OpenPopups);
             Assert.False(Diff(picture, Picture()).IsEmpty);
+        }
+
+        // Chooses the media from the media popup.
+        void Media(string id)
+        {
+            Tool("MatMediaSelectorButton");
+            Click(page, "MediaSizeButton");
+            Choose(Popup<ChangeMediaPopupView>(), id);
+        }
+
+        [Fact]
+        public void J20_RegMarksGoOnWithA4OrLetterAndOff()
+        {
+            Start();
+            var off = Picture();
+
+            // On: the page asks for the media; A4 is chosen, the marks are drawn.
+            Dialogs.ActionSheetChoice = Translator.GetString("ChangeToA4");
+            Tool("ShowRegMarksButton");
+            Assert.Equal(new[] { Translator.GetString("ChangeMediaSize") }, Dialogs.Shown);
+            Assert.True(Scene.ShowRegMarks);
+            Assert.Equal("media_a4", vm.MediaSpec.Name);
+            var on = Picture();
+            Assert.False(Diff(off, on).IsEmpty);
+
+            // Off; on again on A4 asks nothing.
+            Tool("ShowRegMarksButton");
+            Assert.False(Scene.ShowRegMarks);
+            Assert.False(Diff(on, Picture()).IsEmpty);
+            Tool("ShowRegMarksButton");
+            Assert.True(Scene.ShowRegMarks);
+            Assert.Single(Dialogs.Shown);
+            Tool("ShowRegMarksButton");
+
+            // Letter, and cancel: the marks stay off.
+            Media("media_12x12");
+            Dialogs.ActionSheetChoice = Translator.GetString("ChangetToLetter");
+            Tool("ShowRegMarksButton");
+            Assert.True(Scene.ShowRegMarks);
+            Assert.Equal("media_letter", vm.MediaSpec.Name);
+            Tool("ShowRegMarksButton");
+            Media("media_12x12");
+            Dialogs.ActionSheetChoice = null;
+            Tool("ShowRegMarksButton");
+            Assert.False(Scene.ShowRegMarks);
+            Assert.Equal("media_12x12", vm.MediaSpec.Name);
         }
     }
 }
