@@ -355,5 +355,67 @@ namespace App.Tests
             Assert.False(Scene.ShowRegMarks);
             Assert.Equal("media_12x12", vm.MediaSpec.Name);
         }
+
+        [Fact]
+        public void J21_NewSaveToDeviceOpenAndWebLaunch()
+        {
+            Start();
+            var path = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "J21.studio3");
+            File.Delete(path);
+
+            // New on a scene with shapes asks first; discarding empties it. On an empty scene it asks nothing.
+            Add(Rect(10, 10, 90, 70));
+            Tool("NewFileButton");
+            Assert.True(vm.SaveProgressDialogIsVisible);
+            Click(page, "DiscardButton");
+            Assert.Empty(Visible);
+            Assert.False(vm.SaveProgressDialogIsVisible);
+            Tool("NewFileButton");
+            Assert.False(vm.SaveProgressDialogIsVisible);
+
+            // Save to the device as a Studio3 file.
+            Add(Rect(20, 30, 60, 50));
+            Tool("SaveToDeviceButton");
+            Assert.True(vm.SaveToDeviceDialogIsVisible);
+            Main(() => All(page.FindByName<Frame>("DownloadDialogFrame")).OfType<Entry>().Single().Text = "J21");
+            Click(page, "PopupDownloadButton");
+            Until(() => File.Exists(path) && !vm.IsBusy);
+            Assert.False(vm.SaveToDeviceDialogIsVisible);
+
+            // Open it back from the device into a new scene.
+            Tool("NewFileButton");
+            Click(page, "DiscardButton");
+            Environment.SetEnvironmentVariable("DRAVEBEX_PICK_FILES", path);
+            try
+            {
+                Tool("MergeButton");
+                ClickIn(page.FindByName<StackLayout>("insertToolbar"), b => b.Command == vm.InsertFromDeviceCommand);
+                Until(() => !vm.IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DRAVEBEX_PICK_FILES", null);
+            }
+            Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
+
+            // A web page hands the file in at the launch: Arrange opens it when it appears.
+            Tool("NewFileButton");
+            Click(page, "DiscardButton");
+            try
+            {
+                DraveBex.App.WebStudio3File = path;
+                DraveBex.App.LaunchedFromWeb = true;
+                DraveBex.App.HandledLaunchFromWeb = false;
+                Main(() => ((IPageController)page).SendAppearing());
+                Until(() => !vm.IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
+                Assert.True(DraveBex.App.HandledLaunchFromWeb);
+                Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
+            }
+            finally
+            {
+                DraveBex.App.LaunchedFromWeb = false;
+                DraveBex.App.WebStudio3File = null;
+            }
+        }
     }
 }
