@@ -417,5 +417,81 @@ namespace App.Tests
                 DraveBex.App.WebStudio3File = null;
             }
         }
+
+        // Takes a photo (a black disc on white) and opens the trace page with it.
+        (CameraTraceView, DraveBex.ViewModels.CameraTrace.CameraTraceViewModel, SKCanvasView) TracePhoto()
+        {
+            var photo = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "photo.png");
+            using (var bitmap = new SKBitmap(300, 200))
+            using (var draw = new SKCanvas(bitmap))
+            {
+                draw.Clear(SKColors.White);
+                draw.DrawCircle(150, 100, 60, new SKPaint { Color = SKColors.Black });
+                using (var file = File.Create(photo))
+                    bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+            }
+            Environment.SetEnvironmentVariable("DRAVEBEX_CAMERA_PHOTO", photo);
+            try
+            {
+                Tool("TraceFromCameraButton");
+                Until(() => Front is CameraTraceView);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DRAVEBEX_CAMERA_PHOTO", null);
+            }
+            var trace = (CameraTraceView)Front;
+            var preview = Main(() => All(trace).OfType<SKCanvasView>().Single());
+            Main(() => preview.Layout(new Rectangle(0, 0, 360, 400)));
+            return (trace, (DraveBex.ViewModels.CameraTrace.CameraTraceViewModel)trace.BindingContext, preview);
+        }
+
+        [Fact]
+        public void J22_CameraPhotoIsTracedFilledAndAddedInsideTheCutBorder()
+        {
+            Start();
+            var (trace, tvm, preview) = TracePhoto();
+            var disc = Main(() => tvm.CurrentBitmapPath.Bounds);
+            Assert.Equal(1, disc.Width / disc.Height, 1);
+            Assert.NotNull(Main(() => preview.LastImage));
+
+            // Precision and despeckle retrace; invert traces the white around the disc.
+            var sliders = Main(() => All(trace).OfType<Slider>().ToList());
+            Main(() => sliders[0].Value = 60);
+            Assert.Equal(60, tvm.PrecisionThreshold);
+            Main(() => sliders[1].Value = 10);
+            Assert.Equal(10, tvm.DespeckleThreshold);
+            Main(() => All(trace).OfType<Switch>().Single().IsToggled = true);
+            Assert.True(Main(() => tvm.CurrentBitmapPath.Bounds.Width) > disc.Width * 1.5);
+            Main(() => All(trace).OfType<Switch>().Single().IsToggled = false);
+
+            // A colour fill from the wheel; the preview shows it.
+            ClickIn(trace, b => b.Command == tvm.ShowFillColorPopupCommand);
+            Assert.True(tvm.IsFillColorPopupVisible);
+            Main(() => All(trace).OfType<ColorPicker.ColorWheel>().Single().SelectedColor = Color.Lime);
+            ClickIn(trace, b => b.Command == tvm.SelectCommand);
+            Assert.False(tvm.IsFillColorPopupVisible);
+            Assert.True(tvm.TraceFillColorEnabled);
+            var lime = Main(() => SKBitmap.FromImage(preview.LastImage));
+            Assert.Equal(SKColors.Lime, lime.GetPixel(180, 200));
+
+            // Preview adds the trace, filled with the colour, to the scene inside the cut border, and goes back.
+            ClickIn(trace, b => b.AutomationId == "SkipButton");
+            Until(() => Front is ArrangeView);
+            var border = Main(() => vm.MediaSpec.GetCutBorder(vm.CuttingMat, false));
+            var shape = Assert.Single(Visible);
+            Assert.True(border.Contains(shape.Bounds));
+            Assert.Equal(SKColors.Lime, shape.Paint.FillColor);
+
+            // Again, filled with the photo.
+            (trace, tvm, preview) = TracePhoto();
+            Main(() => ((IButtonController)All(trace).OfType<ImageButton>().Single()).SendClicked());
+            Assert.False(tvm.TraceFillColorEnabled);
+            ClickIn(trace, b => b.AutomationId == "SkipButton");
+            Until(() => Front is ArrangeView);
+            Assert.Equal(2, Visible.Count);
+            Assert.Single(Scene.Images);
+            Assert.True(border.Contains(Visible[1].Bounds));
+        }
     }
 }
