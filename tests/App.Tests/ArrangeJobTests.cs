@@ -113,6 +113,14 @@ namespace App.Tests
 
         static void ClickIn(Element root, Func<Button, bool> which) => Main(() => ((IButtonController)All(root).OfType<Button>().First(which)).SendClicked());
 
+        static void Same(SKRect expected, SKRect actual)
+        {
+            Assert.Equal(expected.Left, actual.Left, 2);
+            Assert.Equal(expected.Top, actual.Top, 2);
+            Assert.Equal(expected.Right, actual.Right, 2);
+            Assert.Equal(expected.Bottom, actual.Bottom, 2);
+        }
+
         List<SCShape> Visible => Main(() => Scene.Shapes.Children.Where(c => c.NotDeletedAndVisible).ToList());
 
         SCShape Add(SCShape shape)
@@ -492,6 +500,146 @@ namespace App.Tests
             Assert.Equal(2, Visible.Count);
             Assert.Single(Scene.Images);
             Assert.True(border.Contains(Visible[1].Bounds));
+        }
+
+        // The edit box's handles on an 80 x 60 mm selection: copy (bottom left), delete (top left),
+        // rotate (top right: a tap turns 90 degrees, a drag turns in 45 degree snaps), scale (bottom right:
+        // a drag keeps the aspect, a tap opens the size dialog).
+        [Fact]
+        public void EditBoxHandlesCopyDeleteRotateAndScale()
+        {
+            Start();
+            var a = Add(Rect(10, 10, 90, 70));
+            Tap(P(50, 40));
+            Tap(P(10, 70));
+            Assert.Equal(2, Visible.Count);
+            Assert.False(a.Selected);
+            Tap(P(10, 10));
+            Assert.Same(a, Assert.Single(Visible));
+
+            Tap(P(50, 40));
+            Tap(P(90, 10));
+            Same(new SKRect(20, 0, 80, 80), a.Bounds);
+            // Dragged 45 degrees round the centre (50,40) from the handle (80,0).
+            Drag(P(80, 0), P(50 + 49.5f, 40 - 7.07f));
+            Assert.Equal(99, a.Bounds.Width, 0);
+            Assert.Equal(a.Bounds.Width, a.Bounds.Height, 2);
+            Tool("UndoButton");
+            Tool("UndoButton");
+            a = Visible.Single();
+            Same(new SKRect(10, 10, 90, 70), a.Bounds);
+
+            Drag(P(90, 70), P(100, 80));
+            Assert.Equal(10, a.Bounds.Left, 2);
+            Assert.Equal(10, a.Bounds.Top, 2);
+            Assert.True(a.Bounds.Width > 85);
+            Assert.Equal(4 / 3f, a.Bounds.Width / a.Bounds.Height, 2);
+        }
+
+        // Tap on the scale handle: the size in inches or mm, a non-number refused, the aspect locked or not.
+        [Fact]
+        public void TapResizeTakesInchesOrMmAndKeepsTheAspectWhenLocked()
+        {
+            Start();
+            var a = Add(Rect(10, 10, 90, 70));
+            Tap(P(50, 40));
+            Tap(P(90, 70));
+            Assert.True(vm.TapResize);
+            var width = page.FindByName<Entry>("TapWidth");
+            var height = page.FindByName<Entry>("TapHeight");
+            Assert.Equal(("3.15", "2.36"), (width.Text, height.Text));
+
+            Main(() => width.Text = "abc");
+            Click(page, "TapResizeOk");
+            Assert.Contains(Dialogs.Shown, d => d.Contains(Translator.GetString("WidthHeightIsNull")));
+            Assert.True(vm.TapResize);
+
+            Main(() => width.Text = "3.15");
+            Click(page, "ToggleUnit");
+            Assert.Equal(("80", "60"), (width.Text, height.Text));
+            Assert.Equal("mm", page.FindByName<Button>("ToggleUnit").Text);
+            Main(() => { width.Text = "100"; height.Text = "50"; });
+            Tool("LockAspect");
+            Click(page, "TapResizeOk");
+            Assert.False(vm.TapResize);
+            Assert.Equal(new SKSize(100, 50), a.Bounds.Size);
+
+            // Locked again, the height follows the width.
+            Tap(P(a.Bounds.Right, a.Bounds.Bottom));
+            Assert.Equal(("100.00", "50.00"), (width.Text, height.Text));
+            Main(() => width.Text = "60");
+            Tool("LockAspect");
+            Assert.Equal("30", height.Text);
+            Click(page, "TapResizeOk");
+            Assert.Equal(new SKSize(60, 30), a.Bounds.Size);
+        }
+
+        // Flip, align and reorder act on the selection, with undo; with nothing selected they do nothing.
+        [Fact]
+        public void FlipAlignAndReorderTheSelection()
+        {
+            Start();
+            var a = Add(Rect(10, 10, 90, 70));
+            var b = Add(Rect(110, 10, 150, 50));
+            Tool("FlipVButton");
+            Assert.Equal(0, Scene.UndoRedo.Count());
+
+            Tap(P(50, 40));
+            Tool("FlipVButton");
+            Assert.Equal(-1, a.Matrix.ScaleX);
+            Assert.Equal(new SKRect(10, 10, 90, 70), a.Bounds);
+
+            var border = Main(() => vm.MediaSpec.GetCutBorder(vm.CuttingMat, false));
+            Tool("AlignButton");
+            Main(() => ((IButtonController)All(page.FindByName<StackLayout>("alignToolbar")).OfType<ImageButton>().Single(i => i.ClassId == "Right")).SendClicked());
+            Assert.Equal(border.Right, a.Bounds.Right, 2);
+            Main(() => ((IButtonController)All(page.FindByName<StackLayout>("alignToolbar")).OfType<ImageButton>().Single(i => i.ClassId == "Bottom")).SendClicked());
+            Assert.Equal(border.Bottom, a.Bounds.Bottom, 2);
+
+            Tool("ArrangeButton");
+            ClickIn(page.FindByName<StackLayout>("arrangeObjectToolbar"), x => x.Text == Translator.GetString("SendToFront"));
+            Assert.Same(a, Scene.Shapes.Children.Last());
+            Tool("UndoButton");
+            Assert.Equal(b.Bounds, Scene.Shapes.Children.Last().Bounds);
+        }
+
+        // Two fingers: spreading zooms in (the mat buttons hide while the mat moves), moving both pans.
+        [Fact]
+        public void PinchZoomsAndTwoFingersPan()
+        {
+            Start();
+            var a = Add(Rect(10, 10, 90, 70));
+            var mediaButton = page.FindByName<Button>("MediaSizeButton");
+            var scale = canvas.SceneScale;
+            Touch(SKTouchAction.Pressed, new SKPoint(300, 500), 1);
+            Touch(SKTouchAction.Pressed, new SKPoint(500, 500), 2);
+            Touch(SKTouchAction.Moved, new SKPoint(300, 500), 1);
+            Touch(SKTouchAction.Moved, new SKPoint(520, 500), 2);
+            Touch(SKTouchAction.Moved, new SKPoint(600, 500), 2);
+            Assert.True(canvas.SceneScale > scale * 1.2);
+            Assert.True(canvas.IsMatMoving);
+            Assert.False(mediaButton.IsVisible);
+            Touch(SKTouchAction.Released, new SKPoint(600, 500), 2);
+            Touch(SKTouchAction.Released, new SKPoint(300, 500), 1);
+            Assert.False(canvas.IsMatMoving);
+            Assert.True(mediaButton.IsVisible);
+
+            // Zoomed in again by the same factor, then panned 100 pixels right.
+            Calibrate();
+            Add(a);
+            Touch(SKTouchAction.Pressed, new SKPoint(300, 900), 1);
+            Touch(SKTouchAction.Pressed, new SKPoint(500, 900), 2);
+            Touch(SKTouchAction.Moved, new SKPoint(300, 900), 1);
+            Touch(SKTouchAction.Moved, new SKPoint(500, 900), 2);
+            Touch(SKTouchAction.Moved, new SKPoint(400, 900), 1);
+            Touch(SKTouchAction.Moved, new SKPoint(600, 900), 2);
+            Touch(SKTouchAction.Released, new SKPoint(600, 900), 2);
+            Touch(SKTouchAction.Released, new SKPoint(400, 900), 1);
+            var at = P(15, 40);
+            Tap(at);
+            Assert.False(a.Selected);
+            Tap(new SKPoint(at.X + 100, at.Y));
+            Assert.True(a.Selected);
         }
     }
 }

@@ -6227,7 +6227,7 @@ namespace DraveBex.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to cm.
+        ///   Looks up a localized string similar to mm.
         /// </summary>
         internal static string unit_mm {
             get {
