@@ -36,7 +36,7 @@ namespace App.Tests
         static Scene Scene => DraveBex.App.mainscene;
         static ISettings Settings => ViewModelLocator.Resolve<ISettings>();
 
-        // Launches to Arrange with a Cameo 4 and its default mat and media, an empty scene, and the canvas laid out.
+        // Launches to Arrange with a Cameo 4 and its default mat and media, an empty scene, and the canvas laid out and shown.
         void Start(string machine = "cutter-cameo4")
         {
             Main(() =>
@@ -57,6 +57,7 @@ namespace App.Tests
                 vm.SetDefaultMatMediaTray();
                 vm.IsCustomMediaInch = true;
                 canvas.Layout(new Rectangle(0, 0, 360, 560));
+                ((IPageController)page).SendAppearing();
             });
             Calibrate();
         }
@@ -64,6 +65,7 @@ namespace App.Tests
         // Where the media's corner is on the canvas: a 80 x 60 mm rectangle at 10,10 drawn on the empty scene.
         void Calibrate()
         {
+            Main(() => canvas.InvalidateSurface());
             var empty = Picture();
             Main(() => { Scene.Shapes.AddChild(Rect(10, 10, 90, 70)); canvas.InvalidateSurface(); });
             var box = Diff(empty, Picture());
@@ -268,7 +270,7 @@ namespace App.Tests
             Assert.False(Diff(picture, Picture()).IsEmpty);
 
             // Bed.
-            Main(() => ((IButtonController)All(page).OfType<Button>().First(b => b.Text == Translator.GetString(vm.Tray.TrayTypeID))).SendClicked());
+            Click(page, "ChangeBedButton");
             var bed = Popup<ChangeBedPopupView>();
             var tray = Main(() => All(bed).OfType<CollectionView>().Single().ItemsSource.Cast<string>().First(t => t != vm.Tray.TrayTypeID));
             Choose(bed, tray);
@@ -406,16 +408,16 @@ namespace App.Tests
             }
             Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
 
-            // A web page hands the file in at the launch: Arrange opens it when it appears.
-            Tool("NewFileButton");
-            Click(page, "DiscardButton");
+            // A web page hands the file in at the launch: Arrange opens it when it first appears.
             try
             {
                 DraveBex.App.WebStudio3File = path;
                 DraveBex.App.LaunchedFromWeb = true;
                 DraveBex.App.HandledLaunchFromWeb = false;
-                Main(() => ((IPageController)page).SendAppearing());
-                Until(() => !vm.IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
+                Main(() => Scene.Reset());
+                var web = (ArrangeView)LaunchToArrange().Shown.Last();
+                Main(() => ((IPageController)web).SendAppearing());
+                Until(() => !((ArrangeViewModel)web.BindingContext).IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
                 Assert.True(DraveBex.App.HandledLaunchFromWeb);
                 Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
             }
@@ -597,7 +599,7 @@ namespace App.Tests
             Assert.Equal(border.Bottom, a.Bounds.Bottom, 2);
 
             Tool("ArrangeButton");
-            ClickIn(page.FindByName<StackLayout>("arrangeObjectToolbar"), x => x.Text == Translator.GetString("SendToFront"));
+            ClickIn(page.FindByName<StackLayout>("arrangeObjectToolbar"), x => true); // the first: to the front
             Assert.Same(a, Scene.Shapes.Children.Last());
             Tool("UndoButton");
             Assert.Equal(b.Bounds, Scene.Shapes.Children.Last().Bounds);
