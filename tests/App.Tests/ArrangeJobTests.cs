@@ -83,7 +83,7 @@ namespace App.Tests
         static SKRectI Diff(SKBitmap a, SKBitmap b)
         {
             int l = int.MaxValue, t = int.MaxValue, r = -1, bo = -1;
-            for (int y = 0; y < a.Height; y += 1)
+            for (int y = 0; y < a.Height; y++)
                 for (int x = 0; x < a.Width; x++)
                     if (a.GetPixel(x, y) != b.GetPixel(x, y)) { l = Math.Min(l, x); t = Math.Min(t, y); r = Math.Max(r, x); bo = Math.Max(bo, y); }
             return r < 0 ? SKRectI.Empty : new SKRectI(l, t, r + 1, bo + 1);
