@@ -230,8 +230,10 @@ namespace App.Tests
             var fonts = (FontSelectionViewModel)Front.BindingContext;
             var current = text.GetFirstTextFamily();
             var other = fonts.AvailableFonts.First(f => f.FontFamily.Name != current).FontFamily.Name;
-            Main(() => { fonts.SearchText = other.Substring(0, 4).ToUpperInvariant(); fonts.PerformSearchCommand.Execute(null); });
-            Assert.All(fonts.AvailableFonts, f => Assert.Contains(other.Substring(0, 4), f.FontFamily.Name, StringComparison.OrdinalIgnoreCase));
+            var all = fonts.AvailableFonts.Count;
+            Main(() => { fonts.SearchText = other.ToUpperInvariant(); fonts.PerformSearchCommand.Execute(null); });
+            Assert.InRange(fonts.AvailableFonts.Count, 1, all - 1);
+            Assert.All(fonts.AvailableFonts, f => Assert.Contains(other, f.FontFamily.Name, StringComparison.OrdinalIgnoreCase));
             Main(() => fonts.SelectedFont = fonts.AvailableFonts.First(f => f.FontFamily.Name == other));
             Click(Front, "Continue");
             Until(() => Front is ArrangeView);
