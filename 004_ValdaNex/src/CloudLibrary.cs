@@ -33,7 +33,7 @@ namespace ValdaNex
         }
         public bool IsUserLoggedIn { get; set; } = false;
         public string StoreToken { get; private set; }
-        public bool IsAutoLoggedIn => libData.AutoLogin;
+        public bool IsAutoLoggedIn { get => libData.AutoLogin; set => libData.AutoLogin = value; }
         public long LastSyncTime => libData.LastSyncTime;
         public long LastChangeTime { get; private set; } = 0;
         public CloudException LastSyncException { get; private set; } = null;

@@ -47,7 +47,7 @@ namespace ValdaNex
     {
         bool IsUserLoggedIn { get; }
         string StoreToken { get; }
-        bool IsAutoLoggedIn { get; }
+        bool IsAutoLoggedIn { get; set; }
 
         long LastSyncTime { get; }
         long LastChangeTime { get; }

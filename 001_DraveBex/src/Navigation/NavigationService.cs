@@ -104,7 +104,7 @@ namespace DraveBex.Navigation
             if (ok && !string.IsNullOrEmpty(library.Password))
             {
                 await NavigateToAsync<SplashViewModel>();
-                bool okLogin = await cloudLogin.LoginAsync(cloud.MostRecentlyUsedLibrary, true, false);
+                bool okLogin = await cloudLogin.LoginAsync(library, true, false);
                 if (okLogin)
                 {
                     if (!startup)

@@ -2,7 +2,10 @@
 // an activity. LoadApplication makes it Application.Current and gives the custom renderers that
 // are exported (ExportRenderer) to the elements of its pages; the activity's life cycle sends the
 // application Start (create -> start), Sleep (pause -> stop) and Resume (restart -> start).
+// Pages of the application are platform-enabled; a page's action sheet (DisplayActionSheet) is shown as the platform's dialog: it stays in ActionSheets
+// until the user picks a button (a run calls its SetResult with the button's text).
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Android.OS;
 
@@ -15,6 +18,13 @@ namespace Xamarin.Forms.Platform.Android
         Xamarin.Forms.Application application;
         State previousState, currentState;
         readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        static readonly List<Internals.ActionSheetArguments> actionSheets = new List<Internals.ActionSheetArguments>();
+
+        /// <summary>The action sheets shown and not answered yet, oldest first.</summary>
+        public static IReadOnlyList<Internals.ActionSheetArguments> ActionSheets
+        {
+            get { lock (actionSheets) { actionSheets.RemoveAll(a => a.Result.Task.IsCompleted); return actionSheets.ToArray(); } }
+        }
 
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
@@ -24,11 +34,17 @@ namespace Xamarin.Forms.Platform.Android
             Xamarin.Forms.Application.SetCurrentApplication(application);
             application.DescendantAdded += (s, e) => AttachRenderers(e.Element);
             application.DescendantRemoved += (s, e) => DetachRenderer(e.Element);
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage) && application.MainPage != null) AttachRenderers(application.MainPage); };
             AttachRenderers(application);
+            MessagingCenter.Unsubscribe<Page, Internals.ActionSheetArguments>(actionSheets, Page.ActionSheetSignalName);
+            MessagingCenter.Subscribe<Page, Internals.ActionSheetArguments>(actionSheets, Page.ActionSheetSignalName, (page, sheet) => { lock (actionSheets) actionSheets.Add(sheet); });
         }
 
         void AttachRenderers(Element element)
         {
+            // a page on the screen is platform-enabled: what it asked for before (an action sheet) is shown now
+            if (element is Page page)
+                page.IsPlatformEnabled = true;
             if (element is VisualElement ve && !renderers.TryGetValue(ve, out _))
             {
                 var type = Internals.Registrar.Registered.GetHandlerType(ve.GetType());

@@ -45,6 +45,12 @@ namespace DraveBex.ViewModels.Login
         private bool isAddUser = false;
 
         /// <summary>
+        /// Remember password: the next start signs in by itself.
+        /// </summary>
+        [ObservableProperty]
+        private bool rememberPassword = false;
+
+        /// <summary>
         /// 有効フラグ.
         /// </summary>
         [ObservableProperty]
@@ -115,6 +121,7 @@ namespace DraveBex.ViewModels.Login
 
             try
             {
+                this.cloudLogin.Cloud.FindLibraryByName(this.Email).IsAutoLoggedIn = this.RememberPassword;
                 // autoLogin is passed through; per its field remarks, true means the password is
                 // kept locally.
                 if (await this.cloudLogin.LoginAsync(this.Email, this.Password, this.autoLogin))
@@ -196,6 +203,7 @@ namespace DraveBex.ViewModels.Login
                 // No stored e-mail means the screen is shown in add-user mode.
                 this.IsAddUser = string.IsNullOrEmpty(library.Email);
                 this.Email = library.Email;
+                this.RememberPassword = library.IsAutoLoggedIn;
                 // An automatic login needs a stored password; without one the user types it.
                 if (this.autoLogin && !string.IsNullOrEmpty(library.Password))
                 {
