@@ -210,9 +210,12 @@ namespace App.Tests
             var email = Account();
             SignIn(email, "secret1", remember: true);
 
-            Launch();
+            // the next start: a new process begins signed out; the splash shows while it signs in
+            Main(() => cloud.CurrentUserIsAnonymous = true);
+            var system = Launch();
             Tap(Named<Button>(Wait<IntroView>(), "Skip"));
             Until(() => Front is FlyoutView && LoggedUser == email);
+            Assert.Contains(system.Shown, p => p is SplashView);
 
             Menu("SwitchUser");
             TapUser(Wait<SwitchUserView>(), Lang.GetString("DefaultProfileLibrary"));
@@ -255,15 +258,20 @@ namespace App.Tests
         {
             Start();
             var email = Account();
-            var login = OpenLogin();
-            Main(() => ((IButtonController)login.FindByName<Button>("ForgotPassword")).SendPressed());
-            var forgot = Wait<ForgotPasswordView>();
+            var forgot = OpenForgotPassword();
             Type(forgot, "Email", email);
             Tap(Named<Button>(forgot, "SendButton"));
             Until(() => Front is LoginView);
             Assert.Equal(Lang.GetString("ForgotPasswordCompleted"), UserDialogs.Shown.Last());
             using var http = new HttpClient();
             Assert.Contains("To: " + email, http.GetStringAsync(Cloud.Url + "/admin/outbox").Result);
+        }
+
+        private static ForgotPasswordView OpenForgotPassword()
+        {
+            var login = OpenLogin();
+            Main(() => ((IButtonController)login.FindByName<Button>("ForgotPassword")).SendPressed());
+            return Wait<ForgotPasswordView>();
         }
 
         [Fact]
@@ -303,6 +311,69 @@ namespace App.Tests
             var privacy = Wait<HtmlView>(p => p != terms);
             Assert.Equal(Lang.GetString("PrivacyPolicyTitle"), privacy.Title);
             Assert.Equal(Lang.GetString("PrivacyPolicyHtml"), Main(() => ((HtmlWebViewSource)privacy.Descendants().OfType<WebView>().Single().Source).Html));
+        }
+
+        private static void UntilShown(string text) => Until(() => Front.Descendants().OfType<Label>().Any(l => l.Text == text));
+
+        [Fact]
+        public void FontConsentDeclinedWithoutRememberIsAskedAgain()
+        {
+            Start();
+            Main(() => { settings.RememberFontsConsent = false; settings.UseGoogleFonts = true; });
+            foreach (var _ in new[] { 1, 2 })
+            {
+                Launch();
+                var intro = Wait<IntroView>();
+                var consent = Main(() => intro.Descendants().OfType<Grid>().Single(g => g.BackgroundColor == Color.FromHex("#DD000000")));
+                Assert.True(Main(() => consent.IsVisible));
+                Tap(Main(() => intro.Descendants().OfType<Button>().Single(b => b.ClassId == "Decline")));
+                Assert.False(Main(() => consent.IsVisible || settings.UseGoogleFonts || settings.RememberFontsConsent));
+            }
+        }
+
+        [Fact]
+        public void SignInRefusesAnEmptyFieldAndAWrongPassword()
+        {
+            Start();
+            var email = Account();
+            var login = OpenLogin();
+            Type(login, "Email", email);
+            Main(() => ((IEntryController)login.FindByName<Entry>("Password")).SendCompleted());
+            Assert.False(Main(() => login.FindByName<Button>("Signin").IsEnabled));
+
+            Type(login, "Password", "wrong");
+            Tap(Named<Button>(login, "Signin"));
+            UntilShown(Lang.GetString("CloudAuthError"));
+            Assert.Same(login, Top);
+            Assert.True(Main(() => cloud.CurrentUserIsAnonymous));
+        }
+
+        [Fact]
+        public void SignUpRefusesUntickedAgreementsAndARegisteredAddress()
+        {
+            Start();
+            var signUp = OpenSignUp();
+            FillSignUp(signUp, Account(), agree: false);
+            Tap(Named<Button>(signUp, "SignUpButton"));
+            Until(() => UserDialogs.Shown.Last() == Lang.GetString("ValidationErrorTerms"));
+
+            FillSignUp(signUp, Account(), agree: true);
+            Tap(Named<Button>(signUp, "SignUpButton"));
+            UntilShown(Lang.GetString("CloudAlreadyRegistered"));
+            Assert.Same(signUp, Top);
+        }
+
+        [Fact]
+        public void ForgotPasswordRefusesAnUnknownAddress()
+        {
+            Start();
+            var email = $"nobody{Guid.NewGuid():N}@mail.example";
+            var forgot = OpenForgotPassword();
+            Type(forgot, "Email", email);
+            Tap(Named<Button>(forgot, "SendButton"));
+            Until(() => UserDialogs.Shown.Last() == Lang.GetString("CloudAccountNotFound"));
+            Assert.Same(forgot, Top);
+            Assert.DoesNotContain(Cloud.Service.Outbox, m => m.Contains(email));
         }
     }
 }
