@@ -15,7 +15,6 @@ using DraveBex.Views.Intro;
 using DraveBex.Views.Login;
 using ValdaNex;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using Browser = Xamarin.Essentials.Browser;
@@ -30,11 +29,11 @@ namespace App.Tests
         private static ICloud cloud => ViewModelLocator.Resolve<ICloud>();
 
         // an account on the server only
-        private static string Account(string password = "secret1")
+        private static string Account()
         {
             var email = $"u{Guid.NewGuid():N}@mail.example";
             var (status, reply) = Cloud.Service.Handle(new CloudRequest("create_user",
-                new CoudRequestMethodParameters { Email = email, Password = password }.Add("name", "U").Add("news", false)).ToString(), Cloud.Url);
+                new CoudRequestMethodParameters { Email = email, Password = "secret1" }.Add("name", "U").Add("news", false)).ToString(), Cloud.Url);
             Assert.True(status == 200 && (bool)reply["success"]);
             return email;
         }
@@ -73,8 +72,6 @@ namespace App.Tests
         private static void Tap(View view) => Main(() => ((IButtonController)view).SendClicked());
 
         private static Button ButtonWith(Element root, string text) => Main(() => root.Descendants().OfType<Button>().Single(b => b.Text == text));
-
-        private static string ErrorText(Page page) => Main(() => page.Descendants().OfType<Label>().First(l => l.FontSize == 10 || l.Text != null && l.TextColor == Color.DarkRed || l.Style?.Setters.Count > 0).Text);
 
         private static T Wait<T>(Func<Page, bool> done = null) where T : Page
         {
@@ -287,6 +284,7 @@ namespace App.Tests
             Until(() => Front is FlyoutView && LoggedUser == b);
             Assert.Equal(b, Main(() => cloud.CurrentLibrary.Email));
 
+            UserDialogs.ConfirmAnswer = true;
             Menu("SwitchUser");
             var page = Wait<SwitchUserView>();
             Tap(Main(() => page.Descendants().OfType<ImageButton>().Single(i => i.ClassId == a)));
