@@ -121,6 +121,7 @@ namespace DraveBex.ViewModels.Login
 
             try
             {
+                // Stored with the library by the sync that follows a successful login.
                 this.cloudLogin.Cloud.FindLibraryByName(this.Email).IsAutoLoggedIn = this.RememberPassword;
                 // autoLogin is passed through; per its field remarks, true means the password is
                 // kept locally.
