@@ -465,10 +465,10 @@ namespace ValdaNex
             {
                 var filter = Cloud.EntryFilter;
                 foreach (var entry in diff.Additions)
-                    if (filter.Match(entry))
+                    if (!entry.IsFolder && filter.Match(entry))
                         ++newEntriesCount;
                 foreach (var entry in diff.Deletions)
-                    if (filter.Match(entry))
+                    if (!entry.IsFolder && filter.Match(entry))
                         --newEntriesCount;
             }
         }
@@ -480,7 +480,7 @@ namespace ValdaNex
             {
                 newEntriesCount = 0;
                 foreach (var item in Index.Entries)
-                    if (filter.Match(item))
+                    if (!item.IsFolder && filter.Match(item))
                     {
                         if (!GetEntryFlags(item).HasFlag(CloudEntryFlags.Viewed))
                             ++newEntriesCount;

@@ -346,6 +346,36 @@ namespace CloudServer
             }
         }
 
+        /// <summary>
+        /// Puts a file made elsewhere (another device, the web) into a user's library: into the named folder below home
+        /// (made when missing, home for null), with its data and thumbnail stored by hash. Gives the entry's id.
+        /// </summary>
+        public string AddFile(string email, string folder, string name, byte[] data, byte[] thumb)
+        {
+            lock (state)
+            {
+                var user = FindUser(email);
+                var index = Load(user.Index);
+                var parent = index.FindEntryById(HomeId);
+                if (folder != null)
+                {
+                    var found = index.FindDisplayEntryByPath(parent, folder);
+                    if (found == null)
+                        index.Add(found = parent.CreateChildFolder(folder));
+                    parent = found;
+                }
+                var hash = CloudUtils.GetHexSha1(new MemoryStream(data));
+                var entry = parent.CreateChildFile(new CloudFileProperties { Name = name, FileHash = hash, FileSize = data.Length.ToString(), DeviceName = "web" });
+                index.Add(entry);
+                state.Blobs[hash] = data;
+                if (thumb != null)
+                    state.Blobs[hash + ".thumb"] = thumb;
+                user.Index = index.Entries.Select(e => e.ToString()).ToList();
+                Save();
+                return entry.Id;
+            }
+        }
+
         private JObject UploadChunks(string hash, long fileSize, JObject chunks)
         {
             int count = (int)((fileSize + ChunkSize - 1) / ChunkSize);

@@ -561,7 +561,7 @@ namespace DraveBex.ViewModels.Cloud
             if (entry != null)
                 await Open(CreateItem(entry));
             else
-                await Browser.OpenAsync($"https://www.craftshop.example/design/{id}");
+                await Browser.OpenAsync($"{ValdaNex.Constants.StoreUrl}/design/{id}");
         }
 
         private async Task LoadSuggestionsAsync(string query, bool fewResults)
