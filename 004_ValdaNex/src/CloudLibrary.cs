@@ -73,7 +73,14 @@ namespace ValdaNex
             }
             Index.Add(e.Entry);
 
-            await Sync(true);
+            try
+            {
+                await Sync(true);
+            }
+            catch (CloudException)
+            {
+                // kept in LastSyncException; the next sync sends the entry
+            }
             await libData.LibEntryCache.RemoveNewEntryAsync(e.CacheItem);
             await Cloud.Cache.Designs.AddAsync(new Cache.DesignData() { Id = e.Entry.Id, Data = e.CacheItem.FileData });
             await Cloud.Cache.AddThumbAsync(e.Entry.Id, e.CacheItem.ThumbData);
