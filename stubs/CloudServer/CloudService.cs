@@ -1,7 +1,8 @@
 // Stand-in for the work behind the cloud web service's API (see CloudServerHost.cs): accounts, sign-in,
 // password-reset mails (kept in Outbox), per-user library indexes merged with ValdaNex's own CloudIndex and
 // CloudDiff, device limits and storage quota, user files and thumbnails by hash (chunked uploads), the store
-// catalogue with purchases. State lives in memory, and in <dataDir>/state.json when a folder is given.
+// catalogue with purchases, files made elsewhere (AddFile). State lives in memory, and in <dataDir>/state.json
+// when a folder is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
