@@ -73,7 +73,14 @@ namespace ValdaNex
             }
             Index.Add(e.Entry);
 
-            await Sync(true);
+            try
+            {
+                await Sync(true);
+            }
+            catch (CloudException)
+            {
+                // kept in LastSyncException; the next sync sends the entry
+            }
             await libData.LibEntryCache.RemoveNewEntryAsync(e.CacheItem);
             await Cloud.Cache.Designs.AddAsync(new Cache.DesignData() { Id = e.Entry.Id, Data = e.CacheItem.FileData });
             await Cloud.Cache.AddThumbAsync(e.Entry.Id, e.CacheItem.ThumbData);
@@ -465,10 +472,10 @@ namespace ValdaNex
             {
                 var filter = Cloud.EntryFilter;
                 foreach (var entry in diff.Additions)
-                    if (filter.Match(entry))
+                    if (!entry.IsFolder && filter.Match(entry))
                         ++newEntriesCount;
                 foreach (var entry in diff.Deletions)
-                    if (filter.Match(entry))
+                    if (!entry.IsFolder && filter.Match(entry))
                         --newEntriesCount;
             }
         }
@@ -480,7 +487,7 @@ namespace ValdaNex
             {
                 newEntriesCount = 0;
                 foreach (var item in Index.Entries)
-                    if (filter.Match(item))
+                    if (!item.IsFolder && filter.Match(item))
                     {
                         if (!GetEntryFlags(item).HasFlag(CloudEntryFlags.Viewed))
                             ++newEntriesCount;

@@ -1,7 +1,8 @@
 // Stand-in for the work behind the cloud web service's API (see CloudServerHost.cs): accounts, sign-in,
 // password-reset mails (kept in Outbox), per-user library indexes merged with ValdaNex's own CloudIndex and
 // CloudDiff, device limits and storage quota, user files and thumbnails by hash (chunked uploads), the store
-// catalogue with purchases. State lives in memory, and in <dataDir>/state.json when a folder is given.
+// catalogue with purchases, files made elsewhere (AddFile). State lives in memory, and in <dataDir>/state.json
+// when a folder is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -343,6 +344,36 @@ namespace CloudServer
                     Save();
                 }
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// Puts a file made elsewhere (another device, the web) into a user's library: into the named folder below home
+        /// (made when missing, home for null), with its data and thumbnail stored by hash. Gives the entry's id.
+        /// </summary>
+        public string AddFile(string email, string folder, string name, byte[] data, byte[] thumb)
+        {
+            lock (state)
+            {
+                var user = FindUser(email);
+                var index = Load(user.Index);
+                var parent = index.FindEntryById(HomeId);
+                if (folder != null)
+                {
+                    var found = index.FindDisplayEntryByPath(parent, folder);
+                    if (found == null)
+                        index.Add(found = parent.CreateChildFolder(folder));
+                    parent = found;
+                }
+                var hash = CloudUtils.GetHexSha1(new MemoryStream(data));
+                var entry = parent.CreateChildFile(new CloudFileProperties { Name = name, FileHash = hash, FileSize = data.Length.ToString(), DeviceName = "web" });
+                index.Add(entry);
+                state.Blobs[hash] = data;
+                if (thumb != null)
+                    state.Blobs[hash + ".thumb"] = thumb;
+                user.Index = index.Entries.Select(e => e.ToString()).ToList();
+                Save();
+                return entry.Id;
             }
         }
 
