@@ -1,8 +1,8 @@
 // Stand-in for the work behind the cloud web service's API (see CloudServerHost.cs): accounts, sign-in,
 // password-reset mails (kept in Outbox), per-user library indexes merged with ValdaNex's own CloudIndex and
 // CloudDiff, device limits and storage quota, user files and thumbnails by hash (chunked uploads), the store
-// catalogue with purchases, files made elsewhere (AddFile). State lives in memory, and in <dataDir>/state.json
-// when a folder is given.
+// catalogue of Studio3 designs with purchases, files made elsewhere (AddFile). State lives in memory, and in
+// <dataDir>/state.json when a folder is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +12,10 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
+using DraveBex.Studio3;
+using SkiaSharp;
+using TalnoZo.File.Studio3;
+using TalnoZo.Path;
 using ValdaNex;
 
 namespace CloudServer
@@ -407,22 +411,33 @@ namespace CloudServer
                 File.WriteAllText(statePath, JsonConvert.SerializeObject(state));
         }
 
+        // a Studio3 file holding one rectangle, wider for each next item
+        private static byte[] Studio3Rect(long n)
+        {
+            var root = new SCShape();
+            root.AddChild(new SCShape(new SCPath(SCPathCreate.Rect(new SKRect(10, 10, 30 + 10 * n, 40))), SKColors.Transparent, SKColors.Black));
+            var ms = new MemoryStream();
+            using var thumb = new SKBitmap(1, 1);
+            new S3_StudioFile().WriteToBinaryStream(ms, ConverterSF2SC.ExportStudio3(root, false, SKMatrix.Identity), new Dictionary<string, SKImage>(), thumb).GetAwaiter().GetResult();
+            return ms.ToArray();
+        }
+
         private static List<Design> Catalogue()
         {
             Design Item(long id, string cutType, string name, float price, string keywords, int released, int downloads) => new Design
             {
-                Id = id, CutType = cutType, Filename = name, FileType = ".svg", Price = price, Status = "A", Keywords = keywords,
+                Id = id, CutType = cutType, Filename = name, FileType = ".studio3", Price = price, Status = "A", Keywords = keywords,
                 Released = released, Downloads = downloads, Thumb = BlankPng,
-                Data = Encoding.UTF8.GetBytes($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"100\" height=\"100\"><title>{name}</title><rect x=\"10\" y=\"10\" width=\"80\" height=\"80\"/></svg>"),
+                Data = Studio3Rect(id - 1000),
             };
             return new List<Design>
             {
-                Item(1001, "C", "flower_card.svg", 0.99f, "flower,card,spring", 20240301, 340),
-                Item(1002, "3", "flower_box.svg", 2.49f, "flower,box,3d", 20240115, 120),
-                Item(1003, "P", "birthday_banner.svg", 1.49f, "birthday,banner,party", 20231120, 510),
-                Item(1004, "S", "mountain_sketch.svg", 0.79f, "mountain,landscape,sketch", 20240410, 45),
-                Item(1005, "C", "snowflake.svg", 0.59f, "winter,snowflake,christmas", 20231201, 800),
-                Item(1006, "F", "script_font.svg", 3.99f, "font,script", 20240205, 60),
+                Item(1001, "C", "flower_card.studio3", 0.99f, "flower,card,spring", 20240301, 340),
+                Item(1002, "3", "flower_box.studio3", 2.49f, "flower,box,3d", 20240115, 120),
+                Item(1003, "P", "birthday_banner.studio3", 1.49f, "birthday,banner,party", 20231120, 510),
+                Item(1004, "S", "mountain_sketch.studio3", 0.79f, "mountain,landscape,sketch", 20240410, 45),
+                Item(1005, "C", "snowflake.studio3", 0.59f, "winter,snowflake,christmas", 20231201, 800),
+                Item(1006, "F", "script_font.studio3", 3.99f, "font,script", 20240205, 60),
             };
         }
     }

@@ -1,7 +1,9 @@
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using DraveBex.Studio3;
 using ValdaNex;
 using Xamarin.Forms;
 using Xunit;
@@ -44,7 +46,10 @@ namespace Cloud.Tests
             Assert.Equal(CloudEntryType.PurchasedFile, entry.Type);
             Assert.Equal("1000000000003", entry.GetParentId());
             Assert.True(new QueryCloudEntryFilter("christmas").Match(entry));
-            Assert.Contains("snowflake.svg", Encoding.UTF8.GetString(await a.GetDesignAsync(entry)));
+            Assert.Equal("snowflake.studio3", entry.Name);
+            var file = new S3_StudioFile();
+            await file.Open(new MemoryStream(await a.GetDesignAsync(entry)));
+            Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
             var (_, other) = await NewAccountAsync(NewEmail(), "device-c");
             Assert.Null(await other.GetDesignAsync(entry));
         }
