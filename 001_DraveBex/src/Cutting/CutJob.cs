@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -745,7 +746,7 @@ namespace DraveBex.Cutting
             cmds += "TB51,400" + GPGLCommand.Delimiter;
             cmds += "TB53,10" + GPGLCommand.Delimiter;
             cmds += "TB55,1" + GPGLCommand.Delimiter;
-            cmds += string.Format("{0},{1},{2},{3},{4}", regCommand, regSize.Height, regSize.Width, markOffset1, markOffset2) + GPGLCommand.Delimiter;
+            cmds += string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", regCommand, regSize.Height, regSize.Width, markOffset1, markOffset2) + GPGLCommand.Delimiter;
             cmds += "TB99" + GPGLCommand.Delimiter;
             return cmds;
         }
@@ -783,8 +784,7 @@ namespace DraveBex.Cutting
 
         private byte[] AutoCrossCut(int toolId)
         {
-            var settings = GetMaterialSettings(toolId);
-            string cmds = SetSpeed(toolId, 5) + CmdAutoCrossCut(acc_feedLength, acc_width, settings.ACCforce, settings.ACCforce);
+            string cmds = SetSpeed(toolId, 5) + CmdAutoCrossCut(acc_feedLength, acc_width, ACCforce, ACCforce);
             return Encoding.ASCII.GetBytes(cmds);
         }
 
@@ -1191,10 +1191,9 @@ namespace DraveBex.Cutting
                 if (passes < 1 || passes > 10)
                     passes = 1;
 
-                var cutdata_copy = new Queue<byte[]>(cutdata);
-                while (cutdata.Count > 0)
+                for (var pass = 0; pass < passes; pass++)
                 {
-                    for (var pass = 0; pass < passes; pass++)
+                    foreach (var chunk in cutdata)
                     {
                         if (stopJob)
                         {
@@ -1202,13 +1201,9 @@ namespace DraveBex.Cutting
                             await this.SetPoweredToolOnOff(false, myDevice);
                             return CutJobResult.Stopped;
                         }
-                        if (cutdata.Count == 0)
-                        {
-                            cutdata = new Queue<byte[]>(cutdata_copy);
-                        }
 
-                        runJob = await SendDataLogged(myDevice, cutdata.Dequeue());
-                        if (!runJob) return CutJobResult.UnexpectedError;
+                        runJob = await SendDataLogged(myDevice, chunk);
+                        if (!runJob && !stopJob) return CutJobResult.UnexpectedError;
                     }
                 }
 
@@ -1243,11 +1238,12 @@ namespace DraveBex.Cutting
         /// <summary>
         /// Stop the device while it's sending either registration mark or cut data.
         /// </summary>
-        public void StopCutJob()
+        public async Task StopCutJob()
         {
-            myDevice.SendData(Encoding.ASCII.GetBytes("ESC0x09"), true, default(CancellationToken));
+            stopJob = true;
             myDevice.StopSend();
-            SetPoweredToolOnOff(false, myDevice);
+            await myDevice.SendData(new byte[] { 0x1B, 0x09 }, true, default(CancellationToken));
+            await SetPoweredToolOnOff(false, myDevice);
         }
 
         #region GPGLCommands
@@ -1278,7 +1274,7 @@ namespace DraveBex.Cutting
 
         private string SetForce(int tool, float force)
         {
-            return "FX" + force.ToString() + "," + (tool + 1) + GPGLCommand.Delimiter;
+            return "FX" + force.ToString(CultureInfo.InvariantCulture) + "," + (tool + 1) + GPGLCommand.Delimiter;
         }
 
         private string SetAcceleration(int accel)

@@ -387,6 +387,7 @@ namespace DraveBex.ViewModels.BluetoothLE
                             else if (completed.Status == TaskStatus.RanToCompletion
                                 && completed.Result.HasFlag(FirmwareVersionCheckResult.Updated))
                             {
+                                cutterFW.SaveFirmwareSettings();
                                 Connect();
                                 UpdatePairedIcon();
                             }

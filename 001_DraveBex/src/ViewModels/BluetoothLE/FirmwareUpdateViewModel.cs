@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
 using DraveBex.Resources;
+using DraveBex.Settings;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,10 +19,10 @@ namespace DraveBex.ViewModels.BluetoothLE
     {
         #region Constructors
 
-        public FirmwareUpdateViewModel(ISRTBluetoothManager btManager) : base()
+        public FirmwareUpdateViewModel(ISRTBluetoothManager btManager, ISettings settings) : base()
         {
             this.btManager = btManager;
-            firmware = new Firmware(btManager.getActiveDevice(), null);
+            firmware = new Firmware(btManager.getActiveDevice(), settings);
         }
 
         #endregion

@@ -109,6 +109,7 @@ internal partial class ToolViewModel : ViewModelBase
 			// The job's tool for this holder changes as soon as a tool is picked. A null selection
 			// leaves the job unchanged.
 			cutJobManager.ActiveCutJob!.SetTool(toolInUse, SelectedTool.ToolTypeID);
+			ContinueEnabled = true;
 		}
 	}
 

@@ -183,7 +183,13 @@ namespace DraveBex.ViewModels.Send
 			};
 			dialogConfig.Text = Translator.GetString(GetMaterial(toolId).Name);
 			if(!GetMaterial(toolId).IsCustom)
-				dialogConfig.Text = string.Format(Lang.DuplicatedMaterialNameFormat, dialogConfig.Text);
+			{
+				// {1} numbers the copy: the first name no material has yet.
+				int copy = 1;
+				while (cutJobManager.ActiveCutJob.FindMaterialByName(string.Format(Lang.DuplicatedMaterialNameFormat, dialogConfig.Text, copy), Translator.GetString) != null)
+					copy++;
+				dialogConfig.Text = string.Format(Lang.DuplicatedMaterialNameFormat, dialogConfig.Text, copy);
+			}
 			UserDialogs.Instance.Prompt(dialogConfig);
 		}
 

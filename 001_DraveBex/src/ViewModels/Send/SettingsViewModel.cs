@@ -169,7 +169,7 @@ internal partial class SettingsViewModel : ViewModelBase
             // if any are null, there must have been an incompatible configuration
             if (this.ActionCarriage1 is null || this.ToolCarriage1 is null)
             {   // default to the first valid material found and transition to a good state
-                cutjob.SetMaterial(toolIndex: 0, cutjob.GetValidMaterials(toolIndex: 0).FirstOrDefault().ToString());
+                cutjob.SetMaterial(toolIndex: 0, cutjob.GetValidMaterials(toolIndex: 0).FirstOrDefault().Id);
                 // and update UI again
                 this.ActionCarriage1 = cutjob.GetAction(toolIndex: 0).Name;
                 this.ToolCarriage1 = cutjob.GetTool(toolIndex: 0).Name;
@@ -188,7 +188,7 @@ internal partial class SettingsViewModel : ViewModelBase
                 // if any are null, there must have been an incompatible configuration
                 if (this.ActionCarriage2 is null || this.ToolCarriage2 is null)
                 {   // default to the first valid material found and transition to a good state
-                    cutjob.SetMaterial(toolIndex: 1, cutjob.GetValidMaterials(toolIndex: 1).FirstOrDefault().ToString());
+                    cutjob.SetMaterial(toolIndex: 1, cutjob.GetValidMaterials(toolIndex: 1).FirstOrDefault().Id);
                     // and update UI again
                     this.ActionCarriage2 = cutjob.GetAction(toolIndex: 1).Name;
                     this.ToolCarriage2 = cutjob.GetTool(toolIndex: 1).Name;

@@ -332,7 +332,7 @@ namespace DraveBex.ViewModels.Send
             // Only "Accept" stops the job. Any other value just hides the popup.
             if (button == "Accept")
             {
-                cutJobManager.ActiveCutJob.StopCutJob();
+                await cutJobManager.ActiveCutJob.StopCutJob();
                 jobCanceled = true;
                 CanBeCanceled = false;
                 ErrorMessage = Lang.JobFailed;

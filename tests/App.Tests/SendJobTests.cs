@@ -1,0 +1,365 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using DraveBex.Cutting;
+using DraveBex.Resources;
+using DraveBex.Views.BluetoothLE;
+using DraveBex.Views.Controls;
+using DraveBex.Views.MatActTool;
+using DraveBex.Views.Send;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using DraveBex.Settings;
+using DraveBex.ViewModels;
+using Xamarin.Forms;
+using Xunit;
+using static App.Tests.SceneTestShapes;
+
+namespace App.Tests
+{
+    // The send jobs, run from the start with the simulated cutters on the air; the bytes a cutter received show the result.
+    public class SendJobTests : AppRun
+    {
+        readonly string log = Path.Combine(Path.GetTempPath(), "dbx-send-bt-" + Guid.NewGuid().ToString("N") + ".log");
+
+        public override void Dispose()
+        {
+            // The cutters are switched off: their links drop.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", null);
+            _ = CutterSimulation.Air.Cutters;
+            File.Delete(log);
+            base.Dispose();
+        }
+
+        string Received => File.Exists(log) ? File.ReadAllText(log) : "";
+
+        /// <summary>The app in Arrange with a square on the mat, the job's cutter set and the cutters on the air.</summary>
+        DraveBex.DroidHost.AndroidSystem system;
+
+        Page Start(string cutters, string machine = "cutter-cameo4", Action<ISettings> settings = null, Action<CutJob> job = null)
+        {
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", cutters);
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", log);
+            UserDialogs.ConfirmAnswer = true;
+            UserDialogs.PromptOk = true;
+            UserDialogs.PromptText = null;
+            system = LaunchToArrange();
+            Main(() =>
+            {
+                var s = ViewModelLocator.Resolve<ISettings>();
+                s.MachineType = machine;
+                s.MatSize = null;
+                s.MediaSize = null;
+                s.LastConnectedCutter = null;
+                s.KnownBTDevices = new List<string>();
+                s.LastFirmwareVersions = null;
+                settings?.Invoke(s);
+                var cutJob = ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob;
+                cutJob.SetCutter(machine);
+                cutJob.SetDefaultMatForCutter();
+                cutJob.DiscardMaterialSettingsChanges();
+                for (int t = 0; t < 2; t++)
+                {
+                    cutJob.SetMaterial(t, CutJob.DefaultMaterialID);
+                    cutJob.SetAction(t, CutJob.DefaultCutActionID);
+                    cutJob.SetTool(t, CutJob.DefaultToolTypeID);
+                }
+                cutJob.IsAutoCrossCutToggled = false;
+                cutJob.IsDesignMirrored = false;
+                DraveBex.App.mainscene.Reset();
+                DraveBex.App.mainscene.IsMirrored = false;
+                DraveBex.App.mainscene.ShowRegMarks = false;
+                DraveBex.App.mainscene.Shapes.AddChild(Rect(20, 20, 60, 60));
+                job?.Invoke(cutJob);
+            });
+            return system.Shown.Last();
+        }
+
+
+        /// <summary>Runs on the main thread, also when already there (inside Until).</summary>
+        static T OnMain<T>(Func<T> f) => System.Threading.Thread.CurrentThread.Name == "main" ? f() : Main(f);
+
+        static object Vm(Page page) => OnMain(() => page.BindingContext);
+
+        static T Get<T>(object vm, string property) => OnMain(() => Read<T>(vm, property));
+
+        static T Read<T>(object vm, string property) => (T)vm.GetType().GetProperty(property).GetValue(vm);
+
+        static IEnumerable<Element> All(Element root) =>
+            new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(All));
+
+        /// <summary>Taps the button of the page bound to the view model's command (e.g. "Continue" for ContinueCommand).</summary>
+        static void Press(Page page, string command) => Main(() =>
+        {
+            var cmd = Read<ICommand>(page.BindingContext, page.BindingContext.GetType().GetProperty(command + "Command") != null ? command + "Command" : command);
+            var button = All(page).OfType<Button>().First(b => b.Command == cmd);
+            ((IButtonController)button).SendClicked();
+        });
+
+        static void Step(string s) => File.AppendAllText("/tmp/dbx-send-trace.txt", DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n");
+
+        T WaitTop<T>() where T : Page
+        {
+            Step("wait " + typeof(T).Name);
+            Until(() => system.Shown.Last() is T);
+            Step("got " + typeof(T).Name);
+            return (T)system.Shown.Last();
+        }
+
+        /// <summary>Arrange's Send, then the cut settings' Continue: the action preview as it appears.</summary>
+        Page ToPreview(Page arrange)
+        {
+            Press(arrange, "Send");
+            var settings = WaitTop<SettingsView>();
+            Press(settings, "Continue");
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
+            return preview;
+        }
+
+        /// <summary>The cutter screen: waits for the named cutter in the list and picks it.</summary>
+        object Pick(string name)
+        {
+            var ble = WaitTop<BluetoothLEView>();
+            var vm = Vm(ble);
+            Until(() => Cutters(vm).Any(c => Read<string>(c, "Name") == name));
+            Main(() => ble.FindByName<CollectionView>("availableMachinesList").SelectedItem = Cutters(vm).First(c => Read<string>(c, "Name") == name));
+            return vm;
+        }
+
+        static List<object> Cutters(object bleVm) => OnMain(() => Read<System.Collections.IEnumerable>(bleVm, "FoundCutters")?.Cast<object>().ToList() ?? new List<object>());
+
+        static string T(string key) => Translator.GetString(key);
+
+        /// <summary>From the preview to the cutter: Connect, pick it if asked, Continue, then the slides' Skip and Send.</summary>
+        Page SendFrom(Page preview, string cutter)
+        {
+            Press(preview, "Connect");
+            Until(() => system.Shown.Last() is BluetoothLEView || system.Shown.Last() is MakeItView);
+            if (system.Shown.Last() is BluetoothLEView ble)
+            {
+                var vm = Pick(cutter);
+                try { Until(() => Get<bool>(vm, "IsConnected")); } catch { Step(string.Join(" / ", UserDialogs.Shown) + " RECEIVED " + Received + " BUSY " + Get<bool>(vm, "IsBusy")); throw; }
+                Click(ble, "Continue");
+            }
+            var make = WaitTop<MakeItView>();
+            Press(make, "Skip");
+            Press(make, "SendToCutter");
+            var working = WaitTop<WorkingView>();
+            Until(() => Get<bool>(Vm(working), "IsJobComplete") || Get<bool>(Vm(working), "IsJobFailed"));
+            return working;
+        }
+
+        static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
+
+        [Fact]
+        public void J24_ScanListsCuttersWithSignalAndPairedIcons_ConnectsThenAutoConnectsToTheLast_OtherModelAsksToSwitch()
+        {
+            var arrange = Start("CAMEO 4|rssi=-45;CAMEO 4 PLUS|rssi=-90");
+            var preview = ToPreview(arrange);
+            Press(preview, "Connect");
+            var vm = Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
+            Until(() => Cutters(vm).Count == 2);
+            object Of(string name, string image) => Main(() => Read<object>(Cutters(vm).Single(c => Read<string>(c, "Name") == name), image));
+            Assert.NotEqual(Of("CAMEO 4", "SignalStrengthImage"), Of("CAMEO 4 PLUS", "SignalStrengthImage"));
+            Assert.NotEqual(Of("CAMEO 4", "BluetoothConnectionImage"), Of("CAMEO 4 PLUS", "BluetoothConnectionImage"));
+            Assert.Equal("CAMEO 4", Main(() => ViewModelLocator.Resolve<ISettings>().LastConnectedCutter));
+
+            // Another model asks to switch; Cancel keeps the job's cutter.
+            UserDialogs.ConfirmAnswer = false;
+            Pick("CAMEO 4 PLUS");
+            Until(() => UserDialogs.Shown.LastOrDefault()?.StartsWith(T("MachineTypeMismatchMessage")) == true);
+            Assert.Equal("cutter-cameo4", Main(() => ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob.GetCutter.CutterSpecID));
+            UserDialogs.ConfirmAnswer = true;
+
+            // Back at the preview, Connect goes straight to the slides of the last cutter.
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+            Until(() => system.Shown.Last() is ActionPreView);
+            Press(system.Shown.Last(), "Connect");
+            WaitTop<MakeItView>();
+        }
+
+        [Fact]
+        public void J25_FirmwareUpdateNeededIsStreamedWithProgressThenTheCutterReconnects()
+        {
+            var arrange = Start("CAMEO 4|fw=1.00");
+            Press(ToPreview(arrange), "Connect");
+            var vm = Pick("CAMEO 4");
+            var update = WaitTop<FirmwareUpdateView>();
+            Until(() => Get<bool>(Vm(update), "IsCompleted"));
+            Assert.Equal(1.0, Get<double>(Vm(update), "Progress"));
+            Assert.Equal(T("UpdateFirmwareSuccessMessage"), Get<string>(Vm(update), "CompletionMessage"));
+            Until(() => system.Shown.Last() is BluetoothLEView);
+            Assert.Contains("\u001b\u0012", Received);
+            // The cutter restarted with the new firmware: picking it again finds it up to date.
+            Main(() => ((BluetoothLEView)system.Shown.Last()).FindByName<CollectionView>("availableMachinesList").SelectedItem = null);
+            Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
+        }
+
+        [Fact]
+        public void J26_MaterialActionToolChosenSettingsModifiedWithinLimitsSavedAsCustomMaterialAndMirror()
+        {
+            var arrange = Start("CAMEO 4");
+            Press(arrange, "Send");
+            var settings = WaitTop<SettingsView>();
+            Main(() => ((IButtonController)All(settings).OfType<Button>().First(b => b.ClassId == "Carriage1" && b.Text == Get<string>(settings.BindingContext, "MaterialCarriage1"))).SendClicked());
+            var mat = WaitTop<MatView>();
+            var matVm = Vm(mat);
+            Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, "balsa"); Read<ICommand>(matVm, "SearchMaterialsCommand").Execute(null); });
+            var balsa = Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().Single();
+            Main(() => mat.FindByName<CollectionView>("materialList").SelectedItem = balsa);
+            Assert.True(Main(() => mat.FindByName<Button>("Continue").IsEnabled));
+            Press(mat, "Continue");
+            var act = WaitTop<ActView>();
+            Main(() => act.FindByName<CollectionView>("ActionList").SelectedItem = Read<System.Collections.IEnumerable>(act.BindingContext, "CutActions").Cast<object>().First());
+            Click(act, "Continue");
+            var tool = WaitTop<ToolView>();
+            Main(() => tool.FindByName<CollectionView>("ToolList").SelectedItem = Read<System.Collections.IEnumerable>(tool.BindingContext, "ToolTypes").Cast<object>().First());
+            Assert.True(Main(() => tool.FindByName<Button>("Continue").IsEnabled));
+            Click(tool, "Continue");
+            Until(() => system.Shown.Last() == settings || Top == settings);
+            Assert.Equal("v4_media_balsa_wood", Main(() => ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob.GetMaterial(0).Id));
+
+            // Modify: force and passes above their limits are kept at the limits; saved under a name.
+            Press(settings, "TestSettings");
+            var modify = WaitTop<ModifySettingsView>();
+            Main(() => { var st = All(modify).OfType<Stepper>().ToList(); st[0].Value = 50; st[3].Value = 12; st[1].Value = 0; });
+            Assert.Equal(33f, Get<float>(Vm(modify), "Force1"));
+            Assert.Equal(10, Get<int>(Vm(modify), "NthPass1"));
+            Assert.Equal(1f, Get<float>(Vm(modify), "Speed1"));
+            UserDialogs.PromptText = "My balsa " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Main(() => ((IButtonController)All(modify).OfType<Button>().First(b => b.Text == T("SaveNewSettings"))).SendClicked());
+            Assert.Equal(UserDialogs.PromptText, Get<string>(Vm(modify), "MaterialName1"));
+            Assert.Contains(UserDialogs.PromptText, File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "user_materials.json")));
+            var saved = UserDialogs.PromptText;
+            UserDialogs.PromptText = null;
+
+            // The custom material is found again under the custom filter.
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+            Until(() => system.Shown.Last() is SettingsView);
+            Main(() => ((IButtonController)All(settings).OfType<Button>().First(b => b.ClassId == "Carriage1" && b.Text == Get<string>(settings.BindingContext, "MaterialCarriage1"))).SendClicked());
+            mat = WaitTop<MatView>();
+            Main(() => { mat.BindingContext.GetType().GetProperty("SelectedFilter").SetValue(mat.BindingContext, "custom"); Read<ICommand>(mat.BindingContext, "SelectedFilterChangedCommand").Execute(null); });
+            Assert.Contains(Get<System.Collections.IList>(mat.BindingContext, "MaterialList").Cast<object>(), m => Read<string>(m, "Name") == saved);
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+
+            // Mirror flips the design in the job.
+            Until(() => system.Shown.Last() is SettingsView);
+            Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = true);
+            Assert.True(Main(() => DraveBex.App.mainscene.IsMirrored));
+            Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = false);
+        }
+
+        [Fact]
+        public void J27_TestCutSendsTheTestBoxAndArrowsNudgeAndStop()
+        {
+            var arrange = Start("CAMEO 4");
+            Press(arrange, "Send");
+            Press(WaitTop<SettingsView>(), "TestSettings");
+            Press(WaitTop<ModifySettingsView>(), "Connect");
+            var vm = Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
+            Click(system.Shown.Last(), "Continue");
+            Press(WaitTop<TestSettingsView>(), "Continue");
+            var arrows = WaitTop<TestSettingsArrowsView>();
+            Main(() => { var left = All(arrows).OfType<ImageButton>().First(b => b.ClassId == "left"); ((IButtonController)left).SendPressed(); ((IButtonController)left).SendReleased(); });
+            Until(() => Received.Contains("\u001b\u0000\u0008") && Received.EndsWith("\u001b\u0000\u0000"));
+            Press(arrows, "Continue");
+            WaitTop<WorkingTestView>();
+            // The 10 mm square of the test box, after the blade settings.
+            Until(() => Received.Contains("M0,0\u0003"));
+            Assert.Contains("D580,330\u0003", Received.Substring(Received.IndexOf("TF3,1")));
+        }
+
+        [Fact]
+        public void J28_AutoCrossCutFeedLengthAndForceReachTheJob()
+        {
+            var arrange = Start("CAMEO 5", "cutter-cameo5", job: j => { j.CuttingMat.SetMatByName("matType_None"); j.SetMaterial(0, "v4_media_VinylWood"); j.SetTool(0, "tooltype-autoadjust"); });
+            Press(arrange, "Send");
+            var settings = WaitTop<SettingsView>();
+            Assert.True(Get<bool>(Vm(settings), "IsAutoCrossCutVisible"));
+            Main(() => All(settings).OfType<Switch>().First(s => s != settings.FindByName<Switch>("mirrorSwitch")).IsToggled = true);
+            Press(settings, "Continue");
+            var acc = WaitTop<AutoCrossCutView>();
+            Main(() => { acc.FindByName<Slider>("AutoCrossCutSlider").Value = 150.4; acc.FindByName<Slider>("AutoCrossCutForce").Value = 23; });
+            Press(acc, "Continue");
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
+            SendFrom(preview, "CAMEO 5");
+            Assert.Contains("ACT1,150,", Received);
+            Assert.Contains(",23,23\u0003", Received);
+        }
+
+        [Fact]
+        public void J29_ActionPreviewSetsCutEdgeCutAndDontCutPerShapeAndTool2()
+        {
+            var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
+            var preview = ToPreview(arrange);
+            var canvas = Main(() => preview.FindByName<SceneView>("CanvasView"));
+            // Touch the second shape: tool 2, cut; then the first: don't cut.
+            SKPoint At(float x, float y) => Main(() => { canvas.TouchActPreview(new SKTouchEventArgs(99, SKTouchAction.Cancelled, SKPoint.Empty, false), out var o); canvas.TouchActPreview(new SKTouchEventArgs(99, SKTouchAction.Cancelled, new SKPoint(100, 0), false), out var p); var k = 100 / (p.X - o.X); return new SKPoint((x - o.X) * k, (y - o.Y) * k); });
+            void Tap(SKPoint p) => Main(() => { var c = (ISKCanvasViewController)canvas; c.OnTouch(new SKTouchEventArgs(1, SKTouchAction.Pressed, p, true)); c.OnTouch(new SKTouchEventArgs(1, SKTouchAction.Released, p, true)); });
+            Main(() => { var tool2 = preview.FindByName<Grid>("tool2_boxView"); ((TapGestureRecognizer)tool2.GestureRecognizers[0]).SendTapped(tool2); });
+            Tap(At(125, 125));
+            Main(() => ((IButtonController)All(preview).OfType<Button>().First(b => b.Text == T("cut"))).SendClicked());
+            Tap(At(40, 40));
+            Main(() => ((IButtonController)All(preview).OfType<Button>().First(b => b.Text == T("dontcut"))).SendClicked());
+            Assert.False(Main(() => DraveBex.App.mainscene.HasAnyCutData(0)));
+            Assert.True(Main(() => DraveBex.App.mainscene.HasAnyCutData(1)));
+            SendFrom(preview, "CAMEO 4");
+            Assert.DoesNotContain("J1\u0003", Received);
+            Assert.Contains("J2\u0003", Received);
+        }
+
+        [Fact]
+        public void J31_SendsHeaderBladeEveryPassOfTheShapesAndFooter_ThenTheResultPage()
+        {
+            var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
+            Press(arrange, "Send");
+            var settings = WaitTop<SettingsView>();
+            Press(settings, "TestSettings");
+            var modify = WaitTop<ModifySettingsView>();
+            Main(() => All(modify).OfType<Stepper>().ElementAt(3).Value = 2);
+            Press(modify, "Continue");
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
+            var working = SendFrom(preview, "CAMEO 4");
+            Assert.True(Get<bool>(Vm(working), "IsJobComplete"));
+            var gpgl = Received;
+            int header = gpgl.IndexOf("TG1\u0003FN0\u0003TB50,0\u0003!5,1\u0003"), blade = gpgl.IndexOf("TF3,1\u0003"), footer = gpgl.LastIndexOf("L0\u0003\\0,0\u0003FN0\u0003TB50,0\u0003");
+            Assert.True(header > 0 && blade > header && footer > blade);
+            // Two shapes, two passes: each shape's data twice, all passes in order.
+            var data = gpgl.Substring(blade, footer - blade);
+            Assert.Equal(2, Count(data, "M400,400\u0003"));
+            Assert.Equal(2, Count(data, "M2000,2000\u0003"));
+            Assert.True(data.IndexOf("M2000,2000") < data.LastIndexOf("M400,400"));
+        }
+
+        [Fact]
+        public void J31_CancelMidJobStopsSendingAndGoesBackToThePreview()
+        {
+            var arrange = Start("CAMEO 4", job: j => { for (int i = 0; i < 40; i++) DraveBex.App.mainscene.Shapes.AddChild(Rect(70 + i * 3, 70, 72 + i * 3, 200)); });
+            var preview = ToPreview(arrange);
+            Press(preview, "Connect");
+            var vm = Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
+            Click(system.Shown.Last(), "Continue");
+            var make = WaitTop<MakeItView>();
+            Press(make, "Skip");
+            Press(make, "SendToCutter");
+            var working = WaitTop<WorkingView>();
+            Until(() => Received.Contains("D"));
+            Main(() => Read<ICommand>(working.BindingContext, "CancelCommand").Execute("Accept"));
+            WaitTop<ActionPreView>();
+            var gpgl = Received;
+            Step("CANCEL " + gpgl.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
+            Assert.Contains("\u001b\u0009", gpgl);
+            Assert.DoesNotContain("L0\u0003", gpgl);
+        }
+    }
+}
