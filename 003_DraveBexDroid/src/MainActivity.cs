@@ -22,7 +22,9 @@ namespace DraveBex.Droid
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
             // The app resolves these while it is being made (ViewModelLocator), so they go first.
-            DependencyService.Register<ISRTBluetoothManager, BRADETOBluetoothManager>();
+            // One manager a process: the app's locator keeps the first, and the bond broadcasts look it up here.
+            if (DependencyService.Get<ISRTBluetoothManager>() == null)
+                DependencyService.Register<ISRTBluetoothManager, BRADETOBluetoothManager>();
             DependencyService.Register<ICrossPackageInfo, CrossPackageInfo>();
             DependencyService.Register<ICrossLog, CrossLog>();
             DependencyService.Register<IPrint, AndroidPrint>();

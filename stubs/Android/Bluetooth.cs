@@ -130,7 +130,7 @@ namespace Android.Bluetooth
 
     /// <summary>
     /// The phone's end of a GATT link. Requests are refused (false) without a connection; their
-    /// answers come back through the callback on the link's own thread.
+    /// answers come back through the callback on the link's own thread, none after the link is gone.
     /// </summary>
     public class BluetoothGatt : Java.Lang.Object
     {
@@ -185,14 +185,14 @@ namespace Android.Bluetooth
         public bool RequestMtu(int mtu)
         {
             if (!connected) return false;
-            Post(() => { Mtu = Math.Min(mtu, SimulatedCutter.MaxMtu); callback.OnMtuChanged(this, Mtu, GattStatus.Success); });
+            Post(() => { if (!connected) return; Mtu = Math.Min(mtu, SimulatedCutter.MaxMtu); callback.OnMtuChanged(this, Mtu, GattStatus.Success); });
             return true;
         }
 
         public bool DiscoverServices()
         {
             if (!connected) return false;
-            Post(() => { services = Device.Cutter.Services(); callback.OnServicesDiscovered(this, GattStatus.Success); });
+            Post(() => { if (!connected) return; services = Device.Cutter.Services(); callback.OnServicesDiscovered(this, GattStatus.Success); });
             return true;
         }
 

@@ -211,7 +211,7 @@ namespace App.Tests
             var mat = WaitTop<MatView>();
             var matVm = Vm(mat);
             Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, "balsa"); Read<ICommand>(matVm, "SearchMaterialsCommand").Execute(null); });
-            var balsa = Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().Single();
+            var balsa = Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().First(m => Read<string>(m, "Id") == "v4_media_balsa_wood");
             Main(() => mat.FindByName<CollectionView>("materialList").SelectedItem = balsa);
             Assert.True(Main(() => mat.FindByName<Button>("Continue").IsEnabled));
             Press(mat, "Continue");
