@@ -25,7 +25,7 @@ namespace DraveBex.Droid
 
         public string Name { get; private set; }
         public string UID { get => MyDevice.Address; }
-        public bool DataAvailable => receivedBuffer.Count > 0;
+        public bool DataAvailable => Own.Queue.Count > 0;
 
         public int MaximumWriteValueLength
         {
@@ -50,9 +50,20 @@ namespace DraveBex.Droid
         private UUID CAMEO3_Service_UUID = UUID.FromString("E2088282-4FDE-42f9-BB22-6EC3C7ED8F91");
         private UUID CHARACTERISTIC_UPDATE_NOTIFICATION_DESCRIPTOR_UUID = UUID.FromString("00002902-0000-1000-8000-00805f9b34fb");
         private System.Timers.Timer connectionTimer = new System.Timers.Timer(10000);
-        private readonly ConcurrentQueue<string> receivedBuffer = new ConcurrentQueue<string>();
+        /// <summary>
+        /// Replies go to the reader whose query the cutter answers: each caller's flow (the job, a
+        /// poller) reads from its own mailbox, and a reply lands in the mailbox of the last sender.
+        /// </summary>
+        private sealed class Mailbox
+        {
+            public readonly ConcurrentQueue<string> Queue = new ConcurrentQueue<string>();
+            public readonly SemaphoreSlim Count = new SemaphoreSlim(0);
+        }
+        private readonly AsyncLocal<Mailbox> callerMailbox = new AsyncLocal<Mailbox>();
+        private Mailbox replyTo = new Mailbox();
+        // Made in the caller's own flow (a method that is not async), so its later ReadAsync finds it.
+        private Mailbox Own => callerMailbox.Value ??= new Mailbox();
         private SemaphoreSlim busyStatusSemaphore = new SemaphoreSlim(0);
-        private readonly SemaphoreSlim receivedSemaphore = new SemaphoreSlim(0);
 
 
 
@@ -269,11 +280,14 @@ namespace DraveBex.Droid
             return signalStrength;
         }
 
-        public async Task<bool> SendData(byte[] Data, bool waitForReady, CancellationToken cancellationToken)
+        public Task<bool> SendData(byte[] Data, bool waitForReady, CancellationToken cancellationToken) => SendData(Data, waitForReady, Own, cancellationToken);
+
+        private async Task<bool> SendData(byte[] Data, bool waitForReady, Mailbox sender, CancellationToken cancellationToken)
         {
             await writing.WaitAsync(cancellationToken);
             try
             {
+                replyTo = sender;
                 // Reset on every call, so a StopSend issued before SendData starts has no effect.
                 stop = false;
 
@@ -725,7 +739,6 @@ namespace DraveBex.Droid
                 {
                     this.connectionTimer.Dispose();
                     this.busyStatusSemaphore.Dispose();
-                    this.receivedSemaphore.Dispose();
                 }
 
                 this.disposed = true;
@@ -734,8 +747,9 @@ namespace DraveBex.Droid
 		
         private void EnqueueReceivedData(string value)
         {
-            receivedBuffer.Enqueue(value);
-            receivedSemaphore.Release();
+            var box = replyTo;
+            box.Queue.Enqueue(value);
+            box.Count.Release();
         }
 
         /// <summary>
@@ -744,8 +758,9 @@ namespace DraveBex.Droid
         /// </summary>
         public async ValueTask<string> ReadAsync(CancellationToken cancellationToken = default)
         {
-            await receivedSemaphore.WaitAsync(cancellationToken);
-            receivedBuffer.TryDequeue(out var item);
+            var box = Own;
+            await box.Count.WaitAsync(cancellationToken);
+            box.Queue.TryDequeue(out var item);
             return item;
         }
 
@@ -766,9 +781,10 @@ namespace DraveBex.Droid
 		
         public void Sync()
         {
-            while (receivedSemaphore.Wait(0))
+            var box = Own;
+            while (box.Count.Wait(0))
             {
-                receivedBuffer.TryDequeue(out _);
+                box.Queue.TryDequeue(out _);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using DraveBex.Cutting;
@@ -27,7 +28,9 @@ namespace App.Tests
 
         public override void Dispose()
         {
-            // The cutters are switched off: their links drop.
+            // The user leaves the send screens (their view models end), then the cutters are switched off.
+            if (system != null)
+                Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
             Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", null);
             _ = CutterSimulation.Air.Cutters;
             File.Delete(log);
@@ -189,12 +192,13 @@ namespace App.Tests
             var arrange = Start("CAMEO 4|fw=1.00");
             Press(ToPreview(arrange), "Connect");
             var vm = Pick("CAMEO 4");
+            try { WaitTop<FirmwareUpdateView>(); } catch { Step("J25 " + string.Join(" / ", UserDialogs.Shown) + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>") + system.Shown.Last()); throw; }
             var update = WaitTop<FirmwareUpdateView>();
             Until(() => Get<bool>(Vm(update), "IsCompleted"));
             Assert.Equal(1.0, Get<double>(Vm(update), "Progress"));
             Assert.Equal(T("UpdateFirmwareSuccessMessage"), Get<string>(Vm(update), "CompletionMessage"));
             Until(() => system.Shown.Last() is BluetoothLEView);
-            Assert.Contains("\u001b\u0012", Received);
+            Assert.True(Received.Contains("\u001b\u0012"));
             // The cutter restarted with the new firmware: picking it again finds it up to date.
             Main(() => ((BluetoothLEView)system.Shown.Last()).FindByName<CollectionView>("availableMachinesList").SelectedItem = null);
             Pick("CAMEO 4");
@@ -273,7 +277,7 @@ namespace App.Tests
             WaitTop<WorkingTestView>();
             // The 10 mm square of the test box, after the blade settings.
             Until(() => Received.Contains("M0,0\u0003"));
-            Assert.Contains("D580,330\u0003", Received.Substring(Received.IndexOf("TF3,1")));
+            Assert.True(Received.Substring(Received.IndexOf("TF3,1")).Contains("D580,330\u0003"));
         }
 
         [Fact]
@@ -291,8 +295,9 @@ namespace App.Tests
             var preview = WaitTop<ActionPreView>();
             Main(() => preview.SendAppearing());
             SendFrom(preview, "CAMEO 5");
+            Step("ACC " + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
             Assert.Contains("ACT1,150,", Received);
-            Assert.Contains(",23,23\u0003", Received);
+            Assert.True(Received.Contains(",23,23\u0003"));
         }
 
         [Fact]
@@ -312,8 +317,9 @@ namespace App.Tests
             Assert.False(Main(() => DraveBex.App.mainscene.HasAnyCutData(0)));
             Assert.True(Main(() => DraveBex.App.mainscene.HasAnyCutData(1)));
             SendFrom(preview, "CAMEO 4");
-            Assert.DoesNotContain("J1\u0003", Received);
-            Assert.Contains("J2\u0003", Received);
+            Step("J29 " + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
+            Assert.False(Received.Contains("\u0003J1\u0003"));
+            Assert.True(Received.Contains("\u0003J2\u0003"));
         }
 
         [Fact]
@@ -358,8 +364,8 @@ namespace App.Tests
             WaitTop<ActionPreView>();
             var gpgl = Received;
             Step("CANCEL " + gpgl.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
-            Assert.Contains("\u001b\u0009", gpgl);
-            Assert.DoesNotContain("L0\u0003", gpgl);
+            Assert.True(gpgl.Contains("\u001b\u0009"));
+            Assert.False(gpgl.Contains("L0\u0003"));
         }
     }
 }
