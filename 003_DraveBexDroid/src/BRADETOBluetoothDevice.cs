@@ -479,6 +479,10 @@ namespace DraveBex.Droid
 
         private void SetUpPipes()
         {
+            // The link as it is now: Disconnect may drop it while discovery answers on the link's thread.
+            var MyGattDevice = this.MyGattDevice;
+            if (MyGattDevice == null)
+                return;
             Android.Util.Log.Debug("BTPipeSetup", "Started");
             bool success = MyGattDevice.ReadRemoteRssi();
             Android.Util.Log.Debug("BTPipeSetup", "ReadRemoteRssi : " + success.ToString());

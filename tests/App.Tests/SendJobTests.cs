@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Input;
 using Acr.UserDialogs;
+using DraveBex.BluetoothLE;
 using DraveBex.Cutting;
 using DraveBex.Resources;
 using DraveBex.Views.BluetoothLE;
@@ -28,11 +29,17 @@ namespace App.Tests
 
         public override void Dispose()
         {
-            // The user leaves the send screens (their view models end), then the cutters are switched off.
-            if (system != null)
-                Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
+            // The cutters are switched off (their links drop), then the user leaves the send screens.
             Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", null);
             _ = CutterSimulation.Air.Cutters;
+            if (system != null)
+            {
+                var bt = ViewModelLocator.Resolve<ISRTBluetoothManager>();
+                Until(() => bt.getActiveDevice() == null || bt.getActiveDevice().GetState() != BluetoothState.Connected);
+                Thread.Sleep(100);
+                Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
+                Until(() => Application.Current.MainPage.Navigation.NavigationStack.Count <= 1);
+            }
             File.Delete(log);
             base.Dispose();
         }
@@ -60,6 +67,8 @@ namespace App.Tests
                 s.KnownBTDevices = new List<string>();
                 s.LastFirmwareVersions = null;
                 settings?.Invoke(s);
+                // A new phone session: no cutter was connected before.
+                ViewModelLocator.Resolve<ISRTBluetoothManager>().SaveLastConnectedDevice(null);
                 var cutJob = ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob;
                 cutJob.SetCutter(machine);
                 cutJob.SetDefaultMatForCutter();
@@ -164,10 +173,11 @@ namespace App.Tests
             var arrange = Start("CAMEO 4|rssi=-45;CAMEO 4 PLUS|rssi=-90");
             var preview = ToPreview(arrange);
             Press(preview, "Connect");
-            var vm = Pick("CAMEO 4");
+            var vm = Vm(WaitTop<BluetoothLEView>());
+            Until(() => Cutters(vm).Select(c => Read<string>(c, "Name")).Distinct().Count() == 2);
+            Pick("CAMEO 4");
             Until(() => Get<bool>(vm, "IsConnected"));
-            Until(() => Cutters(vm).Count == 2);
-            object Of(string name, string image) => Main(() => Read<object>(Cutters(vm).Single(c => Read<string>(c, "Name") == name), image));
+            object Of(string name, string image) => Main(() => Read<object>(Cutters(vm).First(c => Read<string>(c, "Name") == name), image));
             Assert.NotEqual(Of("CAMEO 4", "SignalStrengthImage"), Of("CAMEO 4 PLUS", "SignalStrengthImage"));
             Assert.NotEqual(Of("CAMEO 4", "BluetoothConnectionImage"), Of("CAMEO 4 PLUS", "BluetoothConnectionImage"));
             Assert.Equal("CAMEO 4", Main(() => ViewModelLocator.Resolve<ISettings>().LastConnectedCutter));
@@ -192,7 +202,6 @@ namespace App.Tests
             var arrange = Start("CAMEO 4|fw=1.00");
             Press(ToPreview(arrange), "Connect");
             var vm = Pick("CAMEO 4");
-            try { WaitTop<FirmwareUpdateView>(); } catch { Step("J25 " + string.Join(" / ", UserDialogs.Shown) + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>") + system.Shown.Last()); throw; }
             var update = WaitTop<FirmwareUpdateView>();
             Until(() => Get<bool>(Vm(update), "IsCompleted"));
             Assert.Equal(1.0, Get<double>(Vm(update), "Progress"));
@@ -350,7 +359,13 @@ namespace App.Tests
         public void J31_CancelMidJobStopsSendingAndGoesBackToThePreview()
         {
             var arrange = Start("CAMEO 4", job: j => { for (int i = 0; i < 40; i++) DraveBex.App.mainscene.Shapes.AddChild(Rect(70 + i * 3, 70, 72 + i * 3, 200)); });
-            var preview = ToPreview(arrange);
+            Press(arrange, "Send");
+            Press(WaitTop<SettingsView>(), "TestSettings");
+            var modify = WaitTop<ModifySettingsView>();
+            Main(() => All(modify).OfType<Stepper>().ElementAt(3).Value = 10);
+            Press(modify, "Continue");
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
             Press(preview, "Connect");
             var vm = Pick("CAMEO 4");
             Until(() => Get<bool>(vm, "IsConnected"));

@@ -529,7 +529,7 @@ namespace DraveBex.ViewModels.BluetoothLE
                     m.ClearDevices();
                     if (m.tryToStartScan())
                     {
-                        var devices = m.getDevices();
+                        var devices = m.getDevices().ToList();
                         if (selectedDevice != null)
                         {
                             // The last selected device is listed with RSSI 0 even if it is not
