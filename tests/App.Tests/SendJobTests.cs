@@ -382,5 +382,51 @@ namespace App.Tests
             Assert.True(gpgl.Contains("\u001b\u0009"));
             Assert.False(gpgl.Contains("L0\u0003"));
         }
+
+        [Fact]
+        public void J30_LoadingSlidesPerCutterFamilyDetectTheToolsTheCutterAnswers()
+        {
+            var arrange = Start("CAMEO 4|tools=2,7");
+            var preview = ToPreview(arrange);
+            Press(preview, "Connect");
+            var vm = Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected") && !Get<bool>(vm, "IsBusy"));
+            Click(system.Shown.Last(), "Continue");
+            var make = WaitTop<MakeItView>();
+            var slides = Get<System.Collections.IList>(Vm(make), "Slides").Cast<object>().Select(x => x.ToString()).ToList();
+            int load = slides.FindIndex(x => x.ToLower().Contains("loadtools"));
+            Assert.True(load >= 0);
+            Assert.Equal("Make", slides.Last());
+            // On the tool slide the cutter is asked which tools it holds.
+            Main(() => make.FindByName<CarouselView>("carousel").Position = load);
+            var tools = Get<object>(Vm(make), "LoadToolsContext");
+            Until(() => Get<object>(tools, "CurrentTool1DetectionStatus").ToString() == "ToolDetected");
+            Assert.True(Received.Contains("TK\u0003"));
+        }
+
+        [Fact]
+        public void J32_PrintThenCutPrintsThePageWithMarksThenTheCutRegistersThem()
+        {
+            var printer = Path.Combine(Path.GetTempPath(), "dbx-send-print-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("DRAVEBEX_PRINT_DIR", printer);
+            var arrange = Start("CAMEO 4");
+            Main(() => DraveBex.App.mainscene.ShowRegMarks = true);
+            Press(arrange, "Send");
+            Press(WaitTop<PrintInfoView>(), "Print");
+            var printing = WaitTop<PrintingView>();
+            Until(() => Directory.Exists(printer) && Directory.GetFiles(printer, "*.pdf").Length == 1);
+            Assert.StartsWith("%PDF", File.ReadAllText(Directory.GetFiles(printer, "*.pdf")[0]).Substring(0, 4));
+            Press(printing, "Continue");
+            Press(WaitTop<SettingsView>(), "Continue");
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
+            var working = SendFrom(preview, "CAMEO 4");
+            Assert.True(Get<bool>(Vm(working), "IsJobComplete"));
+            var gpgl = Received;
+            Assert.True(gpgl.Contains("TB123,"));
+            Assert.True(gpgl.IndexOf("TB123,") < gpgl.IndexOf("M") && gpgl.Contains("TB0\u0003"));
+            Main(() => DraveBex.App.mainscene.ShowRegMarks = false);
+            Directory.Delete(printer, true);
+        }
     }
 }
