@@ -51,7 +51,8 @@ namespace App.Tests
 
         Page Start(string cutters, string machine = "cutter-cameo4", Action<ISettings> settings = null, Action<CutJob> job = null)
         {
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", cutters);
+            // Paired with the phone before, as a cutter in use is.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", string.Join(";", cutters.Split(';').Select(c => c + "|bonded=1")));
             Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", log);
             UserDialogs.ConfirmAnswer = true;
             UserDialogs.PromptOk = true;
@@ -400,7 +401,7 @@ namespace App.Tests
             // On the tool slide the cutter is asked which tools it holds.
             Main(() => make.FindByName<CarouselView>("carousel").Position = load);
             var tools = Get<object>(Vm(make), "LoadToolsContext");
-            Until(() => Get<object>(tools, "CurrentTool1DetectionStatus").ToString() == "ToolDetected");
+            try { Until(() => Get<object>(tools, "CurrentTool1DetectionStatus").ToString() == "ToolDetected"); } catch { Step("J30 " + Get<object>(tools, "CurrentTool1DetectionStatus") + Get<object>(tools, "IsToolDetectionSupported") + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>")); throw; }
             Assert.True(Received.Contains("TK\u0003"));
         }
 
