@@ -112,13 +112,9 @@ namespace App.Tests
             ((IButtonController)button).SendClicked();
         });
 
-        static void Step(string s) => File.AppendAllText("/tmp/dbx-send-trace.txt", DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n");
-
         T WaitTop<T>() where T : Page
         {
-            Step("wait " + typeof(T).Name);
             Until(() => system.Shown.Last() is T);
-            Step("got " + typeof(T).Name);
             return (T)system.Shown.Last();
         }
 
@@ -155,7 +151,7 @@ namespace App.Tests
             if (system.Shown.Last() is BluetoothLEView ble)
             {
                 var vm = Pick(cutter);
-                try { Until(() => Get<bool>(vm, "IsConnected")); } catch { Step(string.Join(" / ", UserDialogs.Shown) + " RECEIVED " + Received + " BUSY " + Get<bool>(vm, "IsBusy")); throw; }
+                Until(() => Get<bool>(vm, "IsConnected"));
                 Click(ble, "Continue");
             }
             var make = WaitTop<MakeItView>();
@@ -305,7 +301,6 @@ namespace App.Tests
             var preview = WaitTop<ActionPreView>();
             Main(() => preview.SendAppearing());
             SendFrom(preview, "CAMEO 5");
-            Step("ACC " + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
             Assert.Contains("ACT1,150,", Received);
             Assert.True(Received.Contains(",23,23\u0003"));
         }
@@ -327,7 +322,6 @@ namespace App.Tests
             Assert.False(Main(() => DraveBex.App.mainscene.HasAnyCutData(0)));
             Assert.True(Main(() => DraveBex.App.mainscene.HasAnyCutData(1)));
             SendFrom(preview, "CAMEO 4");
-            Step("J29 " + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
             Assert.False(Received.Contains("\u0003J1\u0003"));
             Assert.True(Received.Contains("\u0003J2\u0003"));
         }
@@ -379,7 +373,6 @@ namespace App.Tests
             Main(() => Read<ICommand>(working.BindingContext, "CancelCommand").Execute("Accept"));
             WaitTop<ActionPreView>();
             var gpgl = Received;
-            Step("CANCEL " + gpgl.Replace("\u0003", "|").Replace("\u001b", "<ESC>"));
             Assert.True(gpgl.Contains("\u001b\u0009"));
             Assert.False(gpgl.Contains("L0\u0003"));
         }
@@ -401,7 +394,7 @@ namespace App.Tests
             // On the tool slide the cutter is asked which tools it holds.
             Main(() => make.FindByName<CarouselView>("carousel").Position = load);
             var tools = Get<object>(Vm(make), "LoadToolsContext");
-            try { Until(() => Get<object>(tools, "CurrentTool1DetectionStatus").ToString() == "ToolDetected"); } catch { Step("J30 " + Get<object>(tools, "CurrentTool1DetectionStatus") + Get<object>(tools, "IsToolDetectionSupported") + Received.Replace("\u0003", "|").Replace("\u001b", "<ESC>")); throw; }
+            Until(() => Get<object>(tools, "CurrentTool1DetectionStatus").ToString() == "ToolDetected");
             Assert.True(Received.Contains("TK\u0003"));
         }
 
