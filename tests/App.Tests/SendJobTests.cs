@@ -40,19 +40,20 @@ namespace App.Tests
                 Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
                 Until(() => Application.Current.MainPage.Navigation.NavigationStack.Count <= 1);
             }
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", null);
             File.Delete(log);
             base.Dispose();
         }
 
         string Received => File.Exists(log) ? File.ReadAllText(log) : "";
 
-        /// <summary>The app in Arrange with a square on the mat, the job's cutter set and the cutters on the air.</summary>
         DraveBex.DroidHost.AndroidSystem system;
 
+        /// <summary>The app in Arrange with a square on the mat, the job's cutter set and the cutters on the air.</summary>
         Page Start(string cutters, string machine = "cutter-cameo4", Action<ISettings> settings = null, Action<CutJob> job = null)
         {
             // Paired with the phone before, as a cutter in use is.
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", string.Join(";", cutters.Split(';').Select(c => c + "|bonded=1")));
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", string.Join(";", cutters.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(c => c + "|bonded=1")));
             Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", log);
             UserDialogs.ConfirmAnswer = true;
             UserDialogs.PromptOk = true;
@@ -420,7 +421,18 @@ namespace App.Tests
             Assert.True(gpgl.Contains("TB123,"));
             Assert.True(gpgl.IndexOf("TB123,") < gpgl.IndexOf("M") && gpgl.Contains("TB0\u0003"));
             Main(() => DraveBex.App.mainscene.ShowRegMarks = false);
+            Environment.SetEnvironmentVariable("DRAVEBEX_PRINT_DIR", null);
             Directory.Delete(printer, true);
+        }
+
+        [Fact]
+        public void J24_NoCutterOnTheAirShowsItsMessageWhenTheScanEnds()
+        {
+            var shown = UserDialogs.Shown.Count;
+            Press(ToPreview(Start("")), "Connect");
+            WaitTop<BluetoothLEView>();
+            // The scan stops by itself after 10 s.
+            Until(() => UserDialogs.Shown.Skip(shown).Contains(T("NoBTdevicesMessage")), 15000);
         }
     }
 }
