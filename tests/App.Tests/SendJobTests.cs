@@ -405,6 +405,9 @@ namespace App.Tests
             var printer = Path.Combine(Path.GetTempPath(), "dbx-send-print-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("DRAVEBEX_PRINT_DIR", printer);
             var arrange = Start("CAMEO 4");
+            // A phone set to a language that writes decimals with a comma.
+            var culture = Main(() => Thread.CurrentThread.CurrentCulture);
+            Main(() => Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE"));
             Main(() => DraveBex.App.mainscene.ShowRegMarks = true);
             Press(arrange, "Send");
             Press(WaitTop<PrintInfoView>(), "Print");
@@ -418,9 +421,10 @@ namespace App.Tests
             var working = SendFrom(preview, "CAMEO 4");
             Assert.True(Get<bool>(Vm(working), "IsJobComplete"));
             var gpgl = Received;
-            Assert.True(gpgl.Contains("TB123,"));
+            Assert.True(gpgl.Contains(",117.6,117.6\u0003"));
             Assert.True(gpgl.IndexOf("TB123,") < gpgl.IndexOf("M") && gpgl.Contains("TB0\u0003"));
             Main(() => DraveBex.App.mainscene.ShowRegMarks = false);
+            Main(() => Thread.CurrentThread.CurrentCulture = culture);
             Environment.SetEnvironmentVariable("DRAVEBEX_PRINT_DIR", null);
             Directory.Delete(printer, true);
         }
