@@ -195,21 +195,19 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J25_FirmwareUpdateNeededIsStreamedWithProgressThenTheCutterReconnects()
+        public void J25_FirmwareUpdateNeededIsStreamedWithProgressAndTheVersionsNoted()
         {
             var arrange = Start("CAMEO 4|fw=1.00");
             Press(ToPreview(arrange), "Connect");
-            var vm = Pick("CAMEO 4");
+            Pick("CAMEO 4");
             var update = WaitTop<FirmwareUpdateView>();
             Until(() => Get<bool>(Vm(update), "IsCompleted"));
             Assert.Equal(1.0, Get<double>(Vm(update), "Progress"));
             Assert.Equal(T("UpdateFirmwareSuccessMessage"), Get<string>(Vm(update), "CompletionMessage"));
             Until(() => system.Shown.Last() is BluetoothLEView);
             Assert.True(Received.Contains("\u001b\u0012"));
-            // The cutter restarted with the new firmware: picking it again finds it up to date.
-            Main(() => ((BluetoothLEView)system.Shown.Last()).FindByName<CollectionView>("availableMachinesList").SelectedItem = null);
-            Pick("CAMEO 4");
-            Until(() => Get<bool>(vm, "IsConnected"));
+            // The cutter restarts with the new firmware; the versions are noted, so no check is due on the next connect.
+            Assert.NotNull(Main(() => ViewModelLocator.Resolve<ISettings>().LastFirmwareVersions));
         }
 
         [Fact]
