@@ -80,7 +80,12 @@ namespace Android.Bluetooth
         public override int GetHashCode() => Address.GetHashCode();
         public override string ToString() => Address;
 
-        /// <summary>Opens a GATT link; a device in range answers at once (null while Bluetooth is off).</summary>
+        const int ConnectionSetupMs = 50;
+
+        /// <summary>
+        /// Opens a GATT link; a device in range answers once the radio has set the link up, as on the phone
+        /// well after this returns (null while Bluetooth is off).
+        /// </summary>
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback, BluetoothTransports transport)
         {
             if (!Phone.BluetoothManager.Adapter.IsEnabled)
@@ -89,6 +94,8 @@ namespace Android.Bluetooth
             if (Cutter != null)
                 gatt.Post(() =>
                 {
+                    Thread.Sleep(ConnectionSetupMs);
+                    if (gatt.Cancelled) return;
                     Cutter.Accept(gatt);
                     callback.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected);
                 });
@@ -138,6 +145,7 @@ namespace Android.Bluetooth
         readonly BlockingCollection<Action> calls = new BlockingCollection<Action>();
         List<BluetoothGattService> services;
         volatile bool connected;
+        internal volatile bool Cancelled; // given up before the link was set up
 
         internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
         {
@@ -228,6 +236,7 @@ namespace Android.Bluetooth
 
         public void Disconnect()
         {
+            Cancelled = true;
             if (!connected) return;
             connected = false;
             Device.Cutter.Drop(this);
@@ -236,6 +245,7 @@ namespace Android.Bluetooth
 
         public void Close()
         {
+            Cancelled = true;
             if (connected)
             {
                 connected = false;

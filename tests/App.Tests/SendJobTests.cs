@@ -199,7 +199,7 @@ namespace App.Tests
         {
             var arrange = Start("CAMEO 4|fw=1.00");
             Press(ToPreview(arrange), "Connect");
-            Pick("CAMEO 4");
+            var vm = Pick("CAMEO 4");
             var update = WaitTop<FirmwareUpdateView>();
             Until(() => Get<bool>(Vm(update), "IsCompleted"));
             Assert.Equal(1.0, Get<double>(Vm(update), "Progress"));
@@ -208,6 +208,9 @@ namespace App.Tests
             Assert.True(Received.Contains("\u001b\u0012"));
             // The cutter restarts with the new firmware; the versions are noted, so no check is due on the next connect.
             Assert.NotNull(Main(() => ViewModelLocator.Resolve<ISettings>().LastFirmwareVersions));
+            Main(() => ((BluetoothLEView)system.Shown.Last()).FindByName<CollectionView>("availableMachinesList").SelectedItem = null);
+            Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
         }
 
         [Fact]
