@@ -294,7 +294,7 @@ namespace DraveBex.ViewModels.Controls
                                 {
                                     CurrentTool1DetectionStatus = ToolDetectionStatus.IncorrectToolDetected;
                                 }
-                                if (PreheatButtonState != PreheatButtonStates.Heated)
+                                if (PreheatButtonState != PreheatButtonStates.Heated && !isCountdownInProgress)
                                     PreheatButtonState = CurrentTool1DetectionStatus == ToolDetectionStatus.ToolDetected ? PreheatButtonStates.Ready : PreheatButtonStates.Insert;
 
                                 break;
@@ -371,7 +371,7 @@ namespace DraveBex.ViewModels.Controls
                                     {
                                         CurrentTool2DetectionStatus = ToolDetectionStatus.IncorrectToolDetected;
                                     }
-                                    if (PreheatButtonState != PreheatButtonStates.Heated)
+                                    if (PreheatButtonState != PreheatButtonStates.Heated && !isCountdownInProgress)
                                         PreheatButtonState = CurrentTool2DetectionStatus == ToolDetectionStatus.ToolDetected ? PreheatButtonStates.Ready : PreheatButtonStates.Insert;
                                     break;
                                 case 9:

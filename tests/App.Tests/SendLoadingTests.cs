@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using DraveBex.BluetoothLE;
+using DraveBex.Cutting;
+using DraveBex.Models;
+using DraveBex.Resources;
+using DraveBex.Settings;
+using DraveBex.ViewModels;
+using DraveBex.Views.BluetoothLE;
+using DraveBex.Views.Controls;
+using DraveBex.Views.MatActTool;
+using DraveBex.Views.Send;
+using Xamarin.Forms;
+using Xunit;
+using static App.Tests.SceneTestShapes;
+
+namespace App.Tests
+{
+    // The loading slides' cutter answers and the firmware update's cancel, run from the start with the simulated cutters.
+    public class SendLoadingTests : AppRun
+    {
+        readonly string log = Path.Combine(Path.GetTempPath(), "dbx-send2-bt-" + Guid.NewGuid().ToString("N") + ".log");
+        DraveBex.DroidHost.AndroidSystem system;
+
+        public override void Dispose()
+        {
+            // The cutters are switched off, then the user leaves the send screens.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", null);
+            _ = CutterSimulation.Air.Cutters;
+            if (system != null)
+            {
+                var bt = ViewModelLocator.Resolve<ISRTBluetoothManager>();
+                Until(() => bt.getActiveDevice() == null || bt.getActiveDevice().GetState() != BluetoothState.Connected);
+                Thread.Sleep(100);
+                Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
+                Until(() => Application.Current.MainPage.Navigation.NavigationStack.Count <= 1);
+            }
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", null);
+            File.Delete(log);
+            base.Dispose();
+        }
+
+        string Received => File.Exists(log) ? File.ReadAllText(log) : "";
+
+        /// <summary>The app in Arrange with a square on the mat, the job's cutter set and the paired cutter on the air.</summary>
+        Page Start(string cutter, string machine, Action<CutJob> job = null)
+        {
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", cutter + "|bonded=1");
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", log);
+            UserDialogs.ConfirmAnswer = true;
+            system = LaunchToArrange();
+            Main(() =>
+            {
+                var s = ViewModelLocator.Resolve<ISettings>();
+                s.MachineType = machine;
+                s.MatSize = s.MediaSize = s.LastConnectedCutter = null;
+                s.KnownBTDevices = new List<string>();
+                s.LastFirmwareVersions = null;
+                ViewModelLocator.Resolve<ISRTBluetoothManager>().SaveLastConnectedDevice(null);
+                var cutJob = ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob;
+                cutJob.SetCutter(machine);
+                cutJob.SetDefaultMatForCutter();
+                cutJob.DiscardMaterialSettingsChanges();
+                for (int t = 0; t < 2; t++)
+                {
+                    cutJob.SetMaterial(t, CutJob.DefaultMaterialID);
+                    cutJob.SetAction(t, CutJob.DefaultCutActionID);
+                    cutJob.SetTool(t, CutJob.DefaultToolTypeID);
+                }
+                cutJob.IsAutoCrossCutToggled = false;
+                DraveBex.App.mainscene.Reset();
+                DraveBex.App.mainscene.ShowRegMarks = false;
+                DraveBex.App.mainscene.Shapes.AddChild(Rect(20, 20, 60, 60));
+                job?.Invoke(cutJob);
+            });
+            return system.Shown.Last();
+        }
+
+        static T OnMain<T>(Func<T> f) => Thread.CurrentThread.Name == "main" ? f() : Main(f);
+
+        static T Get<T>(object vm, string property) => OnMain(() => (T)vm.GetType().GetProperty(property).GetValue(vm));
+
+        static IEnumerable<Element> All(Element root) => new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(All));
+
+        static void Tap(Button b) => Main(() => ((IButtonController)b).SendClicked());
+
+        static string T(string key) => Translator.GetString(key);
+
+        T WaitTop<T>() where T : Page
+        {
+            Until(() => system.Shown.Last() is T);
+            return (T)system.Shown.Last();
+        }
+
+        /// <summary>The cutter screen: waits for the cutter in the list and picks it.</summary>
+        BluetoothLEView Pick(string name)
+        {
+            var ble = WaitTop<BluetoothLEView>();
+            List<object> List() => OnMain(() => ((System.Collections.IEnumerable)Get<object>(ble.BindingContext, "FoundCutters"))?.Cast<object>().ToList() ?? new List<object>());
+            Until(() => List().Any(c => Get<string>(c, "Name") == name));
+            Main(() => ble.FindByName<CollectionView>("availableMachinesList").SelectedItem = List().First(c => Get<string>(c, "Name") == name));
+            return ble;
+        }
+
+        /// <summary>The slide as the carousel shows it: its template's content, under the page.</summary>
+        static View Slide(MakeItView make, SendSlide slide) => OnMain(() =>
+        {
+            var template = (DataTemplate)Get<object>(make.BindingContext, "ItemTemplate");
+            var view = (View)(template is DataTemplateSelector s ? s.SelectTemplate(slide, make) : template).CreateContent();
+            view.BindingContext = slide;
+            view.Parent = make;
+            return view;
+        });
+
+        [Fact]
+        public void J30_MediaThicknessIsTheCutterAnswer_HeatPenPreheatBlocksSendAndThickness()
+        {
+            // A Curio 2 with a heat pen in tool 2 that has a shape to draw.
+            var arrange = Start("CURIO 2|tools=2,8|thickness=45", "cutter-curio2", j => j.SetTool(1, "tooltype-heatpen"));
+            Main(() => ((IButtonController)All(arrange).OfType<Button>().First(b => b.Command == Get<ICommand>(arrange.BindingContext, "SendCommand"))).SendClicked());
+            var settings = WaitTop<SettingsView>();
+            Tap(Main(() => All(settings).OfType<Button>().First(b => b.Command == Get<ICommand>(settings.BindingContext, "ContinueCommand"))));
+            var preview = WaitTop<ActionPreView>();
+            Main(() => preview.SendAppearing());
+            // The square goes to tool 2 (as the preview's tool 2 and a tap on the shape set it).
+            Main(() => DraveBex.App.mainscene.Shapes.Children[0].ToolId = 1);
+            Tap(Main(() => All(preview).OfType<Button>().First(b => b.Command == Get<ICommand>(preview.BindingContext, "ConnectCommand"))));
+            var ble = Pick("CURIO 2");
+            Until(() => Get<bool>(ble.BindingContext, "IsConnected"));
+            Click(ble, "Continue");
+            var make = WaitTop<MakeItView>();
+            var vm = make.BindingContext;
+
+            // The thickness slide's button: the cutter probes the media and its answer is shown.
+            Assert.Contains(SendSlide.Curio2DetectThicknessButtons, Get<System.Collections.IList>(vm, "Slides").Cast<SendSlide>());
+            var thickness = Slide(make, SendSlide.Curio2DetectThicknessButtons);
+            var detect = Main(() => All(thickness).OfType<DetectMediaThicknessView>().Single());
+            Tap(Main(() => All(detect).OfType<Button>().Single()));
+            Until(() => Get<string>(detect.BindingContext, "MediaThickness") != "");
+            Assert.Equal("\u0002AE0,0,0045\u0003", Get<string>(detect.BindingContext, "MediaThickness"));
+            Assert.InRange(Received.IndexOf("TP0\u0003"), 0, Received.IndexOf("TP1\u0003"));
+
+            // The heat pen's preheat: the pen is switched on and a 3 minute countdown runs; Send and the
+            // thickness detection wait for it. Nothing lets the user end it sooner, nor does the cutter.
+            Assert.False(Get<bool>(vm, "IsSendEnabled"));
+            var tools = Get<object>(vm, "LoadToolsContext");
+            var preheat = Main(() => All(Slide(make, SendSlide.Curio2MakeWithHeatpen)).OfType<Button>().First(b => b.Command == Get<ICommand>(tools, "StartPreheatCommand")));
+            Tap(preheat);
+            Until(() => Get<object>(tools, "PreheatButtonState").ToString() == "Heating" && Get<string>(tools, "Countdown").StartsWith("2 : 5"));
+            Assert.True(Received.Contains("TS0,1\u0003"));
+            Assert.False(Get<bool>(vm, "IsSendEnabled"));
+            Assert.True(Get<bool>(detect.BindingContext, "IsOperationInProgress"));
+            Assert.False(Main(() => preheat.IsEnabled));
+        }
+    }
+}
