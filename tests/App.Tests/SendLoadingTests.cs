@@ -22,80 +22,9 @@ using static App.Tests.SceneTestShapes;
 namespace App.Tests
 {
     // The loading slides' cutter answers and the firmware update's cancel, run from the start with the simulated cutters.
-    public class SendLoadingTests : AppRun
+    public class SendLoadingTests : SendRun
     {
-        readonly string log = Path.Combine(Path.GetTempPath(), "dbx-send2-bt-" + Guid.NewGuid().ToString("N") + ".log");
-        DraveBex.DroidHost.AndroidSystem system;
-
-        public override void Dispose()
-        {
-            // The cutters are switched off, then the user leaves the send screens.
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", null);
-            _ = CutterSimulation.Air.Cutters;
-            if (system != null)
-            {
-                var bt = ViewModelLocator.Resolve<ISRTBluetoothManager>();
-                Until(() => bt.getActiveDevice() == null || bt.getActiveDevice().GetState() != BluetoothState.Connected);
-                Thread.Sleep(100);
-                Main(() => Application.Current.MainPage.Navigation.PopToRootAsync());
-                Until(() => Application.Current.MainPage.Navigation.NavigationStack.Count <= 1);
-            }
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", null);
-            File.Delete(log);
-            base.Dispose();
-        }
-
-        string Received => File.Exists(log) ? File.ReadAllText(log) : "";
-
-        /// <summary>The app in Arrange with a square on the mat, the job's cutter set and the paired cutter on the air.</summary>
-        Page Start(string cutter, string machine, Action<CutJob> job = null)
-        {
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", cutter + "|bonded=1");
-            Environment.SetEnvironmentVariable("DRAVEBEX_BT_LOG", log);
-            UserDialogs.ConfirmAnswer = true;
-            system = LaunchToArrange();
-            Main(() =>
-            {
-                var s = ViewModelLocator.Resolve<ISettings>();
-                s.MachineType = machine;
-                s.MatSize = s.MediaSize = s.LastConnectedCutter = null;
-                s.KnownBTDevices = new List<string>();
-                s.LastFirmwareVersions = null;
-                ViewModelLocator.Resolve<ISRTBluetoothManager>().SaveLastConnectedDevice(null);
-                var cutJob = ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob;
-                cutJob.SetCutter(machine);
-                cutJob.SetDefaultMatForCutter();
-                cutJob.DiscardMaterialSettingsChanges();
-                for (int t = 0; t < 2; t++)
-                {
-                    cutJob.SetMaterial(t, CutJob.DefaultMaterialID);
-                    cutJob.SetAction(t, CutJob.DefaultCutActionID);
-                    cutJob.SetTool(t, CutJob.DefaultToolTypeID);
-                }
-                cutJob.IsAutoCrossCutToggled = false;
-                DraveBex.App.mainscene.Reset();
-                DraveBex.App.mainscene.ShowRegMarks = false;
-                DraveBex.App.mainscene.Shapes.AddChild(Rect(20, 20, 60, 60));
-                job?.Invoke(cutJob);
-            });
-            return system.Shown.Last();
-        }
-
-        static T OnMain<T>(Func<T> f) => Thread.CurrentThread.Name == "main" ? f() : Main(f);
-
-        static T Get<T>(object vm, string property) => OnMain(() => (T)vm.GetType().GetProperty(property).GetValue(vm));
-
-        static IEnumerable<Element> All(Element root) => new[] { root }.Concat(((IElementController)root).LogicalChildren.SelectMany(All));
-
         static void Tap(Button b) => Main(() => ((IButtonController)b).SendClicked());
-
-        static string T(string key) => Translator.GetString(key);
-
-        T WaitTop<T>() where T : Page
-        {
-            Until(() => system.Shown.Last() is T);
-            return (T)system.Shown.Last();
-        }
 
         /// <summary>The cutter screen: waits for the cutter in the list and picks it.</summary>
         BluetoothLEView Pick(string name)
@@ -121,7 +50,7 @@ namespace App.Tests
         public void J30_MediaThicknessIsTheCutterAnswer_HeatPenPreheatBlocksSendAndThickness()
         {
             // A Curio 2 with a heat pen in tool 2 that has a shape to draw.
-            var arrange = Start("CURIO 2|tools=2,8|thickness=45", "cutter-curio2", j => j.SetTool(1, "tooltype-heatpen"));
+            var arrange = Start("CURIO 2|tools=2,8|thickness=45", "cutter-curio2", job: j => j.SetTool(1, "tooltype-heatpen"));
             Main(() => ((IButtonController)All(arrange).OfType<Button>().First(b => b.Command == Get<ICommand>(arrange.BindingContext, "SendCommand"))).SendClicked());
             var settings = WaitTop<SettingsView>();
             Tap(Main(() => All(settings).OfType<Button>().First(b => b.Command == Get<ICommand>(settings.BindingContext, "ContinueCommand"))));
