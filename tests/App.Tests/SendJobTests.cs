@@ -127,6 +127,22 @@ namespace App.Tests
         }
 
         [Fact]
+        public void J25_CancelMidUpdateSendsTheCancelAndGoesBackWithTheVersionsNotNoted()
+        {
+            var arrange = Start("CAMEO 4|fw=1.00|flash=3000");
+            Press(ToPreview(arrange), "Connect");
+            Pick("CAMEO 4");
+            var update = WaitTop<FirmwareUpdateView>();
+            // The cutter is storing the first packet of the firmware when Cancel is confirmed.
+            Until(() => Received.Contains("S0060000"));
+            Press(update, "Cancel");
+            Until(() => system.Shown.Last() is BluetoothLEView);
+            Assert.Contains("\u001b\u0013", Received);
+            Assert.False(Get<bool>(Vm(update), "IsCompleted"));
+            Assert.Null(Main(() => ViewModelLocator.Resolve<ISettings>().LastFirmwareVersions));
+        }
+
+        [Fact]
         public void J26_MaterialActionToolChosenSettingsModifiedWithinLimitsSavedAsCustomMaterialAndMirror()
         {
             var arrange = Start("CAMEO 4");
@@ -137,6 +153,12 @@ namespace App.Tests
             var matVm = Vm(mat);
             Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, "balsa"); Read<ICommand>(matVm, "SearchMaterialsCommand").Execute(null); });
             var balsa = Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().First(m => Read<string>(m, "Id") == "v4_media_balsa_wood");
+            // A long press on the item (as the platform's gesture effect reports it) toggles the favourite.
+            bool favourite = Main(() => ViewModelLocator.Resolve<ISettings>().IsMaterialFavorite("v4_media_balsa_wood"));
+            Main(() => { var item = (Grid)mat.FindByName<CollectionView>("materialList").ItemTemplate.CreateContent(); item.BindingContext = balsa; item.Effects.OfType<BRADETO.XamarinFormsUtils.Effects.MultiGestureEffect>().Single().SendLongPressed(item); });
+            Assert.Equal(!favourite, Main(() => ViewModelLocator.Resolve<ISettings>().IsMaterialFavorite("v4_media_balsa_wood")));
+            Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, ""); matVm.GetType().GetProperty("SelectedFilter").SetValue(matVm, "favorites"); Read<ICommand>(matVm, "SelectedFilterChangedCommand").Execute(null); });
+            Assert.Equal(!favourite, Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().Any(m => Read<string>(m, "Id") == "v4_media_balsa_wood"));
             Main(() => mat.FindByName<CollectionView>("materialList").SelectedItem = balsa);
             Assert.True(Main(() => mat.FindByName<Button>("Continue").IsEnabled));
             Press(mat, "Continue");
@@ -199,6 +221,18 @@ namespace App.Tests
             // The 10 mm square of the test box, after the blade settings.
             Until(() => Received.Contains("M0,0\u0003"));
             Assert.True(Received.Substring(Received.IndexOf("TF3,1")).Contains("D580,330\u0003"));
+
+            // The result page: the test is counted; troubleshooting help, on to the preview, back to the settings.
+            var result = (WorkingTestView)system.Shown.Last();
+            Until(() => Get<bool>(Vm(result), "IsJobComplete"));
+            Assert.Equal(1, Main(() => ViewModelLocator.Resolve<ICutJobManager>().Analytics.Test));
+            Press(result, "Troubleshoot");
+            Assert.EndsWith("machine-cutting-issues", Xamarin.Essentials.Browser.Opened.Last().ToString());
+            Press(result, "Make");
+            WaitTop<ActionPreView>();
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+            Press(result, "ReturnToSettings");
+            Until(() => Application.Current.MainPage.Navigation.NavigationStack.Last() is SettingsView);
         }
 
         [Fact]

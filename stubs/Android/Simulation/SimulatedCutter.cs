@@ -11,6 +11,7 @@
 //                          thickness=30  answer of TP1, in 1/100 mm
 //                          rssi=-55      signal strength
 //                          bonded=1      already paired with the phone
+//                          flash=500     milliseconds it takes to store each firmware packet (default 0)
 //                        e.g. "CAMEO 4|tools=2,7;Portrait 3"
 //   DRAVEBEX_BT_LOG      a file; every byte a cutter receives on its write characteristic is appended to it.
 using System;
@@ -173,6 +174,8 @@ namespace CutterSimulation
             Air.Log(data);
             foreach (var b in data)
                 Read(gatt, b);
+            if (updating)
+                Thread.Sleep(int.Parse(Option("flash", "0"))); // the write is answered once the packet is stored
         }
 
         void Reply(BluetoothGatt gatt, string text)
