@@ -108,6 +108,17 @@ namespace App.Tests
         }
 
         [Fact]
+        public void J24_AnotherModelSwitchedToGoesBackToArrangeWithTheJobOnIt()
+        {
+            var arrange = Start("CAMEO 4 PLUS");
+            Press(ToPreview(arrange), "Connect");
+            Pick("CAMEO 4 PLUS");
+            Until(() => Application.Current.MainPage.Navigation.NavigationStack.Count == 1);
+            Assert.Equal("cutter-cameo4plus", Main(() => ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob.GetCutter.CutterSpecID));
+            Assert.Equal("cutter-cameo4plus", Main(() => ViewModelLocator.Resolve<ISettings>().MachineType));
+        }
+
+        [Fact]
         public void J25_FirmwareUpdateNeededIsStreamedWithProgressAndTheVersionsNoted()
         {
             var arrange = Start("CAMEO 4|fw=1.00");
