@@ -268,7 +268,7 @@ namespace App.Tests
         [Fact]
         public void J29_ActionPreviewSetsCutEdgeCutAndDontCutPerShapeAndTool2()
         {
-            var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
+            var arrange = Start("CAMEO 4", settings: s => s.Successes = 0, job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
             var preview = ToPreview(arrange);
             var canvas = Main(() => preview.FindByName<SceneView>("CanvasView"));
             // Touch the second shape: tool 2, cut; then the first: don't cut.
@@ -308,6 +308,10 @@ namespace App.Tests
             Assert.Equal(2, Count(data, "M400,400\u0003"));
             Assert.Equal(2, Count(data, "M2000,2000\u0003"));
             Assert.True(data.IndexOf("M2000,2000") < data.LastIndexOf("M400,400"));
+
+            // The result page asks whether the cut came out well; the yes is counted toward the review request.
+            Until(() => ViewModelLocator.Resolve<ISettings>().Successes == 1);
+            Assert.Contains(Xamarin.Forms.Platform.Android.Dialogs.Shown, d => d.StartsWith(T("JobCompletedPromptTitle")));
         }
 
         [Fact]
