@@ -268,7 +268,7 @@ namespace App.Tests
         [Fact]
         public void J29_ActionPreviewSetsCutEdgeCutAndDontCutPerShapeAndTool2()
         {
-            var arrange = Start("CAMEO 4", settings: s => s.Successes = 0, job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
+            var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
             var preview = ToPreview(arrange);
             var canvas = Main(() => preview.FindByName<SceneView>("CanvasView"));
             // Touch the second shape: tool 2, cut; then the first: don't cut.
@@ -289,7 +289,7 @@ namespace App.Tests
         [Fact]
         public void J31_SendsHeaderBladeEveryPassOfTheShapesAndFooter_ThenTheResultPage()
         {
-            var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
+            var arrange = Start("CAMEO 4", settings: s => s.Successes = 0, job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
             Press(arrange, "Send");
             var settings = WaitTop<SettingsView>();
             Press(settings, "TestSettings");
