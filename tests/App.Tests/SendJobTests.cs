@@ -25,15 +25,6 @@ namespace App.Tests
     // The send jobs, run from the start with the simulated cutters on the air; the bytes a cutter received show the result.
     public class SendJobTests : SendRun
     {
-
-        /// <summary>Taps the button of the page bound to the view model's command (e.g. "Continue" for ContinueCommand).</summary>
-        static void Press(Page page, string command) => Main(() =>
-        {
-            var cmd = Read<ICommand>(page.BindingContext, page.BindingContext.GetType().GetProperty(command + "Command") != null ? command + "Command" : command);
-            var button = All(page).OfType<Button>().First(b => b.Command == cmd);
-            ((IButtonController)button).SendClicked();
-        });
-
         /// <summary>Arrange's Send, then the cut settings' Continue: the action preview as it appears.</summary>
         Page ToPreview(Page arrange)
         {
@@ -44,18 +35,6 @@ namespace App.Tests
             Main(() => preview.SendAppearing());
             return preview;
         }
-
-        /// <summary>The cutter screen: waits for the named cutter in the list and picks it.</summary>
-        object Pick(string name)
-        {
-            var ble = WaitTop<BluetoothLEView>();
-            var vm = Vm(ble);
-            Until(() => Cutters(vm).Any(c => Read<string>(c, "Name") == name));
-            Main(() => ble.FindByName<CollectionView>("availableMachinesList").SelectedItem = Cutters(vm).First(c => Read<string>(c, "Name") == name));
-            return vm;
-        }
-
-        static List<object> Cutters(object bleVm) => OnMain(() => Read<System.Collections.IEnumerable>(bleVm, "FoundCutters")?.Cast<object>().ToList() ?? new List<object>());
 
         /// <summary>From the preview to the cutter: Connect, pick it if asked, Continue, then the slides' Skip and Send.</summary>
         Page SendFrom(Page preview, string cutter)
@@ -311,7 +290,7 @@ namespace App.Tests
 
             // The result page asks whether the cut came out well; the yes is counted toward the review request.
             Until(() => ViewModelLocator.Resolve<ISettings>().Successes == 1);
-            Assert.Contains(Xamarin.Forms.Platform.Android.Dialogs.Shown, d => d.StartsWith(T("JobCompletedPromptTitle")));
+            Assert.Contains(Xamarin.Forms.Platform.Android.Dialogs.Shown, d => d?.StartsWith(T("JobCompletedPromptTitle")) == true);
         }
 
         [Fact]

@@ -21,20 +21,10 @@ using static App.Tests.SceneTestShapes;
 
 namespace App.Tests
 {
-    // The loading slides' cutter answers and the firmware update's cancel, run from the start with the simulated cutters.
+    // The loading slides' cutter answers, run from the start with the simulated cutters.
     public class SendLoadingTests : SendRun
     {
         static void Tap(Button b) => Main(() => ((IButtonController)b).SendClicked());
-
-        /// <summary>The cutter screen: waits for the cutter in the list and picks it.</summary>
-        BluetoothLEView Pick(string name)
-        {
-            var ble = WaitTop<BluetoothLEView>();
-            List<object> List() => OnMain(() => ((System.Collections.IEnumerable)Get<object>(ble.BindingContext, "FoundCutters"))?.Cast<object>().ToList() ?? new List<object>());
-            Until(() => List().Any(c => Get<string>(c, "Name") == name));
-            Main(() => ble.FindByName<CollectionView>("availableMachinesList").SelectedItem = List().First(c => Get<string>(c, "Name") == name));
-            return ble;
-        }
 
         /// <summary>The slide as the carousel shows it: its template's content, under the page.</summary>
         static View Slide(MakeItView make, SendSlide slide) => OnMain(() =>
@@ -51,17 +41,17 @@ namespace App.Tests
         {
             // A Curio 2 with a heat pen in tool 2 that has a shape to draw.
             var arrange = Start("CURIO 2|tools=2,8|thickness=45", "cutter-curio2", job: j => j.SetTool(1, "tooltype-heatpen"));
-            Main(() => ((IButtonController)All(arrange).OfType<Button>().First(b => b.Command == Get<ICommand>(arrange.BindingContext, "SendCommand"))).SendClicked());
+            Press(arrange, "Send");
             var settings = WaitTop<SettingsView>();
-            Tap(Main(() => All(settings).OfType<Button>().First(b => b.Command == Get<ICommand>(settings.BindingContext, "ContinueCommand"))));
+            Press(settings, "Continue");
             var preview = WaitTop<ActionPreView>();
             Main(() => preview.SendAppearing());
             // The square goes to tool 2 (as the preview's tool 2 and a tap on the shape set it).
             Main(() => DraveBex.App.mainscene.Shapes.Children[0].ToolId = 1);
-            Tap(Main(() => All(preview).OfType<Button>().First(b => b.Command == Get<ICommand>(preview.BindingContext, "ConnectCommand"))));
+            Press(preview, "Connect");
             var ble = Pick("CURIO 2");
-            Until(() => Get<bool>(ble.BindingContext, "IsConnected"));
-            Click(ble, "Continue");
+            Until(() => Get<bool>(ble, "IsConnected"));
+            Click(system.Shown.Last(), "Continue");
             var make = WaitTop<MakeItView>();
             var vm = make.BindingContext;
 

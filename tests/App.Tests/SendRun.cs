@@ -111,6 +111,26 @@ namespace App.Tests
             return (T)system.Shown.Last();
         }
 
+        /// <summary>Taps the button of the page bound to the view model's command (e.g. "Continue" for ContinueCommand).</summary>
+        protected static void Press(Page page, string command) => Main(() =>
+        {
+            var cmd = Read<ICommand>(page.BindingContext, page.BindingContext.GetType().GetProperty(command + "Command") != null ? command + "Command" : command);
+            var button = All(page).OfType<Button>().First(b => b.Command == cmd);
+            ((IButtonController)button).SendClicked();
+        });
+
+        /// <summary>The cutter screen: waits for the named cutter in the list and picks it.</summary>
+        protected object Pick(string name)
+        {
+            var ble = WaitTop<BluetoothLEView>();
+            var vm = Vm(ble);
+            Until(() => Cutters(vm).Any(c => Read<string>(c, "Name") == name));
+            Main(() => ble.FindByName<CollectionView>("availableMachinesList").SelectedItem = Cutters(vm).First(c => Read<string>(c, "Name") == name));
+            return vm;
+        }
+
+        protected static List<object> Cutters(object bleVm) => OnMain(() => Read<System.Collections.IEnumerable>(bleVm, "FoundCutters")?.Cast<object>().ToList() ?? new List<object>());
+
         protected static string T(string key) => Translator.GetString(key);
     }
 }
