@@ -1,23 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Input;
-using Acr.UserDialogs;
-using DraveBex.BluetoothLE;
-using DraveBex.Cutting;
 using DraveBex.Models;
-using DraveBex.Resources;
-using DraveBex.Settings;
-using DraveBex.ViewModels;
-using DraveBex.Views.BluetoothLE;
 using DraveBex.Views.Controls;
-using DraveBex.Views.MatActTool;
 using DraveBex.Views.Send;
 using Xamarin.Forms;
 using Xunit;
-using static App.Tests.SceneTestShapes;
 
 namespace App.Tests
 {
@@ -49,8 +36,8 @@ namespace App.Tests
             // The square goes to tool 2 (as the preview's tool 2 and a tap on the shape set it).
             Main(() => DraveBex.App.mainscene.Shapes.Children[0].ToolId = 1);
             Press(preview, "Connect");
-            var ble = Pick("CURIO 2");
-            Until(() => Get<bool>(ble, "IsConnected"));
+            var cutters = Pick("CURIO 2");
+            Until(() => Get<bool>(cutters, "IsConnected"));
             Click(system.Shown.Last(), "Continue");
             var make = WaitTop<MakeItView>();
             var vm = make.BindingContext;

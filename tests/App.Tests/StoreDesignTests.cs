@@ -1,19 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using Acr.UserDialogs;
-using DraveBex.Models;
 using DraveBex.ViewModels;
-using DraveBex.ViewModels.Arrange;
-using DraveBex.ViewModels.Cloud;
-using DraveBex.ViewModels.Login;
 using DraveBex.Views.Arrange;
-using DraveBex.Views.Cloud;
-using DraveBex.Views.Login;
 using SkiaSharp;
 using ValdaNex;
-using Xamarin.Forms;
 using Xunit;
 
 namespace App.Tests
