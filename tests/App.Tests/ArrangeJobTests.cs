@@ -56,9 +56,8 @@ namespace App.Tests
             {
                 vm.SetDefaultMatMediaTray();
                 vm.IsCustomMediaInch = true;
-                canvas.Layout(new Rectangle(0, 0, 360, 560));
-                ((IPageController)page).SendAppearing();
             });
+            Until(() => canvas.Width > 0);
             Calibrate();
         }
 
@@ -418,7 +417,6 @@ namespace App.Tests
                 DraveBex.App.HandledLaunchFromWeb = false;
                 Main(() => Scene.Reset());
                 var web = (ArrangeView)LaunchToArrange().Shown.Last();
-                Main(() => ((IPageController)web).SendAppearing());
                 Until(() => !((ArrangeViewModel)web.BindingContext).IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
                 Assert.True(DraveBex.App.HandledLaunchFromWeb);
                 Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
@@ -454,7 +452,6 @@ namespace App.Tests
             }
             var trace = (CameraTraceView)Front;
             var preview = Main(() => All(trace).OfType<SKCanvasView>().Single());
-            Main(() => preview.Layout(new Rectangle(0, 0, 360, 400)));
             return (trace, (DraveBex.ViewModels.CameraTrace.CameraTraceViewModel)trace.BindingContext, preview);
         }
 

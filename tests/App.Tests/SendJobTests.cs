@@ -32,7 +32,6 @@ namespace App.Tests
             var settings = WaitTop<SettingsView>();
             Press(settings, "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             return preview;
         }
 
@@ -238,7 +237,6 @@ namespace App.Tests
             Main(() => { acc.FindByName<Slider>("AutoCrossCutSlider").Value = 150.4; acc.FindByName<Slider>("AutoCrossCutForce").Value = 23; });
             Press(acc, "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             SendFrom(preview, "CAMEO 5");
             Assert.Contains("ACT1,150,", Received);
             Assert.True(Received.Contains(",23,23\u0003"));
@@ -276,7 +274,6 @@ namespace App.Tests
             Main(() => All(modify).OfType<Stepper>().ElementAt(3).Value = 2);
             Press(modify, "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             var working = SendFrom(preview, "CAMEO 4");
             Assert.True(Get<bool>(Vm(working), "IsJobComplete"));
             var gpgl = Received;
@@ -303,7 +300,6 @@ namespace App.Tests
             Main(() => All(modify).OfType<Stepper>().ElementAt(3).Value = 10);
             Press(modify, "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             Press(preview, "Connect");
             var vm = Pick("CAMEO 4");
             Until(() => Get<bool>(vm, "IsConnected"));
@@ -359,7 +355,6 @@ namespace App.Tests
             Press(printing, "Continue");
             Press(WaitTop<SettingsView>(), "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             var working = SendFrom(preview, "CAMEO 4");
             Assert.True(Get<bool>(Vm(working), "IsJobComplete"));
             var gpgl = Received;

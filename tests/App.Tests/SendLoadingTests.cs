@@ -13,14 +13,12 @@ namespace App.Tests
     {
         static void Tap(Button b) => Main(() => ((IButtonController)b).SendClicked());
 
-        /// <summary>The slide as the carousel shows it: its template's content, under the page.</summary>
+        /// <summary>Swipes the carousel to the slide: the view it shows.</summary>
         static View Slide(MakeItView make, SendSlide slide) => OnMain(() =>
         {
-            var template = (DataTemplate)Get<object>(make.BindingContext, "ItemTemplate");
-            var view = (View)(template is DataTemplateSelector s ? s.SelectTemplate(slide, make) : template).CreateContent();
-            view.BindingContext = slide;
-            view.Parent = make;
-            return view;
+            var carousel = make.FindByName<CarouselView>("carousel");
+            carousel.Position = ((System.Collections.Generic.IList<SendSlide>)carousel.ItemsSource).IndexOf(slide);
+            return ((IElementController)carousel).LogicalChildren.OfType<View>().Single(v => Equals(v.BindingContext, slide));
         });
 
         [Fact]
@@ -32,7 +30,6 @@ namespace App.Tests
             var settings = WaitTop<SettingsView>();
             Press(settings, "Continue");
             var preview = WaitTop<ActionPreView>();
-            Main(() => preview.SendAppearing());
             // The square goes to tool 2 (as the preview's tool 2 and a tap on the shape set it).
             Main(() => DraveBex.App.mainscene.Shapes.Children[0].ToolId = 1);
             Press(preview, "Connect");

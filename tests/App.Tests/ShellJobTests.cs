@@ -176,10 +176,13 @@ namespace App.Tests
         [Fact]
         public void J5_CutterChosenInPopupAndInChooseViewIsKeptAndTheMatResets()
         {
+            // No cutter chosen yet: at the next start Arrange asks for one when it first appears.
             Start();
+            Main(() => { settings.MachineType = null; settings.MatSize = "matType_Cameo24x24"; });
+            var opened = Main(() => Xamarin.CommunityToolkit.Extensions.NavigationExtensions.OpenPopups.Count);
+            LaunchToArrange();
+            Until(() => Xamarin.CommunityToolkit.Extensions.NavigationExtensions.OpenPopups.Count > opened);
             var job = ViewModelLocator.Resolve<DraveBex.Cutting.ICutJobManager>().ActiveCutJob;
-            Main(() => settings.MatSize = "matType_Cameo24x24");
-            Menu("DefaultMachine");
             var popup = Main(() => (ChoosePopupView)Xamarin.CommunityToolkit.Extensions.NavigationExtensions.OpenPopups.Last());
             Main(() =>
             {

@@ -130,11 +130,11 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>The phone's screen: 1080 x 1920 pixels at 420 dpi.</summary>
+    /// <summary>The phone's screen, as Xamarin.Essentials reports it.</summary>
     class AndroidDeviceInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 1920);
-        public override double ScalingFactor => 2.625;
+        public override Size PixelScreenSize => new Size(Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Width, Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height);
+        public override double ScalingFactor => Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
         public override Size ScaledScreenSize => new Size(PixelScreenSize.Width / ScalingFactor, PixelScreenSize.Height / ScalingFactor);
     }
 

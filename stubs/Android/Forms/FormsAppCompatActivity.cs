@@ -2,7 +2,7 @@
 // an activity. LoadApplication makes it Application.Current and gives the custom renderers that
 // are exported (ExportRenderer) to the elements of its pages; the activity's life cycle sends the
 // application Start (create -> start), Sleep (pause -> stop) and Resume (restart -> start). Its pages'
-// alerts and action sheets are answered by Dialogs.
+// alerts and action sheets are answered by Dialogs; Platform shows its pages.
 using System;
 using System.Runtime.CompilerServices;
 using Android.OS;
@@ -30,14 +30,17 @@ namespace Xamarin.Forms.Platform.Android
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage) && application.MainPage != null) AttachRenderers(application.MainPage); };
             AttachRenderers(application);
             Dialogs.Subscribe(this, application);
+            new Platform(application);
         }
 
         void AttachRenderers(Element element)
         {
-            // A page on the screen is platform-enabled: what it held back for the platform (its alerts) goes out.
-            if (element is Page page)
-                isPlatformEnabled.SetValue(page, true);
-            if (element is VisualElement ve && !renderers.TryGetValue(ve, out _))
+            // An element with a renderer is platform-enabled: a page's alerts held back for the platform go
+            // out, and layouts measure and lay out their children.
+            var ve = element as VisualElement;
+            if (ve != null)
+                isPlatformEnabled.SetValue(ve, true);
+            if (ve != null && !renderers.TryGetValue(ve, out _))
             {
                 var type = Internals.Registrar.Registered.GetHandlerType(ve.GetType());
                 if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))

@@ -1,9 +1,14 @@
 // Stand-in for the renderer side of Xamarin.Forms.Platform.Android that 003 builds on: the
 // ExportRenderer attribute, EditorRenderer and the native EditText it drives. The renderer keeps
-// the EditText's text in step with the Editor in both directions, as on the phone.
+// the EditText's text in step with the Editor in both directions, as on the phone. CarouselView's
+// renderer shows the item at its position: a view made from its item template, kept while it lives.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Android.Content;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.CarouselView), typeof(Xamarin.Forms.Platform.Android.CarouselViewRenderer))]
 
 namespace Xamarin.Forms
 {
@@ -131,6 +136,51 @@ namespace Xamarin.Forms.Platform.Android
             Control.Text = newText;
             updating = false;
             Control.SetSelection(newText.Length);
+        }
+    }
+
+    public class CarouselViewRenderer : IVisualElementRenderer
+    {
+        readonly Dictionary<object, View> views = new Dictionary<object, View>();
+        CarouselView carousel;
+
+        public CarouselViewRenderer(Context context) { }
+
+        public VisualElement Element => carousel;
+
+        public void SetElement(VisualElement element)
+        {
+            if (carousel != null)
+                carousel.PropertyChanged -= OnElementPropertyChanged;
+            carousel = (CarouselView)element;
+            if (carousel != null)
+            {
+                carousel.PropertyChanged += OnElementPropertyChanged;
+                ShowCurrent();
+            }
+        }
+
+        void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == CarouselView.PositionProperty.PropertyName || e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName
+                || e.PropertyName == ItemsView.ItemTemplateProperty.PropertyName)
+                ShowCurrent();
+        }
+
+        void ShowCurrent()
+        {
+            var items = carousel.ItemsSource?.Cast<object>().ToList();
+            if (items == null || carousel.ItemTemplate == null || carousel.Position < 0 || carousel.Position >= items.Count)
+                return;
+            var item = items[carousel.Position];
+            ((IElementController)carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, item);
+            if (views.ContainsKey(item))
+                return;
+            var template = carousel.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, carousel) : carousel.ItemTemplate;
+            var view = (View)template.CreateContent();
+            view.BindingContext = item;
+            carousel.AddLogicalChild(view);
+            views[item] = view;
         }
     }
 }
