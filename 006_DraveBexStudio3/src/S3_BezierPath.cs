@@ -61,8 +61,8 @@ namespace DraveBex.Studio3
         }
 
         /// <summary>
-        /// A segment whose handles are both absent is a line, otherwise a cubic. The closing line
-        /// of a closed contour is left to Close.
+        /// A segment whose handles are both absent is a line, otherwise a cubic. A closed contour
+        /// keeps its closing segment before Close.
         /// </summary>
         public SKPath AsSKPath(SKMatrix matrix)
         {
@@ -80,7 +80,7 @@ namespace DraveBex.Studio3
                     SKPoint end = points[i % points.Count].AsSKPoint();
                     if (seg.cp1 != SKPoint.Empty || seg.cp2 != SKPoint.Empty)
                         path.CubicTo(seg.point + seg.cp1, end + seg.cp2, end);
-                    else if (i < points.Count)
+                    else
                         path.LineTo(end);
                 }
                 if (contour.closed)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -49,6 +50,29 @@ namespace Geo.Tests
             await new S3_StudioFile().WriteToBinaryStream(ms, ConverterSF2SC.ExportStudio3(design, false, SKMatrix.Identity), images, thumb);
             ms.Position = 0;
             return ms;
+        }
+
+        // One shape with an effect, written as a Studio3 file, read back and imported.
+        static async Task<SCShape> Reread(SKPath path, Dictionary<string, string> effect)
+        {
+            var root = new SCShape();
+            root.AddChild(new SCShape(new SCPath(path), SKColors.Transparent, SKColors.Black, 0.1f) { ShapeEffects = { effect } });
+            var file = new S3_StudioFile();
+            await file.Open(await Save(root, new Dictionary<string, SKImage>()));
+            return ConverterSF2SC.ImportStudio3(file.GetScene(), file.GetTextures()).Single();
+        }
+
+        static List<SCLinearContour> Contours(SCShape shape) => new SCPath(shape.GetTransformedPath(SKMatrix.Identity, true)).Flatten().Contours;
+
+        static Dictionary<string, string> Stones => new() { { "Type", "Rhinestones" }, { "rhinestone_radius", "2" }, { "rhinestone_gap", "1" }, { "rhinestone_style", "lfill" } };
+
+        // J34: a polygon read from a file keeps the edge that closes it, and rhinestones fill it as they fill it made in code.
+        [Fact]
+        public async Task RhinestonesFillAPolygonReadFromAFile()
+        {
+            var rect = await Reread(SCPathCreate.Rect(new SKRect(0, 0, 100, 50)), Stones);
+            Assert.Equal(SCPathCreate.Rect(new SKRect(0, 0, 100, 50)).Points, rect.Path.Path.Points);
+            Assert.Equal(210, Contours(rect).Count);
         }
 
         // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
