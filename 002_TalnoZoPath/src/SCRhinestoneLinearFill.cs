@@ -39,7 +39,7 @@ namespace TalnoZo.Path
         private static List<SKPoint> GetHorizontalIntersections(SKPath path, float rs_y)
         {
             var intersections = new List<SKPoint>();
-            var p = path.Points;
+            var p = new SCPath(path).Flatten().Contours.SelectMany(c => c.Points).ToArray();
             for (var i = 0; i < p.Length - 1; i++)
             {
                 SKPoint pa = p[i];

@@ -75,6 +75,16 @@ namespace Geo.Tests
             Assert.Equal(210, Contours(rect).Count);
         }
 
+        // J34: rhinestone rows are cut against the curve of a round outline of four cubics, not its control points:
+        // every stone (size 4) has its centre within the radius.
+        [Fact]
+        public async Task RhinestonesStayInsideACurve()
+        {
+            var stones = Contours(await Reread(SCPathCreate.RoundRect(new SKRect(-25, -25, 25, 25), 25, 25), Stones));
+            Assert.InRange(stones.Count, 70, 80);
+            Assert.All(stones, c => Assert.True(new SKPoint(c.Points.Min(p => p.X) + 2, c.Points.Min(p => p.Y) + 2).Length <= 25.01f));
+        }
+
         // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
         [Fact]
         public async Task DesignSurvivesStudio3File()
