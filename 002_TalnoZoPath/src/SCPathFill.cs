@@ -62,7 +62,7 @@ namespace TalnoZo.Path
         }
         private static SKRect BoxBounds(SKRect bounds)
         {
-            float side = (bounds.Width > bounds.Height) ? bounds.Width / 2.0f : bounds.Height / 2.0f;
+            float side = MathF.Sqrt(bounds.Width * bounds.Width + bounds.Height * bounds.Height) / 2.0f;
             return new SKRect(
                 bounds.MidX - side,
                 bounds.MidY - side,

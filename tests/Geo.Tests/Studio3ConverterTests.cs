@@ -85,6 +85,16 @@ namespace Geo.Tests
             Assert.All(stones, c => Assert.True(new SKPoint(c.Points.Min(p => p.X) + 2, c.Points.Min(p => p.Y) + 2).Length <= 25.01f));
         }
 
+        // J34: a hatch turned by an angle still covers the whole shape, its corners included.
+        [Fact]
+        public async Task TurnedHatchCoversTheShape()
+        {
+            var hatch = await Reread(SCPathCreate.Rect(new SKRect(0, 0, 40, 40)), new() { { "Type", "Hatch" }, { "spacing", "4" }, { "theta", (MathF.PI / 4).ToString() } });
+            hatch.Paint.Stroke.StrokeEdge = null;
+            var length = Contours(hatch).Sum(c => c.Points.Zip(c.Points.Skip(1)).Sum(s => SKPoint.Distance(s.First, s.Second)));
+            Assert.InRange(length, 390, 410); // 40 x 40 at 4 apart
+        }
+
         // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
         [Fact]
         public async Task DesignSurvivesStudio3File()
