@@ -310,7 +310,7 @@ namespace App.Tests
             Assert.Equal("203.2", width.Text);
             Assert.Equal("254", height.Text);
             Main(() => height.Text = "20");
-            Assert.Equal(string.Format(Translator.GetString("InvalidMinMM"), 25.4, maxHeight * 25.4), error.Text);
+            Assert.Equal(string.Format(Translator.GetString("InvalidMinMM"), 25.4, Math.Round(maxHeight * 25.4, 3)), error.Text);
             Assert.False(ok.IsEnabled);
             Main(() => height.Text = "100");
             Assert.True(ok.IsEnabled);

@@ -349,11 +349,11 @@ namespace DraveBex.Views.Arrange
                 }
                 else if (width < INCH_TO_MM)
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, max_value_width * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, (max_value_width * INCH_TO_MM).ToString("0.###"));
                 }
                 else
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthMM, INCH_TO_MM, max_value_width * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxWidthMM, INCH_TO_MM, (max_value_width * INCH_TO_MM).ToString("0.###"));
                 }
                 MediaWidth.BackgroundColor = Color.Pink;
             }
@@ -373,11 +373,11 @@ namespace DraveBex.Views.Arrange
                 }
                 else if (height < INCH_TO_MM)
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, max_value_height * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMinMM, INCH_TO_MM, (max_value_height * INCH_TO_MM).ToString("0.###"));
                 }
                 else
                 {
-                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightMM, INCH_TO_MM, max_value_height * INCH_TO_MM);
+                    CustomMediaErrorDialogue.Text = string.Format(Lang.InvalidMaxHeightMM, INCH_TO_MM, (max_value_height * INCH_TO_MM).ToString("0.###"));
                 }
                 MediaHeight.BackgroundColor = Color.Pink;
             }
