@@ -1,3 +1,4 @@
+using System.IO;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -7,13 +8,18 @@ using BRADETO.XamarinFormsUtils;
 using DraveBex.BluetoothLE;
 using DraveBex.Print;
 using Plugin.CurrentActivity;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DraveBex.Droid
 {
     [Activity(Label = "DraveBex", Theme = "@style/MainTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataSchemes = new[] { "file", "content" }, DataHost = "*", DataMimeType = "*/*", DataPathPattern = ".*\\.studio3")]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
+        /// <summary>The extra of a web launch that names the cutter (a CutterSpec id such as "cutter-cameo4").</summary>
+        public const string ExtraMachineType = "machineType";
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -30,8 +36,32 @@ namespace DraveBex.Droid
             DependencyService.Register<IPrint, AndroidPrint>();
             DependencyService.Register<IBluetoothPermission, BluetoothPermission>();
 
+            OpenFromWeb(Intent);
+
             string deviceId = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.AndroidId);
             LoadApplication(new App(deviceId));
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            OpenFromWeb(intent);
+        }
+
+        // A web page opens a Studio3 file with the app (ACTION_VIEW): the file is copied into the cache
+        // folder, and Arrange opens it with the cutter that the extra names when it next appears.
+        void OpenFromWeb(Intent intent)
+        {
+            if (intent.Action != Intent.ActionView || intent.Data == null)
+                return;
+            var file = Path.Combine(FileSystem.CacheDirectory, intent.Data.LastPathSegment);
+            using (var input = ContentResolver.OpenInputStream(intent.Data))
+            using (var output = File.Create(file))
+                input.CopyTo(output);
+            App.WebStudio3File = file;
+            App.WebMachineType = intent.GetStringExtra(ExtraMachineType);
+            App.LaunchedFromWeb = true;
+            App.HandledLaunchFromWeb = false;
         }
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)

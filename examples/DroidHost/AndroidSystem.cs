@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Android.Content;
 using Android.OS;
 using DraveBex.Droid;
 using Xamarin.Forms;
@@ -64,10 +65,17 @@ namespace DraveBex.DroidHost
         /// <summary>Keeps the process alive until the main looper ends.</summary>
         public static void Wait() => mainThread?.Join();
 
-        /// <summary>Launches the app: a new MainActivity, created, started and resumed.</summary>
-        public void Launch() => OnMain(() =>
+        /// <summary>
+        /// Launches the app: a new MainActivity, created, started and resumed. With a file it is launched as a web
+        /// page opens a Studio3 file with it: ACTION_VIEW with the file's address, the cutter named in an extra.
+        /// </summary>
+        public void Launch(string file = null, string machineType = null) => OnMain(() =>
         {
-            Activity = new MainActivity();
+            Activity = new MainActivity
+            {
+                Intent = file == null ? new Intent(Intent.ActionMain)
+                    : new Intent(Intent.ActionView, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(file)).AbsoluteUri)).PutExtra(MainActivity.ExtraMachineType, machineType)
+            };
             Activity.PerformCreate(null);
             app = Application.Current;
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) PostShow(); };

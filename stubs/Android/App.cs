@@ -1,8 +1,9 @@
 // Stand-in for Android.App of Mono.Android: the application context, activities and their life
-// cycle. The system (a host program or a test) drives an activity through the public Perform*
-// methods, in Android's order: PerformCreate, PerformStart, PerformResume ... PerformPause,
-// PerformStop, PerformRestart/PerformDestroy. The system dialogs an activity opens (enable
-// Bluetooth, permissions) are answered as a user who agrees, after the current message.
+// cycle. The system (a host program or a test) sets the activity's launch Intent and drives it
+// through the public Perform* methods, in Android's order: PerformCreate, PerformStart,
+// PerformResume ... PerformPause, PerformStop, PerformRestart/PerformDestroy. The system dialogs an
+// activity opens (enable Bluetooth, permissions) are answered as a user who agrees, after the
+// current message.
 using System;
 using System.Linq;
 using Android.Bluetooth;
@@ -36,6 +37,20 @@ namespace Android.App
         public ConfigChanges ConfigurationChanges { get; set; }
     }
 
+    /// <summary>The intents an activity takes besides its launch (the app's manifest entry).</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string[] DataSchemes { get; set; }
+        public string DataHost { get; set; }
+        public string DataMimeType { get; set; }
+        public string DataPathPattern { get; set; }
+    }
+
     public class Activity : Context
     {
         internal static event Action<Activity, LifecycleEvent, Bundle> LifecycleChanged;
@@ -43,7 +58,11 @@ namespace Android.App
         public Application Application => Application.Instance;
         public bool IsFinishing { get; private set; }
 
+        /// <summary>The intent that started the activity.</summary>
+        public Intent Intent { get; set; }
+
         protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnStart() { }
         protected virtual void OnRestart() { }
         protected virtual void OnResume() { }

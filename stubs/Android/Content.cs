@@ -1,6 +1,7 @@
-// Stand-in for Android.Content, Android.Content.PM, Android.Manifest and Android.Provider of
-// Mono.Android: contexts, intents, broadcast receivers, the package manager (which reads the app's
-// AndroidManifest.xml beside the program) and runtime permissions.
+// Stand-in for Android.Content, Android.Content.PM, Android.Manifest, Android.Net and Android.Provider
+// of Mono.Android: contexts, intents and their data addresses, the content resolver (which opens file
+// addresses), broadcast receivers, the package manager (which reads the app's AndroidManifest.xml
+// beside the program) and runtime permissions.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,7 +57,11 @@ namespace Android.Content
         public Permission CheckSelfPermission(string permission) => Phone.IsGranted(permission) ? Permission.Granted : Permission.Denied;
     }
 
-    public class ContentResolver : Java.Lang.Object { }
+    public class ContentResolver : Java.Lang.Object
+    {
+        /// <summary>Opens the data at the address; on this phone the addresses are files (file://).</summary>
+        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Path);
+    }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
     {
@@ -67,15 +72,24 @@ namespace Android.Content
     {
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
+        public const string ActionMain = "android.intent.action.MAIN";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+
         public Intent(string action) { Action = action; }
+        public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 
         public string Action { get; }
+        public Android.Net.Uri Data { get; }
 
         public Intent PutExtra(string name, Java.Lang.Object value) { extras[name] = value; return this; }
         public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
+        public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
 
         public Java.Lang.Object GetParcelableExtra(string name) => extras.TryGetValue(name, out var v) ? v as Java.Lang.Object : null;
         public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
+        public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -99,6 +113,22 @@ namespace Android.Content
         public bool Enabled { get; set; }
         public bool Exported { get; set; }
         public string Name { get; set; }
+    }
+}
+
+namespace Android.Net
+{
+    /// <summary>An address such as file:///sdcard/Download/card.studio3.</summary>
+    public class Uri : Java.Lang.Object
+    {
+        readonly System.Uri uri;
+
+        Uri(System.Uri uri) { this.uri = uri; }
+
+        public static Uri Parse(string uriString) => new Uri(new System.Uri(uriString));
+
+        public string Path => System.Uri.UnescapeDataString(uri.AbsolutePath);
+        public string LastPathSegment => System.IO.Path.GetFileName(Path);
     }
 }
 

@@ -45,11 +45,11 @@ namespace App.Tests
         /// <summary>The cloud service on a free port of this machine, the app pointed at it.</summary>
         protected static CloudServerHost Cloud => cloud.Value;
 
-        /// <summary>Starts the app and waits for its first page after the splash.</summary>
-        protected static AndroidSystem Launch()
+        /// <summary>Starts the app (with a file, as a web page opening it does) and waits for its first page after the splash.</summary>
+        protected static AndroidSystem Launch(string file = null, string machineType = null)
         {
             var system = new AndroidSystem(TextWriter.Null);
-            system.Launch();
+            system.Launch(file, machineType);
             Until(() => system.Shown.Count > 1);
             return system;
         }
@@ -75,9 +75,9 @@ namespace App.Tests
         protected static void Click(Element root, string name) => Main(() => ((IButtonController)root.FindByName<Button>(name)).SendClicked());
 
         /// <summary>From the intro, skips to Arrange as a user does.</summary>
-        protected static AndroidSystem LaunchToArrange()
+        protected static AndroidSystem LaunchToArrange(string file = null, string machineType = null)
         {
-            var system = Launch();
+            var system = Launch(file, machineType);
             Until(() => system.Shown.Last() is IntroView);
             Click(system.Shown.Last(), "Skip");
             Until(() => system.Shown.Last() is DraveBex.Views.Arrange.ArrangeView);

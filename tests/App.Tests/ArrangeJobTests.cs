@@ -410,24 +410,13 @@ namespace App.Tests
             }
             Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
 
-            // A web page hands the file in at the launch: Arrange opens it when it first appears.
-            try
-            {
-                DraveBex.App.WebStudio3File = path;
-                DraveBex.App.LaunchedFromWeb = true;
-                DraveBex.App.HandledLaunchFromWeb = false;
-                Main(() => Scene.Reset());
-                var web = (ArrangeView)LaunchToArrange().Shown.Last();
-                Main(() => ((IPageController)web).SendAppearing());
-                Until(() => !((ArrangeViewModel)web.BindingContext).IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
-                Assert.True(DraveBex.App.HandledLaunchFromWeb);
-                Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
-            }
-            finally
-            {
-                DraveBex.App.LaunchedFromWeb = false;
-                DraveBex.App.WebStudio3File = null;
-            }
+            // A web page opens the file with the app, naming a cutter: Arrange opens it with that cutter when it first appears.
+            Main(() => Scene.Reset());
+            var web = (ArrangeView)LaunchToArrange(path, "cutter-portrait4").Shown.Last();
+            Main(() => ((IPageController)web).SendAppearing());
+            Until(() => !((ArrangeViewModel)web.BindingContext).IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
+            Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
+            Assert.Equal("cutter-portrait4", Settings.MachineType);
         }
 
         // Takes a photo (a black disc on white) and opens the trace page with it.
