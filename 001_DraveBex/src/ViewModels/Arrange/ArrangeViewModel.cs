@@ -325,9 +325,9 @@ public partial class ArrangeViewModel : ViewModelBase
                 MergeMessage = string.Format(Lang.MergingFile_m_of_n, i + 1, files.Count);
                 try
                 {
+                    App.mainscene.UndoAddShapes();
                     var data = await files[i].GetDataAsync();
                     var ext = (files[i].FileExt ?? "").ToLowerInvariant();
-                    App.mainscene.UndoAddShapes();
                     if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
                         AddPicture(SKBitmap.Decode(data), files[i].FileName);
                     else if (ext == "" || ext == ".studio3" || ext == ".studio")
