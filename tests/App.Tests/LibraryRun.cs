@@ -48,17 +48,23 @@ namespace App.Tests
         {
             try
             {
-                if (Main(() => Library.IsUserLoggedIn))
-                {
-                    SelectMenu("SwitchUser");
-                    Until(() => Shown is SwitchUserView);
-                    Main(() => ((SwitchUserViewModel)Shown.BindingContext).LoginAsUserCommand.Execute(""));
-                    Until(() => !Library.IsUserLoggedIn);
-                }
+                SignOut();
             }
             finally
             {
                 base.Dispose();
+            }
+        }
+
+        // a signed-in user switches to the default profile through the menu's Switch user
+        protected static void SignOut()
+        {
+            if (Main(() => Library.IsUserLoggedIn))
+            {
+                SelectMenu("SwitchUser");
+                Until(() => Shown is SwitchUserView);
+                Main(() => ((SwitchUserViewModel)Shown.BindingContext).LoginAsUserCommand.Execute(""));
+                Until(() => !Library.IsUserLoggedIn);
             }
         }
 

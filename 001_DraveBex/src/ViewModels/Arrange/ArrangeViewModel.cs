@@ -482,6 +482,11 @@ public partial class ArrangeViewModel : ViewModelBase
                 using (var output = File.Create(Path.Combine(FileSystem.AppDataDirectory, name)))
                     await file.CopyToAsync(output);
             }
+            else if (cloud.CurrentUserIsAnonymous)
+            {
+                IsSaveAndResetEnabled = false;
+                await NavigationService.NavigateToLoginAsync(true);
+            }
             else
             {
                 var library = cloud.CurrentLibrary;
