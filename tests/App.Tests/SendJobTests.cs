@@ -55,6 +55,16 @@ namespace App.Tests
             return working;
         }
 
+        /// <summary>Back to Arrange and its Send again: the cut settings opened anew.</summary>
+        SettingsView Reopen(Page arrange, SettingsView settings)
+        {
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+            Until(() => system.Shown.Last() == arrange);
+            Press(arrange, "Send");
+            Until(() => system.Shown.Last() is SettingsView again && again != settings);
+            return Main(() => (SettingsView)system.Shown.Last());
+        }
+
         static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
         [Fact]
@@ -185,11 +195,12 @@ namespace App.Tests
             Assert.Contains(Get<System.Collections.IList>(mat.BindingContext, "MaterialList").Cast<object>(), m => Read<string>(m, "Name") == saved);
             Main(() => Application.Current.MainPage.Navigation.PopAsync());
 
-            // Mirror flips the design in the job.
+            // Mirror flips the design in the job; the settings opened again from Arrange show it on.
             Until(() => system.Shown.Last() is SettingsView);
             Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = true);
             Assert.True(Main(() => DraveBex.App.mainscene.IsMirrored));
-            Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = false);
+            settings = Reopen(arrange, settings);
+            Assert.True(Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled));
         }
 
         [Fact]
@@ -232,7 +243,11 @@ namespace App.Tests
             Press(arrange, "Send");
             var settings = WaitTop<SettingsView>();
             Assert.True(Get<bool>(Vm(settings), "IsAutoCrossCutVisible"));
-            Main(() => All(settings).OfType<Switch>().First(s => s != settings.FindByName<Switch>("mirrorSwitch")).IsToggled = true);
+            Switch Acc() => All(settings).OfType<Switch>().First(s => s != settings.FindByName<Switch>("mirrorSwitch"));
+            Main(() => Acc().IsToggled = true);
+            // Opened again from Arrange, the settings show it on.
+            settings = Reopen(arrange, settings);
+            Assert.True(Main(() => Acc().IsToggled));
             Press(settings, "Continue");
             var acc = WaitTop<AutoCrossCutView>();
             Main(() => { acc.FindByName<Slider>("AutoCrossCutSlider").Value = 150.4; acc.FindByName<Slider>("AutoCrossCutForce").Value = 23; });
