@@ -83,22 +83,23 @@ namespace Android.Bluetooth
         const int ConnectionSetupMs = 50;
 
         /// <summary>
-        /// Opens a GATT link; a device in range answers once the radio has set the link up, as on the phone
-        /// well after this returns (null while Bluetooth is off).
+        /// Opens a GATT link; the cutter on the air at this address answers once the radio has set the link
+        /// up, as on the phone well after this returns (null while Bluetooth is off). With none on the air
+        /// nothing answers: the phone keeps waiting until the app gives up.
         /// </summary>
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback, BluetoothTransports transport)
         {
             if (!Phone.BluetoothManager.Adapter.IsEnabled)
                 return null;
             var gatt = new BluetoothGatt(this, callback);
-            if (Cutter != null)
-                gatt.Post(() =>
-                {
-                    Thread.Sleep(ConnectionSetupMs);
-                    if (gatt.Cancelled) return;
-                    Cutter.Accept(gatt);
-                    callback.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected);
-                });
+            gatt.Post(() =>
+            {
+                Thread.Sleep(ConnectionSetupMs);
+                var cutter = Air.Find(Address);
+                if (gatt.Cancelled || cutter == null) return;
+                cutter.Accept(gatt);
+                callback.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected);
+            });
             return gatt;
         }
 
@@ -144,6 +145,7 @@ namespace Android.Bluetooth
         readonly BluetoothGattCallback callback;
         readonly BlockingCollection<Action> calls = new BlockingCollection<Action>();
         List<BluetoothGattService> services;
+        SimulatedCutter cutter; // the cutter that took the link
         volatile bool connected;
         internal volatile bool Cancelled; // given up before the link was set up
 
@@ -164,7 +166,11 @@ namespace Android.Bluetooth
         }
 
         // Called by the cutter on the link's thread.
-        internal void Connected() => connected = true;
+        internal void Connected(SimulatedCutter cutter)
+        {
+            this.cutter = cutter;
+            connected = true;
+        }
 
         internal void DroppedByPeer()
         {
@@ -184,7 +190,7 @@ namespace Android.Bluetooth
         public bool ReadRemoteRssi()
         {
             if (!connected) return false;
-            Post(() => callback.OnReadRemoteRssi(this, Device.Cutter.Rssi, GattStatus.Success));
+            Post(() => callback.OnReadRemoteRssi(this, cutter.Rssi, GattStatus.Success));
             return true;
         }
 
@@ -200,7 +206,7 @@ namespace Android.Bluetooth
         public bool DiscoverServices()
         {
             if (!connected) return false;
-            Post(() => { if (!connected) return; services = Device.Cutter.Services(); callback.OnServicesDiscovered(this, GattStatus.Success); });
+            Post(() => { if (!connected) return; services = cutter.Services(); callback.OnServicesDiscovered(this, GattStatus.Success); });
             return true;
         }
 
@@ -214,7 +220,7 @@ namespace Android.Bluetooth
             if (!connected || value == null) return false;
             Post(() =>
             {
-                Device.Cutter.DescriptorWritten(this, descriptor.Characteristic.Guid, value);
+                cutter.DescriptorWritten(this, descriptor.Characteristic.Guid, value);
                 callback.OnDescriptorWrite(this, descriptor, GattStatus.Success);
             });
             return true;
@@ -228,7 +234,7 @@ namespace Android.Bluetooth
             Post(() =>
             {
                 if (!connected) return;
-                Device.Cutter.Received(this, characteristic.Guid, value);
+                cutter.Received(this, characteristic.Guid, value);
                 callback.OnCharacteristicWrite(this, characteristic, GattStatus.Success);
             });
             return true;
@@ -239,7 +245,7 @@ namespace Android.Bluetooth
             Cancelled = true;
             if (!connected) return;
             connected = false;
-            Device.Cutter.Drop(this);
+            cutter.Drop(this);
             Post(() => callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected));
         }
 
@@ -249,7 +255,7 @@ namespace Android.Bluetooth
             if (connected)
             {
                 connected = false;
-                Device.Cutter.Drop(this);
+                cutter.Drop(this);
             }
             calls.CompleteAdding();
         }

@@ -144,7 +144,7 @@ namespace CutterSimulation
                 escape = 0;
                 updateArmed = updating = false;
             }
-            gatt.Connected();
+            gatt.Connected(this);
         }
 
         internal void Drop(BluetoothGatt gatt)
