@@ -82,10 +82,17 @@ namespace App.Tests
             Assert.NotEqual(Of("CAMEO 4", "BluetoothConnectionImage"), Of("CAMEO 4 PLUS", "BluetoothConnectionImage"));
             Assert.Equal("CAMEO 4", Main(() => ViewModelLocator.Resolve<ISettings>().LastConnectedCutter));
 
-            // Another model asks to switch; Cancel keeps the job's cutter.
+            // The cutter restarts with another setting (off the air, then on again at its address): a new scan lists each cutter once.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", Environment.GetEnvironmentVariable("DRAVEBEX_BT_CUTTERS").Replace("rssi=-45", "rssi=-50"));
+            var listed = Cutters(vm);
+            Main(() => ((IButtonController)All(system.Shown.Last()).OfType<Button>().First(b => b.Text == T("RescanDevices"))).SendClicked());
+            Until(() => Cutters(vm).Any(c => Read<string>(c, "Name") == "CAMEO 4 PLUS" && !listed.Contains(c)));
+            Assert.Equal(2, Cutters(vm).Count);
+
+            // Another model asks to switch, naming it; Cancel keeps the job's cutter.
             UserDialogs.ConfirmAnswer = false;
             Pick("CAMEO 4 PLUS");
-            Until(() => UserDialogs.Shown.LastOrDefault()?.StartsWith(T("MachineTypeMismatchMessage")) == true);
+            Until(() => UserDialogs.Shown.LastOrDefault()?.StartsWith(string.Format(T("MachineTypeMismatchMessage"), "CAMEO 4 PLUS")) == true);
             Assert.Equal("cutter-cameo4", Main(() => ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob.GetCutter.CutterSpecID));
             UserDialogs.ConfirmAnswer = true;
 

@@ -94,7 +94,7 @@ namespace DraveBex.ViewModels.BluetoothLE
                     bool unsupportedMat = !cutteSpec.IsMatSupported(cutJobManager.ActiveCutJob.CuttingMat.MatType);
                     ConfirmConfig confirmConfig = new ConfirmConfig()
                     {
-                        Message = Lang.MachineTypeMismatchMessage,
+                        Message = string.Format(Lang.MachineTypeMismatchMessage, cutter.Name),
                         CancelText = Lang.Cancel,
                         OnAction = async (bool confirm) =>
                         {
@@ -319,11 +319,12 @@ namespace DraveBex.ViewModels.BluetoothLE
 
         private void BtManager_DeviceFound(object sender, DeviceFoundEventArgs e)
         {
-            if (e.Device != null)
+            if (e.Device != null && FoundCutters?.Any(cutter => cutter.BluetoothId == e.Device.UID) == false)
             {
                 // FoundCutters is null until InitializeAsync creates it, so devices reported
-                // before then are dropped.
-                FoundCutters?.Add(MakeFoundCutter(e.Device, e.Rssi));
+                // before then are dropped. A cutter listed already (the last selected one, which
+                // ScanClicked lists) is not listed again.
+                FoundCutters.Add(MakeFoundCutter(e.Device, e.Rssi));
             }
         }
 
