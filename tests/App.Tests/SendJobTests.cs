@@ -54,6 +54,16 @@ namespace App.Tests
             return working;
         }
 
+        /// <summary>Back to Arrange and its Send again: the cut settings opened anew.</summary>
+        SettingsView Reopen(Page arrange, SettingsView settings)
+        {
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+            Until(() => system.Shown.Last() == arrange);
+            Press(arrange, "Send");
+            Until(() => system.Shown.Last() is SettingsView again && again != settings);
+            return Main(() => (SettingsView)system.Shown.Last());
+        }
+
         static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
         [Fact]
@@ -71,10 +81,17 @@ namespace App.Tests
             Assert.NotEqual(Of("CAMEO 4", "BluetoothConnectionImage"), Of("CAMEO 4 PLUS", "BluetoothConnectionImage"));
             Assert.Equal("CAMEO 4", Main(() => ViewModelLocator.Resolve<ISettings>().LastConnectedCutter));
 
-            // Another model asks to switch; Cancel keeps the job's cutter.
+            // The cutter restarts with another setting (off the air, then on again at its address): a new scan lists each cutter once.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", Environment.GetEnvironmentVariable("DRAVEBEX_BT_CUTTERS").Replace("rssi=-45", "rssi=-50"));
+            var listed = Cutters(vm);
+            Main(() => ((IButtonController)All(system.Shown.Last()).OfType<Button>().First(b => b.Text == T("RescanDevices"))).SendClicked());
+            Until(() => Cutters(vm).Any(c => Read<string>(c, "Name") == "CAMEO 4 PLUS" && !listed.Contains(c)));
+            Assert.Equal(2, Cutters(vm).Count);
+
+            // Another model asks to switch, naming it; Cancel keeps the job's cutter.
             UserDialogs.ConfirmAnswer = false;
             Pick("CAMEO 4 PLUS");
-            Until(() => UserDialogs.Shown.LastOrDefault()?.StartsWith(T("MachineTypeMismatchMessage")) == true);
+            Until(() => UserDialogs.Shown.LastOrDefault()?.StartsWith(string.Format(T("MachineTypeMismatchMessage"), "CAMEO 4 PLUS")) == true);
             Assert.Equal("cutter-cameo4", Main(() => ViewModelLocator.Resolve<ICutJobManager>().ActiveCutJob.GetCutter.CutterSpecID));
             UserDialogs.ConfirmAnswer = true;
 
@@ -184,11 +201,12 @@ namespace App.Tests
             Assert.Contains(Get<System.Collections.IList>(mat.BindingContext, "MaterialList").Cast<object>(), m => Read<string>(m, "Name") == saved);
             Main(() => Application.Current.MainPage.Navigation.PopAsync());
 
-            // Mirror flips the design in the job.
+            // Mirror flips the design in the job; the settings opened again from Arrange show it on.
             Until(() => system.Shown.Last() is SettingsView);
             Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = true);
             Assert.True(Main(() => DraveBex.App.mainscene.IsMirrored));
-            Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = false);
+            settings = Reopen(arrange, settings);
+            Assert.True(Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled));
         }
 
         [Fact]
@@ -231,7 +249,11 @@ namespace App.Tests
             Press(arrange, "Send");
             var settings = WaitTop<SettingsView>();
             Assert.True(Get<bool>(Vm(settings), "IsAutoCrossCutVisible"));
-            Main(() => All(settings).OfType<Switch>().First(s => s != settings.FindByName<Switch>("mirrorSwitch")).IsToggled = true);
+            Switch Acc() => All(settings).OfType<Switch>().First(s => s != settings.FindByName<Switch>("mirrorSwitch"));
+            Main(() => Acc().IsToggled = true);
+            // Opened again from Arrange, the settings show it on.
+            settings = Reopen(arrange, settings);
+            Assert.True(Main(() => Acc().IsToggled));
             Press(settings, "Continue");
             var acc = WaitTop<AutoCrossCutView>();
             Main(() => { acc.FindByName<Slider>("AutoCrossCutSlider").Value = 150.4; acc.FindByName<Slider>("AutoCrossCutForce").Value = 23; });
