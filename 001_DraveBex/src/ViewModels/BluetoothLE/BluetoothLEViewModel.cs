@@ -129,7 +129,7 @@ namespace DraveBex.ViewModels.BluetoothLE
                     };
                     if (unsupportedMat)
                     {
-                        confirmConfig.Message += $"\n{Lang.MachineTypeMismatchUnsupportedMatMessage}";
+                        confirmConfig.Message += $"\n{string.Format(Lang.MachineTypeMismatchUnsupportedMatMessage, cutter.Name)}";
                         confirmConfig.OkText = Lang.ReturnToArrange;
                     }
                     else
