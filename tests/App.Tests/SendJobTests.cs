@@ -201,12 +201,12 @@ namespace App.Tests
             Assert.Contains(Get<System.Collections.IList>(mat.BindingContext, "MaterialList").Cast<object>(), m => Read<string>(m, "Name") == saved);
             Main(() => Application.Current.MainPage.Navigation.PopAsync());
 
-            // Mirror flips the design in the job; the settings opened again from Arrange show it on.
+            // Mirror flips the design in the job; Arrange, when it appears again, shows it unmirrored, and so do the settings opened from it.
             Until(() => system.Shown.Last() is SettingsView);
             Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled = true);
             Assert.True(Main(() => DraveBex.App.mainscene.IsMirrored));
             settings = Reopen(arrange, settings);
-            Assert.True(Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled));
+            Assert.False(Main(() => settings.FindByName<Switch>("mirrorSwitch").IsToggled || DraveBex.App.mainscene.IsMirrored));
         }
 
         [Fact]
