@@ -3,12 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using DraveBex.DroidHost;
+using DraveBex.Models;
 using DraveBex.Views.Arrange;
 using DraveBex.Views.Intro;
+using DraveBex.Views.Login;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
 using static App.Tests.SceneTestShapes;
+using Lang = DraveBex.Resources.Translator;
 
 namespace App.Tests
 {
@@ -64,6 +67,13 @@ namespace App.Tests
             AndroidSystem.OnMain(() => { ((IButtonController)system.Shown.Last().FindByName<Button>("Skip")).SendClicked(); return true; });
             Until(() => system.Shown.Last() is ArrangeView);
             AndroidSystem.OnMain(() => { DraveBex.App.mainscene.Reset(); DraveBex.App.mainscene.Shapes.AddChild(Rect(10, 10, 30, 30)); return true; });
+            AndroidSystem.OnMain(() =>
+            {
+                var menu = ((MenuView)((FlyoutView)((NavigationPage)Application.Current.MainPage).RootPage).Flyout).ListView;
+                menu.SelectedItem = menu.ItemsSource.Cast<LibraryMenuItem>().Single(i => i.Id == "TermsOfUse");
+                return true;
+            });
+            Until(() => system.Shown.Last() is HtmlView);
 
             system.Pause();
             Until(() => File.Exists(statePath));
@@ -79,10 +89,13 @@ namespace App.Tests
             AndroidSystem.OnMain(() => { DraveBex.App.mainscene.Reset(); return true; });
             var again = new AndroidSystem(TextWriter.Null);
             again.Launch();
-            Until(() => again.Shown.Last() is ArrangeView && DraveBex.App.mainscene.Shapes.Children.Count == 1);
+            Until(() => again.Shown.Last() is HtmlView && DraveBex.App.mainscene.Shapes.Children.Count == 1);
             Assert.IsType<SplashView>(again.Shown[0]);
             var root = AndroidSystem.OnMain(() => ((NavigationPage)Application.Current.MainPage).RootPage);
             Assert.IsType<FlyoutView>(root);
+            var terms = (HtmlView)again.Shown.Last();
+            Assert.Equal(Lang.GetString("TermsTitle"), AndroidSystem.OnMain(() => terms.Title));
+            Assert.Equal(Lang.GetString("TermsHtml"), AndroidSystem.OnMain(() => ((HtmlWebViewSource)terms.Descendants().OfType<WebView>().Single().Source).Html));
         }
     }
 }

@@ -62,12 +62,12 @@ namespace DraveBex.ViewModels.Login
 
         public override Task InitializeAsync(object parameter)
         {
-            // The parameter must be a boxed bool, because the cast throws on null or on any other
-            // type.
-            loginRequired = (bool)parameter;
+            // The parameter is a boxed bool, or its text when the page is restored; the base keeps
+            // it for DefaultSave.
+            loginRequired = System.Convert.ToBoolean(parameter);
             Initialize();
 
-            return Task.CompletedTask;
+            return base.InitializeAsync(parameter);
         }
 
         private void Initialize()

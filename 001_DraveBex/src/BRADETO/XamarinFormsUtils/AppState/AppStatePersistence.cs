@@ -12,7 +12,7 @@ namespace BRADETO.XamarinFormsUtils.AppState
 {
     /// <summary>
     /// Stores the page tree of the main page (navigation stacks, flyout and detail) with the bag of each
-    /// persistent view model in a JSON file, and rebuilds it from there. Pages are rebuilt by their
+    /// page's view model in a JSON file, and rebuilds it from there. Pages are rebuilt by their
     /// parameterless constructors; a page that its parent's constructor already made is kept.
     /// </summary>
     public class AppStatePersistence : IAppStatePersistence
@@ -74,6 +74,11 @@ namespace BRADETO.XamarinFormsUtils.AppState
                 state.Bag = new Dictionary<string, string>();
                 await viewModel.Save(state.Bag);
             }
+            else if (Default(page.BindingContext, "DefaultSave") is MethodInfo defaultSave && page.BindingContext != parentContext)
+            {
+                state.Bag = new Dictionary<string, string>();
+                defaultSave.Invoke(page.BindingContext, new object[] { state.Bag });
+            }
             foreach (var part in FindParts(page))
             {
                 var bag = new Dictionary<string, string>();
@@ -121,6 +126,8 @@ namespace BRADETO.XamarinFormsUtils.AppState
         {
             if (state.Bag != null && page.BindingContext is IPersistentViewModel viewModel)
                 await viewModel.RestoreAsync(state.Bag);
+            else if (state.Bag != null && Default(page.BindingContext, "DefaultRestoreAsync") is MethodInfo defaultRestore)
+                await (Task)defaultRestore.Invoke(page.BindingContext, new object[] { state.Bag });
             foreach (var (part, bag) in FindParts(page).Zip(state.Parts))
                 await part.RestoreAsync(bag);
             if (page is NavigationPage navigationPage)
@@ -134,6 +141,10 @@ namespace BRADETO.XamarinFormsUtils.AppState
                 await RestoreBagsAsync(state.Detail, flyoutPage.Detail);
             }
         }
+
+        // Any other view model keeps the parameter of its InitializeAsync through its DefaultSave and DefaultRestoreAsync.
+        private static MethodInfo Default(object viewModel, string name) =>
+            viewModel?.GetType().GetMethod(name, new[] { typeof(IDictionary<string, string>) });
 
         // Persistent view models held by bindable properties of the page's views (not of pages inside it).
         private static List<IPersistentViewModel> FindParts(Page page)
