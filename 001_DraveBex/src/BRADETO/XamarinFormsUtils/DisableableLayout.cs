@@ -29,10 +29,11 @@ namespace BRADETO.XamarinFormsUtils
                 Apply((Layout<View>)sender);
         }
 
+        // A child added to an enabled layout keeps its own IsEnabled, which its triggers may already have set.
         private void OnChildAdded(object sender, ElementEventArgs e)
         {
-            if (e.Element is VisualElement child)
-                child.IsEnabled = ((Layout<View>)sender).IsEnabled;
+            if (e.Element is VisualElement child && !((Layout<View>)sender).IsEnabled)
+                child.IsEnabled = false;
         }
 
         private static void Apply(Layout<View> layout)
