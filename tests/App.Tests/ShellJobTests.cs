@@ -226,7 +226,12 @@ namespace App.Tests
             Start();
             var email = $"new{Guid.NewGuid():N}@mail.example";
             var signUp = OpenSignUp();
+            Type(signUp, "Password", "secret1");
+            Type(signUp, "ConfirmPassword", "secret2");
+            var mismatch = Named<Label>(signUp, "ConfirmPasswordValidatorError");
+            Assert.True(Main(() => mismatch.IsVisible && mismatch.Text == Lang.GetString("ValidationErrorConfirmPasswordMatch")));
             FillSignUp(signUp, email, agree: true);
+            Assert.False(Main(() => mismatch.IsVisible));
             Tap(Named<Button>(signUp, "SignUpButton"));
             Until(() => Front is FlyoutView && LoggedUser == email);
             Assert.Equal(200, Cloud.Service.Handle(new CloudRequest("authenticate_user", new CoudRequestMethodParameters { Email = email, Password = "secret1" }, false).ToString(), Cloud.Url).Item1);
@@ -256,8 +261,12 @@ namespace App.Tests
             Start();
             var email = Account();
             var forgot = OpenForgotPassword();
+            var send = Named<Button>(forgot, "SendButton");
+            Type(forgot, "Email", "nobody@mail");
+            Assert.False(Main(() => send.IsEnabled));
             Type(forgot, "Email", email);
-            Tap(Named<Button>(forgot, "SendButton"));
+            Assert.True(Main(() => send.IsEnabled));
+            Tap(send);
             Until(() => Front is LoginView);
             Assert.Equal(Lang.GetString("ForgotPasswordCompleted"), UserDialogs.Shown.Last());
             using var http = new HttpClient();
