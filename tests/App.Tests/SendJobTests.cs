@@ -186,6 +186,7 @@ namespace App.Tests
             Assert.Equal(10, Get<int>(Vm(modify), "NthPass1"));
             Assert.Equal(1f, Get<float>(Vm(modify), "Speed1"));
             UserDialogs.PromptText = "My balsa " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Main(() => All(modify).OfType<Switch>().First().IsToggled = true);
             Main(() => ((IButtonController)All(modify).OfType<Button>().First(b => b.Text == T("SaveNewSettings"))).SendClicked());
             Assert.Equal(UserDialogs.PromptText, Get<string>(Vm(modify), "MaterialName1"));
             Assert.Contains(UserDialogs.PromptText, File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "user_materials.json")));
@@ -199,6 +200,13 @@ namespace App.Tests
             mat = WaitTop<MatView>();
             Main(() => { mat.BindingContext.GetType().GetProperty("SelectedFilter").SetValue(mat.BindingContext, "custom"); Read<ICommand>(mat.BindingContext, "SelectedFilterChangedCommand").Execute(null); });
             Assert.Contains(Get<System.Collections.IList>(mat.BindingContext, "MaterialList").Cast<object>(), m => Read<string>(m, "Name") == saved);
+            Main(() => Application.Current.MainPage.Navigation.PopAsync());
+
+            // It was saved with IPT on: its settings open again with the switch on.
+            Until(() => system.Shown.Last() is SettingsView);
+            Press(settings, "TestSettings");
+            Until(() => system.Shown.Last() is ModifySettingsView again && again != modify);
+            Assert.True(Main(() => All(system.Shown.Last()).OfType<Switch>().First().IsToggled));
             Main(() => Application.Current.MainPage.Navigation.PopAsync());
 
             // Mirror flips the design in the job; Arrange, when it appears again, shows it unmirrored, and so do the settings opened from it.
