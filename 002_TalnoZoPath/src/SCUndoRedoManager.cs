@@ -42,6 +42,16 @@ public class SCUndoRedoManager
         return shapes;
     }
 
+    // Forgets the last step recorded, as if it never was, and returns the tree before it (null when there is none).
+    public SCShape? Drop()
+    {
+        if (position == 0)
+            return null;
+        var shapes = steps[--position];
+        steps.RemoveRange(position, steps.Count - position);
+        return shapes;
+    }
+
     public void Clear()
     {
         steps.Clear();

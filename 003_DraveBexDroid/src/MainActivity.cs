@@ -49,15 +49,23 @@ namespace DraveBex.Droid
         }
 
         // A web page opens a Studio3 file with the app (ACTION_VIEW): the file is copied into the cache
-        // folder, and Arrange opens it with the cutter that the extra names when it next appears.
+        // folder, and Arrange opens it (if it was there) with the cutter that the extra names when it next appears.
         void OpenFromWeb(Intent intent)
         {
             if (intent.Action != Intent.ActionView || intent.Data == null)
                 return;
             var file = Path.Combine(FileSystem.CacheDirectory, intent.Data.LastPathSegment);
-            using (var input = ContentResolver.OpenInputStream(intent.Data))
-            using (var output = File.Create(file))
-                input.CopyTo(output);
+            try
+            {
+                using (var input = ContentResolver.OpenInputStream(intent.Data))
+                using (var output = File.Create(file))
+                    input.CopyTo(output);
+            }
+            catch (Java.IO.FileNotFoundException)
+            {
+                // No file there: nothing is opened, the cutter is still applied.
+                file = null;
+            }
             App.WebStudio3File = file;
             App.WebMachineType = intent.GetStringExtra(ExtraMachineType);
             App.LaunchedFromWeb = true;

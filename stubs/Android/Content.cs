@@ -60,7 +60,8 @@ namespace Android.Content
     public class ContentResolver : Java.Lang.Object
     {
         /// <summary>Opens the data at the address; on this phone the addresses are files (file://).</summary>
-        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Path);
+        public Stream OpenInputStream(Android.Net.Uri uri) =>
+            File.Exists(uri.Path) ? File.OpenRead(uri.Path) : throw new Java.IO.FileNotFoundException(uri.Path + ": open failed: ENOENT (No such file or directory)");
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException

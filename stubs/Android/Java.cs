@@ -69,6 +69,11 @@ namespace Java.Util
 
 namespace Java.IO
 {
+    public class FileNotFoundException : Java.Lang.Exception
+    {
+        public FileNotFoundException(string message) : base(message) { }
+    }
+
     /// <summary>An open file of the phone, as a parcel hands it over.</summary>
     public sealed class FileDescriptor : Java.Lang.Object
     {

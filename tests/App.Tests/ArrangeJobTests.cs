@@ -415,6 +415,12 @@ namespace App.Tests
             Until(() => !((ArrangeViewModel)web.BindingContext).IsBusy && Scene.Shapes.Children.Any(c => c.NotDeletedAndVisible));
             Assert.Equal(new SKRect(20, 30, 60, 50), Assert.Single(Visible).Bounds);
             Assert.Equal("cutter-portrait4", Settings.MachineType);
+
+            // A file that isn't there: the app starts, opens nothing and takes the cutter.
+            Main(() => Scene.Reset());
+            LaunchToArrange(path + ".missing", "cutter-cameo4");
+            Until(() => Settings.MachineType == "cutter-cameo4");
+            Assert.Empty(Visible);
         }
 
         // Takes a photo (a black disc on white) and opens the trace page with it.

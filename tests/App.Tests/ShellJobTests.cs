@@ -240,6 +240,33 @@ namespace App.Tests
             Assert.Equal(200, Cloud.Service.Handle(new CloudRequest("authenticate_user", new CoudRequestMethodParameters { Email = email, Password = "secret1" }, false).ToString(), Cloud.Url).Item1);
         }
 
+        [Fact]
+        public void J2_LoginAndSignUpComeBackWithWhatWasTypedAndStillSignUp()
+        {
+            var system = Start();
+            var login = OpenLogin();
+            Type(login, "Email", "typed@mail.example");
+            Tap(ButtonWith(login, Lang.GetString("SignUp")));
+            var email = $"new{Guid.NewGuid():N}@mail.example";
+            FillSignUp(Wait<SignUpView>(), email, agree: true);
+            var state = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "appstate.json");
+            system.Pause();
+            Until(() => File.Exists(state));
+
+            Launch();
+            File.Delete(state);
+            var signUp = Wait<SignUpView>();
+            Assert.Equal("typed@mail.example", Main(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<LoginView>().Single().FindByName<Entry>("Email").Text));
+            var entries = Main(() => signUp.Descendants().OfType<Entry>().ToList());
+            Assert.Equal(email, Main(() => entries.Single(e => e.Keyboard == Keyboard.Email).Text));
+            Assert.Equal("New User", Main(() => entries.First(e => e.Placeholder == null).Text));
+            Assert.Empty(Main(() => signUp.FindByName<Entry>("Password").Text ?? ""));
+            Type(signUp, "Password", "secret1");
+            Type(signUp, "ConfirmPassword", "secret1");
+            Tap(Named<Button>(signUp, "SignUpButton"));
+            Until(() => Front is FlyoutView && LoggedUser == email);
+        }
+
         private static SignUpView OpenSignUp()
         {
             Tap(ButtonWith(OpenLogin(), Lang.GetString("SignUp")));

@@ -68,6 +68,12 @@ namespace SceneElements
             UndoRedo.Push(Shapes);
         }
 
+        /// <summary>Goes back to the shapes recorded by UndoAddShapes and forgets that step.</summary>
+        public void UndoCancel()
+        {
+            Shapes = UndoRedo.Drop() ?? Shapes;
+        }
+
         public void UndoFinish()
         {
             Shapes.BoundsRefresh();

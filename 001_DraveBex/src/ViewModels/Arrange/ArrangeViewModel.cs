@@ -338,7 +338,7 @@ public partial class ArrangeViewModel : ViewModelBase
                 }
                 catch (Exception)
                 {
-                    App.mainscene.Undo();
+                    App.mainscene.UndoCancel();
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(Lang.FileError);
                 }
             }

@@ -78,6 +78,7 @@ namespace BRADETO.XamarinFormsUtils.AppState
             {
                 state.Bag = new Dictionary<string, string>();
                 defaultSave.Invoke(page.BindingContext, new object[] { state.Bag });
+                Default(page.BindingContext, "Save")?.Invoke(page.BindingContext, new object[] { state.Bag });
             }
             foreach (var part in FindParts(page))
             {
@@ -127,7 +128,11 @@ namespace BRADETO.XamarinFormsUtils.AppState
             if (state.Bag != null && page.BindingContext is IPersistentViewModel viewModel)
                 await viewModel.RestoreAsync(state.Bag);
             else if (state.Bag != null && Default(page.BindingContext, "DefaultRestoreAsync") is MethodInfo defaultRestore)
+            {
                 await (Task)defaultRestore.Invoke(page.BindingContext, new object[] { state.Bag });
+                if (Default(page.BindingContext, "RestoreAsync") is MethodInfo restore)
+                    await (Task)restore.Invoke(page.BindingContext, new object[] { state.Bag });
+            }
             foreach (var (part, bag) in FindParts(page).Zip(state.Parts))
                 await part.RestoreAsync(bag);
             if (page is NavigationPage navigationPage)
@@ -142,7 +147,8 @@ namespace BRADETO.XamarinFormsUtils.AppState
             }
         }
 
-        // Any other view model keeps the parameter of its InitializeAsync through its DefaultSave and DefaultRestoreAsync.
+        // Any other view model keeps the parameter of its InitializeAsync through its DefaultSave and DefaultRestoreAsync,
+        // and what it keeps besides through its own Save and RestoreAsync where it has them.
         private static MethodInfo Default(object viewModel, string name) =>
             viewModel?.GetType().GetMethod(name, new[] { typeof(IDictionary<string, string>) });
 
