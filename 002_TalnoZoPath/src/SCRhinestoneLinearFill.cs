@@ -39,11 +39,11 @@ namespace TalnoZo.Path
         private static List<SKPoint> GetHorizontalIntersections(SKPath path, float rs_y)
         {
             var intersections = new List<SKPoint>();
-            var p = new SCPath(path).Flatten().Contours.SelectMany(c => c.Points).ToArray();
-            for (var i = 0; i < p.Length - 1; i++)
+            foreach (var p in new SCPath(path).Flatten().Contours.Select(c => c.Points))
+            for (var i = 0; i < p.Count; i++)
             {
                 SKPoint pa = p[i];
-                SKPoint pb = p[i + 1];
+                SKPoint pb = p[(i + 1) % p.Count];
                 if (Math.Abs(pa.Y - pb.Y) > 0.1f && rs_y >= Math.Min(pa.Y, pb.Y) && rs_y < Math.Max(pa.Y, pb.Y))
                 {
                     var rs_x = (int)(pa.X + (rs_y - pa.Y) * (pb.X - pa.X) / (pb.Y - pa.Y));

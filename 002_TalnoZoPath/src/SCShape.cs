@@ -1145,7 +1145,7 @@ public class SCShape
         {
             if (child.NotDeletedAndVisible)
             {
-                child.ToSKPathList(tmat, ref pathout);
+                child.ToSKPathList(tmat, ref pathout, withStrokeFill);
             }
         }
 

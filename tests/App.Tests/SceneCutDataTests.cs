@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using SceneElements;
 using SkiaSharp;
 using TalnoZo.Path;
@@ -50,6 +52,23 @@ namespace App.Tests
             scene.IsMirrored = true;
             Assert.Contains("M200,", Chunks(scene)[0]);
             Assert.Contains("," + (int)System.Math.Round((304.8f - 10) * 20) + "\u0003", Chunks(scene)[0]);
+        }
+
+        // J31/J34: a rhinestone design opened from a Studio3 file is cut as the 210 stones the mat shows.
+        [Fact]
+        public async Task RhinestonesOfAStudio3FileAreCut()
+        {
+            var scene = new Scene();
+            var rect = Rect(0, 0, 100, 50);
+            rect.ShapeEffects.Add(new() { { "Type", "Rhinestones" }, { "rhinestone_radius", "2" }, { "rhinestone_gap", "1" }, { "rhinestone_style", "lfill" } });
+            scene.Shapes.AddChild(rect);
+            var stream = new MemoryStream();
+            await scene.SaveStudio3(stream, new SKBitmap(10, 10));
+            var opened = new Scene();
+            await opened.OpenStudio3(new MemoryStream(stream.ToArray()));
+            opened.Shapes.SetSelections(true);
+            opened.SetCutType(Media, 0, SKMatrix.Identity, SCPathCutType.cut_normal_selection);
+            Assert.Equal(210, Chunks(opened).Length);
         }
 
         static SCShape Group(params SCShape[] children)

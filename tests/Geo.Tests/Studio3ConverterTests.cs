@@ -85,6 +85,15 @@ namespace Geo.Tests
             Assert.All(stones, c => Assert.True(new SKPoint(c.Points.Min(p => p.X) + 2, c.Points.Min(p => p.Y) + 2).Length <= 25.01f));
         }
 
+        // J34: each row of stones is cut against each contour: a 60 x 60 frame with a 20 x 20 hole holds 12 rows of 13, less 3 in 4 of them.
+        [Fact]
+        public async Task RhinestonesFillAFrame()
+        {
+            var frame = SCPathCreate.Rect(new SKRect(0, 0, 60, 60));
+            frame.AddPath(SCPathCreate.Rect(new SKRect(20, 20, 40, 40)));
+            Assert.Equal(144, Contours(await Reread(frame, Stones)).Count);
+        }
+
         // J34: a hatch turned by an angle still covers the whole shape, its corners included.
         [Fact]
         public async Task TurnedHatchCoversTheShape()

@@ -233,7 +233,7 @@ namespace SceneElements
         private static List<SKPath> CutPaths(SCShape shape, SKMatrix m)
         {
             var paths = new List<SKPath>();
-            shape.ToSKPathList(m, ref paths);
+            shape.ToSKPathList(m, ref paths, true);
             paths.RemoveAll(p => p.PointCount == 0);
             if (shape.PathCutType != SCPathCutType.cut_edge_selection || paths.Count == 0)
                 return paths;
