@@ -1,5 +1,6 @@
 // Stand-in for SkiaSharp.Views.Forms.SKCanvasView: with no renderer, InvalidateSurface (and each new
-// size) paints at once into an offscreen SKSurface of the view's size in pixels (the size times the
+// size) asks for a paint at the main thread's next turn, as the next frame would (the requests before
+// it make one paint), into an offscreen SKSurface of the view's size in pixels (the size times the
 // display density, unless IgnorePixelScaling) and keeps the picture in LastImage. Touches come in as
 // the renderer would send them: through ISKCanvasViewController.OnTouch, only when EnableTouchEvents.
 using System;
@@ -22,7 +23,7 @@ namespace SkiaSharp.Views.Forms
         public static readonly BindableProperty EnableTouchEventsProperty =
             BindableProperty.Create(nameof(EnableTouchEvents), typeof(bool), typeof(SKCanvasView), false);
 
-        bool painting, repaint;
+        bool posted;
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
@@ -45,25 +46,14 @@ namespace SkiaSharp.Views.Forms
 
         public void InvalidateSurface()
         {
-            if (painting)
-            {
-                repaint = true;
+            if (posted)
                 return;
-            }
-            painting = true;
-            try
+            posted = true;
+            Device.BeginInvokeOnMainThread(() =>
             {
-                // A paint that invalidates again gets one more pass, as the next frame would.
-                for (int pass = 0; pass < 2 && (pass == 0 || repaint); pass++)
-                {
-                    repaint = false;
-                    Paint();
-                }
-            }
-            finally
-            {
-                painting = false;
-            }
+                posted = false;
+                Paint();
+            });
         }
 
         void Paint()

@@ -88,8 +88,12 @@ namespace App.Tests
             return r < 0 ? SKRectI.Empty : new SKRectI(l, t, r + 1, bo + 1);
         }
 
-        void Touch(SKTouchAction action, SKPoint at, long id = 1) =>
+        // A touch, then a turn of the main loop: the canvas paints what it did, as the next frame would.
+        void Touch(SKTouchAction action, SKPoint at, long id = 1)
+        {
             Main(() => ((ISKCanvasViewController)canvas).OnTouch(new SKTouchEventArgs(id, action, at, action != SKTouchAction.Released)));
+            Main(() => { });
+        }
 
         void Tap(SKPoint at)
         {
@@ -451,7 +455,7 @@ namespace App.Tests
             var (trace, tvm, preview) = TracePhoto();
             var disc = Main(() => tvm.CurrentBitmapPath.Bounds);
             Assert.Equal(1, disc.Width / disc.Height, 1);
-            Assert.NotNull(Main(() => preview.LastImage));
+            Until(() => preview.LastImage != null);
 
             // Precision and despeckle retrace; invert traces the white around the disc.
             var sliders = Main(() => All(trace).OfType<Slider>().ToList());

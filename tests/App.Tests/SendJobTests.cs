@@ -159,9 +159,9 @@ namespace App.Tests
             var matVm = Vm(mat);
             Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, "balsa"); Read<ICommand>(matVm, "SearchMaterialsCommand").Execute(null); });
             var balsa = Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().First(m => Read<string>(m, "Id") == "v4_media_balsa_wood");
-            // A long press on the item (as the platform's gesture effect reports it) toggles the favourite.
+            // A long press on the item that the list shows (as the platform's gesture effect reports it) toggles the favourite.
             bool favourite = Main(() => ViewModelLocator.Resolve<ISettings>().IsMaterialFavorite("v4_media_balsa_wood"));
-            Main(() => { var item = (Grid)mat.FindByName<CollectionView>("materialList").ItemTemplate.CreateContent(); item.BindingContext = balsa; item.Effects.OfType<BRADETO.XamarinFormsUtils.Effects.MultiGestureEffect>().Single().SendLongPressed(item); });
+            Main(() => { var item = ((IElementController)mat.FindByName<CollectionView>("materialList")).LogicalChildren.OfType<View>().Single(v => v.BindingContext == balsa); item.Effects.OfType<BRADETO.XamarinFormsUtils.Effects.MultiGestureEffect>().Single().SendLongPressed(item); });
             Assert.Equal(!favourite, Main(() => ViewModelLocator.Resolve<ISettings>().IsMaterialFavorite("v4_media_balsa_wood")));
             Main(() => { matVm.GetType().GetProperty("SearchText").SetValue(matVm, ""); matVm.GetType().GetProperty("SelectedFilter").SetValue(matVm, "favorites"); Read<ICommand>(matVm, "SelectedFilterChangedCommand").Execute(null); });
             Assert.Equal(!favourite, Get<System.Collections.IList>(matVm, "MaterialList").Cast<object>().Any(m => Read<string>(m, "Id") == "v4_media_balsa_wood"));

@@ -2,13 +2,17 @@
 // ExportRenderer attribute, EditorRenderer and the native EditText it drives. The renderer keeps
 // the EditText's text in step with the Editor in both directions, as on the phone. CarouselView's
 // renderer shows the item at its position: a view made from its item template, kept while it lives.
+// CollectionView's renderer shows every item: a view made from its item template when the item comes
+// into the items source, kept while the item stays there.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using Android.Content;
 
 [assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.CarouselView), typeof(Xamarin.Forms.Platform.Android.CarouselViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.CollectionView), typeof(Xamarin.Forms.Platform.Android.CollectionViewRenderer))]
 
 namespace Xamarin.Forms
 {
@@ -181,6 +185,98 @@ namespace Xamarin.Forms.Platform.Android
             view.BindingContext = item;
             carousel.AddLogicalChild(view);
             views[item] = view;
+        }
+    }
+
+    public class CollectionViewRenderer : IVisualElementRenderer
+    {
+        readonly List<(object Item, View View)> views = new List<(object Item, View View)>();
+        CollectionView collection;
+        INotifyCollectionChanged observed;
+
+        public CollectionViewRenderer(Context context) { }
+
+        public VisualElement Element => collection;
+
+        public void SetElement(VisualElement element)
+        {
+            if (collection != null)
+            {
+                collection.PropertyChanged -= OnElementPropertyChanged;
+                Observe(null);
+                RemoveViews();
+            }
+            collection = (CollectionView)element;
+            if (collection != null)
+            {
+                collection.PropertyChanged += OnElementPropertyChanged;
+                ShowItems();
+            }
+        }
+
+        void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == ItemsView.ItemTemplateProperty.PropertyName)
+                RemoveViews();
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName || e.PropertyName == ItemsView.ItemTemplateProperty.PropertyName)
+                ShowItems();
+        }
+
+        // A change made off the main thread is shown from it.
+        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (Device.IsInvokeRequired)
+                Device.BeginInvokeOnMainThread(ShowItems);
+            else
+                ShowItems();
+        }
+
+        void Observe(INotifyCollectionChanged source)
+        {
+            if (observed == source)
+                return;
+            if (observed != null)
+                observed.CollectionChanged -= OnCollectionChanged;
+            observed = source;
+            if (observed != null)
+                observed.CollectionChanged += OnCollectionChanged;
+        }
+
+        void ShowItems()
+        {
+            if (collection == null)
+                return;
+            Observe(collection.ItemsSource as INotifyCollectionChanged);
+            var items = collection.ItemTemplate == null ? new List<object>() : collection.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            var old = views.ToList();
+            views.Clear();
+            foreach (var item in items)
+            {
+                var kept = old.FindIndex(v => Equals(v.Item, item));
+                View view;
+                if (kept >= 0)
+                {
+                    view = old[kept].View;
+                    old.RemoveAt(kept);
+                }
+                else
+                {
+                    var template = collection.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, collection) : collection.ItemTemplate;
+                    view = (View)template.CreateContent();
+                    view.BindingContext = item;
+                    collection.AddLogicalChild(view);
+                }
+                views.Add((item, view));
+            }
+            foreach (var gone in old)
+                collection.RemoveLogicalChild(gone.View);
+        }
+
+        void RemoveViews()
+        {
+            foreach (var shown in views)
+                collection.RemoveLogicalChild(shown.View);
+            views.Clear();
         }
     }
 }
