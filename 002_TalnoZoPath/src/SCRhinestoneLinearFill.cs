@@ -40,16 +40,16 @@ namespace TalnoZo.Path
         {
             var intersections = new List<SKPoint>();
             foreach (var p in new SCPath(path).Flatten().Contours.Select(c => c.Points))
-            for (var i = 0; i < p.Count; i++)
-            {
-                SKPoint pa = p[i];
-                SKPoint pb = p[(i + 1) % p.Count];
-                if (Math.Abs(pa.Y - pb.Y) > 0.1f && rs_y >= Math.Min(pa.Y, pb.Y) && rs_y < Math.Max(pa.Y, pb.Y))
+                for (var i = 0; i < p.Count; i++)
                 {
-                    var rs_x = (int)(pa.X + (rs_y - pa.Y) * (pb.X - pa.X) / (pb.Y - pa.Y));
-                    intersections.Add(new SKPoint(rs_x, rs_y));
+                    SKPoint pa = p[i];
+                    SKPoint pb = p[(i + 1) % p.Count];
+                    if (Math.Abs(pa.Y - pb.Y) > 0.1f && rs_y >= Math.Min(pa.Y, pb.Y) && rs_y < Math.Max(pa.Y, pb.Y))
+                    {
+                        var rs_x = (int)(pa.X + (rs_y - pa.Y) * (pb.X - pa.X) / (pb.Y - pa.Y));
+                        intersections.Add(new SKPoint(rs_x, rs_y));
+                    }
                 }
-            }
             return intersections.OrderBy(i => i.X).ToList();
         }
     }

@@ -180,11 +180,17 @@ namespace Xamarin.Forms.Platform.Android
             ((IElementController)carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, item);
             if (views.ContainsKey(item))
                 return;
-            var template = carousel.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, carousel) : carousel.ItemTemplate;
+            views[item] = ItemView(carousel, item);
+        }
+
+        // The view of an item, made from the item template (or the one its selector picks) and shown in the items view.
+        internal static View ItemView(ItemsView itemsView, object item)
+        {
+            var template = itemsView.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, itemsView) : itemsView.ItemTemplate;
             var view = (View)template.CreateContent();
             view.BindingContext = item;
-            carousel.AddLogicalChild(view);
-            views[item] = view;
+            itemsView.AddLogicalChild(view);
+            return view;
         }
     }
 
@@ -260,12 +266,7 @@ namespace Xamarin.Forms.Platform.Android
                     old.RemoveAt(kept);
                 }
                 else
-                {
-                    var template = collection.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, collection) : collection.ItemTemplate;
-                    view = (View)template.CreateContent();
-                    view.BindingContext = item;
-                    collection.AddLogicalChild(view);
-                }
+                    view = CarouselViewRenderer.ItemView(collection, item);
                 views.Add((item, view));
             }
             foreach (var gone in old)
