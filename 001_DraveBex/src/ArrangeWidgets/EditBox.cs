@@ -226,6 +226,9 @@ namespace DraveBex.ArrangeWidgets
                     pathStroke?.Dispose();
                     circFill?.Dispose();
                     bitmapPaint?.Dispose();
+                    foreach (var icon in icons.Values)
+                        icon?.Dispose();
+                    icons.Clear();
                 }
 
                 disposed = true;
