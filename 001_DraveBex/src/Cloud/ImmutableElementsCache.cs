@@ -15,7 +15,7 @@ namespace DraveBex.Cloud
 {
 	class ImmutableData
     {
-		public Dictionary<string, SKBitmap> Data { get; set; }
+		public Dictionary<string, SKBitmap> Data { get; set; } = new Dictionary<string, SKBitmap>();
 		public int LastId { get; set; } = -1;
 		public int BaseId { get; set; }
 		public string SourceId { get; set; }
@@ -110,6 +110,7 @@ namespace DraveBex.Cloud
 					dataProvider.Initialize(currentLibrarySource);
 					var t = dataProvider.GetDataAsync();
 					t.Wait();
+					t.Result?.Dispose();
 					data = new ImmutableData {SourceId = sourceId};
 					libBitmaps.Add(new KeyValuePair<string, ImmutableData>(sourceId, data));
 				}
