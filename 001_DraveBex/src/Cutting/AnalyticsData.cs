@@ -43,7 +43,7 @@ namespace DraveBex.Cutting
 				return;
 			}
 
-			if (DesignId.Length > 0)
+			if (!string.IsNullOrEmpty(DesignId))
 				DesignId += ",";
 			DesignId += entry.Id;
 		}
