@@ -42,7 +42,8 @@ namespace DraveBex.Cutting
             $"{nameof(portrait4BundledFirmwareVersion)}={portrait4BundledFirmwareVersion}," +
             $"{nameof(cameo4BundledFirmwareVersion)}={cameo4BundledFirmwareVersion}," +
             $"{nameof(cameo5BundledFirmwareVersion)}={cameo5BundledFirmwareVersion}" +
-            $"{nameof(curio2BundledFirmwareVersion)}={curio2BundledFirmwareVersion}";
+            $"{nameof(curio2BundledFirmwareVersion)}={curio2BundledFirmwareVersion}," +
+            $"{nameof(cameoProMk2BundledFirmwareVersion)}={cameoProMk2BundledFirmwareVersion}";
 
         static byte[] getFirmwareVersionGpgl1 = new byte[] { 0x46, 0x47, 0x03 };
         static byte[] getFirmwareVersionGpgl = new byte[] { 0x1B, 0x11 };
@@ -136,7 +137,7 @@ namespace DraveBex.Cutting
 
             var tparts = response.TrimEnd(Terminator).Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
-            if (Version.TryParse(tparts.LastOrDefault().TrimStart('V'), out Version version))
+            if (Version.TryParse(tparts.LastOrDefault()?.TrimStart('V'), out Version version))
             {
                 var result = FirmwareVersionCheckResult.Outdated;
 
@@ -166,8 +167,9 @@ namespace DraveBex.Cutting
 
             string str = await device.ReadAsync();
 
-            while (str == null)
+            if (str == null)
             {
+                throw new System.ApplicationException();
             }
 
             string firmwareResName = "DraveBex.Resources.Firmwares.";
