@@ -57,6 +57,7 @@ namespace DraveBex.Models
                 var tempMedia = new MediaSpec(value);
                 tempMedia.SetMedia(value);
                 mediaTypes.Add(tempMedia.Name);
+                tempMedia.Dispose();
             }
 
             if(matType != null)
@@ -270,7 +271,7 @@ namespace DraveBex.Models
         }
         public void SetMedia(string mediaSpecID, string machineType = null)
         {
-            if (machineType != null)
+            if (mediaSpecID != null)
             {
                 switch (mediaSpecID)
                 {
