@@ -92,7 +92,7 @@ namespace DraveBex.Resources.Animations
             bool _isAnimating = false;
             if (sender is ImageButton image)
             {
-                if (!_isAnimating)
+                if (!_isAnimating && !image.AnimationIsRunning("AppleShakeAnimations"))
                 {
                     _isAnimating = true;
                     var shakeAnimation = new Animation();
@@ -113,7 +113,7 @@ namespace DraveBex.Resources.Animations
             }
             else if (sender is Button button)
             {
-                if (!_isAnimating)
+                if (!_isAnimating && !button.AnimationIsRunning("AppleShakeAnimations"))
                 {
                     _isAnimating = true;
                     var shakeAnimation = new Animation();
