@@ -17,7 +17,7 @@ namespace DraveBex.Resources.Animations
             bool _isAnimating = false;
             if (sender is Layout layout)
             {
-                if (!_isAnimating)
+                if (!_isAnimating && !layout.AnimationIsRunning("AppleShakeAnimations"))
                 {
                     _isAnimating = true;
                     var shakeAnimation = new Animation();
