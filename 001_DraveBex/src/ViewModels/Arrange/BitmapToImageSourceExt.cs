@@ -19,11 +19,15 @@ namespace DraveBex.ViewModels.Arrange {
     public override ImageSource ConvertFrom(Lazy<Task<SKBitmap>> value) {
       var tcs = new TaskCompletionSource<ImageSource>();
       Task.Run(async () => {
-        var bmap = await value.Value;
-        if (bmap != null) {
-          SKImage image = SKImage.FromBitmap(bmap);
-          tcs.TrySetResult(ImageSource.FromStream(() => image.Encode().AsStream()));
-        } else {
+        try {
+          var bmap = await value.Value;
+          if (bmap != null) {
+            SKImage image = SKImage.FromBitmap(bmap);
+            tcs.TrySetResult(ImageSource.FromStream(() => image.Encode().AsStream()));
+          } else {
+            tcs.TrySetResult(null);
+          }
+        } catch (Exception) {
           tcs.TrySetResult(null);
         }
       });
