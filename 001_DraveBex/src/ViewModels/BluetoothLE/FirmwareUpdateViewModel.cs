@@ -39,6 +39,7 @@ namespace DraveBex.ViewModels.BluetoothLE
 
         private readonly ISRTBluetoothManager btManager;
         private readonly Firmware firmware;
+        private ISRTBluetoothDevice updatedDevice;
 
         /// <summary>
         /// The source is never reset, so each instance handles one update.
@@ -65,6 +66,8 @@ namespace DraveBex.ViewModels.BluetoothLE
         [RelayCommand]
         private void Continue()
         {
+            if (updatedDevice != null)
+                updatedDevice.StateChanged -= FirmwareUpdateViewModelStateChanged;
             OnCompleted();                           
         }
 
@@ -215,7 +218,8 @@ namespace DraveBex.ViewModels.BluetoothLE
             if (success)
             {
                 // On success the screen stays open until the device reports a disconnect.
-                btManager.getActiveDevice().StateChanged += FirmwareUpdateViewModelStateChanged;
+                updatedDevice = btManager.getActiveDevice();
+                updatedDevice.StateChanged += FirmwareUpdateViewModelStateChanged;
                 CompletionMessage = Lang.UpdateFirmwareSuccessMessage;
                 firmware?.SaveFirmwareSettings();
             }
