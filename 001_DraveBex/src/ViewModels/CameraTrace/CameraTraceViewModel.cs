@@ -119,7 +119,10 @@ public partial class CameraTraceViewModel : ViewModelBase
 
             // A half-transparent white wash dims the photo, so the clipped redraw inside the path
             // shows at full strength.
-            canvas.DrawRect(new SKRect(0, 0, ResizedBitmap.Width, ResizedBitmap.Height), new SKPaint(){Color = (SKColor)0x80FFFFFF, Style = SKPaintStyle.Fill});
+            using (var washPaint = new SKPaint(){Color = (SKColor)0x80FFFFFF, Style = SKPaintStyle.Fill})
+            {
+                canvas.DrawRect(new SKRect(0, 0, ResizedBitmap.Width, ResizedBitmap.Height), washPaint);
+            }
 
             if(!traceFillColorEnabled)
             {
