@@ -56,25 +56,25 @@ namespace DraveBex.ViewModels.Controls
         }
 
         /// <summary>
-        /// Queries the sensor about every 500 ms until cancelled. Cancellation clears the poll
-        /// flag, which ends the do-while.
+        /// Queries the sensor about every 500 ms until cancelled. Cancellation of the token taken
+        /// when the loop starts ends the do-while.
         /// </summary>
         private async Task PollLoop()
         {
+            var token = tokenSource?.Token ?? new CancellationToken(true);
             do
             {
                 try
                 {
                     await PollElectrostaticSensor();
-                    await Task.Delay(500, tokenSource.Token);
-                    tokenSource.Token.ThrowIfCancellationRequested();
+                    await Task.Delay(500, token);
+                    token.ThrowIfCancellationRequested();
                 }
                 catch (OperationCanceledException)
                 {
                     // Exit the loop when cancellation is requested
-                    poll = false;
                 }
-            } while (poll);
+            } while (!token.IsCancellationRequested);
         }
 
 
