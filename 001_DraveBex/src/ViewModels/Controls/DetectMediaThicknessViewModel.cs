@@ -1,3 +1,4 @@
+using System;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DraveBex.BluetoothLE;
@@ -12,6 +13,8 @@ namespace DraveBex.ViewModels.Controls
         private readonly ISRTBluetoothManager btManager;
         private readonly ICutJobManager cutJobManager;
         private bool isOperationInProgress;
+        private bool isDetecting;
+        private bool isHeating;
         public bool IsOperationInProgress
         {
             get { return isOperationInProgress; }
@@ -49,17 +52,30 @@ namespace DraveBex.ViewModels.Controls
         {
             // Busy is set for the whole detect-then-read sequence. Both calls use the device that
             // was active at its start.
+            isDetecting = true;
             IsOperationInProgress = true;
-            var device = btManager.getActiveDevice();
-            await cutJobManager.ActiveCutJob.DetectMediaThickness(device);
-            MediaThickness = await cutJobManager.ActiveCutJob.RetrieveMediaThickness(device);
-            IsOperationInProgress = false;
+            try
+            {
+                var device = btManager.getActiveDevice();
+                await cutJobManager.ActiveCutJob.DetectMediaThickness(device);
+                MediaThickness = await cutJobManager.ActiveCutJob.RetrieveMediaThickness(device);
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(nameof(DetectMediaThicknessViewModel), ex.Message);
+            }
+            finally
+            {
+                isDetecting = false;
+                IsOperationInProgress = isHeating;
+            }
         }
 
         private void OnPreheatStateChanged(LoadToolsViewModel sender, PreheatButtonStates HeatpenStatus)
         {
-            // Heating marks the view busy, and any other preheat state clears it.
-            IsOperationInProgress = HeatpenStatus == PreheatButtonStates.Heating;
+            // Heating marks the view busy, and any other preheat state clears it unless detection is running.
+            isHeating = HeatpenStatus == PreheatButtonStates.Heating;
+            IsOperationInProgress = isHeating || isDetecting;
         }
 
         public async void Nudge(string command)
