@@ -60,21 +60,21 @@ namespace DraveBex.ViewModels.Controls
 
         async Task PollLoop()
         {
+            CancellationToken token = tokenSource?.Token ?? new CancellationToken(true);
             do
             {
                 try
                 {
                     await PollToolType();
 
-                    await Task.Delay(500, tokenSource.Token); //poll at 2Hz. 1/2 of tools current delay. Device needs time to setup GPIO after connection / etc
-                    tokenSource.Token.ThrowIfCancellationRequested();
+                    await Task.Delay(500, token); //poll at 2Hz. 1/2 of tools current delay. Device needs time to setup GPIO after connection / etc
+                    token.ThrowIfCancellationRequested();
                 }
                 catch (OperationCanceledException)
                 {
                     // Suppress so
-                    poll = false;
                 }
-            } while (poll);
+            } while (poll && !token.IsCancellationRequested);
         }
 
         /// <summary>
