@@ -189,22 +189,30 @@ namespace DraveBex.ViewModels.Controls
 
         async Task PollLoop()
         {
+            var source = tokenSource;
+            var token = source.Token;
             do
             {
                 try
                 {
                     await PollToolType();
 
-                    await Task.Delay(1000, tokenSource.Token);//poll at 1Hz to limit blue tooth traffic
-                    tokenSource.Token.ThrowIfCancellationRequested();
+                    await Task.Delay(1000, token);//poll at 1Hz to limit blue tooth traffic
+                    token.ThrowIfCancellationRequested();
                 }
                 catch (OperationCanceledException)
                 {
                     // Suppress so the runtime will not report the task as faulted.
                     // This cancellation indicates the loop is ended and no longer needs to run.
-                    poll = false;
+                    if (source == tokenSource)
+                        poll = false;
                 }
-            } while (poll);
+                catch (Exception)
+                {
+                    if (source == tokenSource)
+                        StopPolling();
+                }
+            } while (poll && source == tokenSource);
         }
 
         /// <summary>
@@ -214,11 +222,12 @@ namespace DraveBex.ViewModels.Controls
         {
             // Call TK to tell cutter that we're getting tool types.
             byte[] sentBytes = Encoding.ASCII.GetBytes("TK" + (char)3);
-            bool success = await btManager.getActiveDevice().SendData(sentBytes, true, tokenSource.Token);
+            CancellationToken token = tokenSource.Token;
+            bool success = await btManager.getActiveDevice().SendData(sentBytes, true, token);
 
             if (success) //Don't block polling with exception handline, ssuccess determines if we sync.
             {
-                string[] args = (await btManager.getActiveDevice().ReadAsync(tokenSource.Token)).Split(',');
+                string[] args = (await btManager.getActiveDevice().ReadAsync(token)).Split(',');
 
                 if (args != null && args.Length == 2)
                 {
@@ -543,6 +552,8 @@ namespace DraveBex.ViewModels.Controls
         [RelayCommand]
         private async void StartPreheat()
         {
+            if (isCountdownInProgress)
+                return;
             cutjob.ActiveCutJob.SetPoweredToolOnOff(true, btManager.getActiveDevice());
             PreheatButtonState = PreheatButtonStates.Heating;
             MessagingCenter.Send(this, "PreheatStateChanged", preheatButtonState);
