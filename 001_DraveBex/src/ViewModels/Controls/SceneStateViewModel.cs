@@ -29,8 +29,8 @@ public class SceneStateViewModel : IPersistentViewModel
         try
         {
             // HACK: we only need the form, not the image
-            var stream = new MemoryStream();
-            var backgroundBitmap = new SkiaSharp.SKBitmap(100, 100);
+            using var stream = new MemoryStream();
+            using var backgroundBitmap = new SkiaSharp.SKBitmap(100, 100);
             await App.mainscene.SaveStudio3(stream, backgroundBitmap);
 
             var fileString = Convert.ToBase64String(stream.ToArray());
