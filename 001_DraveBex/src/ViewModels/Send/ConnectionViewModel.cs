@@ -123,6 +123,7 @@ namespace DraveBex.ViewModels.Send
                         // Wait for connection/bonding to complete - if successful, OnConnected() will show the next VM
                         return;
                     }
+                    activeDev.StateChanged -= Device_StateChanged;
                 }
             }
 
@@ -151,9 +152,9 @@ namespace DraveBex.ViewModels.Send
                     case BluetoothState.UnknownError:
                     case BluetoothState.DeviceDisconnected:
                     case BluetoothState.DeviceDisconnectedOutOfRange:
-                        Device.BeginInvokeOnMainThread(() =>
+                        Device.BeginInvokeOnMainThread(async () =>
                         {
-                            OnConnectionFailed();
+                            await OnConnectionFailed();
                             IsConnecting = false;
                         });
 
