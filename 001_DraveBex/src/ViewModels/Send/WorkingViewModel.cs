@@ -99,6 +99,8 @@ namespace DraveBex.ViewModels.Send
         public async Task StartCutJob()
         {
             // Every flag is reset so that a rerun starts from a clean state.
+            btManager.getActiveDevice().StateChanged -= Device_StateChanged;
+            btManager.getActiveDevice().StateChanged += Device_StateChanged;
             IsJobComplete = false;
             IsJobFailed = false;
             IsJobInProgress = true;
@@ -141,6 +143,7 @@ namespace DraveBex.ViewModels.Send
 
             IsJobInProgress = false;
             CanBeCanceled = false;
+            btManager.getActiveDevice().StateChanged -= Device_StateChanged;
 
             // RegMarksError is checked first, so the registration message wins over the generic
             // failure text.
