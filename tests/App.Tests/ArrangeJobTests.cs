@@ -298,6 +298,10 @@ namespace App.Tests
             var max = Main(() => vm.CuttingMat.GetMaxMediaWidth() * 1000f / 25.4 / 1000d);
             var maxHeight = Main(() => vm.CuttingMat.GetMaxMediaHeight() * 1000f / 25.4 / 1000d);
 
+            // It opens with the mat's size, beyond the mat's cut area: refused at once.
+            Assert.Equal(string.Format(Translator.GetString("InvalidMaxHeightInch"), 1, maxHeight), error.Text);
+            Assert.False(ok.IsEnabled);
+            Main(() => height.Text = "10");
             Main(() => width.Text = "0.5");
             Assert.Equal(string.Format(Translator.GetString("InvalidMinInch"), 1, max), error.Text);
             Assert.False(ok.IsEnabled);

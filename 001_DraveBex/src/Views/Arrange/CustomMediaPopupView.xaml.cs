@@ -88,6 +88,7 @@ namespace DraveBex.Views.Arrange
             {
                 max_value_width = arrangeViewModel.CuttingMat.GetMaxMediaWidth() * 1000f / INCH_TO_MM / 1000d;
                 max_value_height = arrangeViewModel.CuttingMat.GetMaxMediaHeight() * 1000f / INCH_TO_MM / 1000d;
+                ValidateInitialSize();
                 return;
             }
 
@@ -133,6 +134,7 @@ namespace DraveBex.Views.Arrange
             }
             max_value_width = maxWidth;
             max_value_height = 720d;
+            ValidateInitialSize();
         }
 
         private void OnWidthChanged(object sender, TextChangedEventArgs e)
@@ -297,6 +299,15 @@ namespace DraveBex.Views.Arrange
             }
 
             isToggled = false;
+        }
+
+        private void ValidateInitialSize()
+        {
+            double value;
+            isValidWidth = double.TryParse(MediaWidth.Text, out value) && CheckIfValidValue(value, true);
+            isValidHeight = double.TryParse(MediaHeight.Text, out value) && CheckIfValidValue(value, false);
+            SetErrorText();
+            OKMediaSizeButton.IsEnabled = isValidWidth && isValidHeight;
         }
 
         private bool CheckIfValidValue(double boxValue, bool isWidth)
