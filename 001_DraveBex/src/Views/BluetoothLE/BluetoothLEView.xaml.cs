@@ -59,7 +59,7 @@ namespace DraveBex.Views.BluetoothLE
             try
             {
                 // Android 12 multi location Bluetooth permission support 
-                if (await _viewModel.VerifyBluetoothPermsAndroid12().ConfigureAwait(false) == false)
+                if (await _viewModel.VerifyBluetoothPermsAndroid12() == false)
                 {
                     return;
                 }
