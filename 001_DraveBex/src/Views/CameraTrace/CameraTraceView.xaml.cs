@@ -34,6 +34,7 @@ namespace DraveBex.Views.CameraTrace
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = (CameraTraceViewModel)BindingContext;
             viewModel.PropertyChanged += (o, e) =>
             {
@@ -72,6 +73,11 @@ namespace DraveBex.Views.CameraTrace
 
         protected override bool OnBackButtonPressed()
         {
+            if (viewModel == null || !viewModel.IsFillColorPopupVisible)
+            {
+                return base.OnBackButtonPressed();
+            }
+
             viewModel.IsFillColorPopupVisible = false;
             NavigationPage.SetHasNavigationBar(this, true);
 
