@@ -10,6 +10,7 @@ using SysDraw = System.Drawing;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using static BRADETO.StaticFunctions;
 using static BRADETO.Forms;
