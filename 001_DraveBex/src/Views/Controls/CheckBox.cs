@@ -18,7 +18,7 @@ namespace DraveBex.Views.Controls
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(
             nameof(IsChecked),
             typeof(bool),
-            typeof(TipBoxView),
+            typeof(CheckBox),
             false,
             propertyChanged: OnIsCheckedChanged);
 
