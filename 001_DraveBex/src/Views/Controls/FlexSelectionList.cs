@@ -64,7 +64,7 @@ namespace DraveBex.Views.Controls
             typeof(DataTemplate),
             typeof(FlexSelectionList),
             default(DataTemplate),
-            BindingMode.OneWayToSource,
+            BindingMode.OneWay,
             propertyChanged: OnTemplateChanged);
 
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(
