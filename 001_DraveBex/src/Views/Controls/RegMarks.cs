@@ -72,7 +72,7 @@ namespace DraveBex.Views.Controls
             canvas.DrawRect(new SKRect(width - BoxRight - BoxThickness, BoxTop, width - BoxRight + BoxThickness, BoxTop + BoxLength), paint);
             canvas.DrawRect(new SKRect(BoxLeft - BoxThickness, height - BoxBottom - BoxLength, BoxLeft + BoxThickness, height - BoxBottom), paint);
             canvas.DrawRect(new SKRect(BoxLeft, height - BoxBottom - BoxThickness, BoxLeft + BoxLength, height - BoxBottom + BoxThickness), paint);
-            
+            paint.Dispose();
         }
     }
 }
