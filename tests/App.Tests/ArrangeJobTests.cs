@@ -578,6 +578,20 @@ namespace App.Tests
             Assert.Equal(new SKSize(60, 30), a.Bounds.Size);
         }
 
+        // A straight line has no height: a tap resize gives it the new length and leaves it flat.
+        [Fact]
+        public void TapResizeOfAStraightLineKeepsItFlat()
+        {
+            Start();
+            var line = Add(new SCShape(new SCPath(SCPathCreate.Line(new SKPoint(10, 40), new SKPoint(90, 40))), SKColors.Transparent, SKColors.Black));
+            Tap(P(50, 40));
+            Tap(P(90, 40) + new SKPoint(5, 5));
+            Assert.True(vm.TapResize);
+            Main(() => page.FindByName<Entry>("TapWidth").Text = "4");
+            Click(page, "TapResizeOk");
+            Same(new SKRect(-0.8f, 40, 100.8f, 40), line.Bounds);
+        }
+
         // Flip, align and reorder act on the selection, with undo; with nothing selected they do nothing.
         [Fact]
         public void FlipAlignAndReorderTheSelection()

@@ -259,6 +259,7 @@ namespace DraveBex.Views.Controls
 
         SKPoint GetMediaOffset()
         {
+            if (MediaSpec is null) return new SKPoint(0, 0);
             var cutArea = CuttingMat is null || CuttingMat.IsNone ?
                     new SKRect(0, 0, MediaSpec.MediaSize.Width, MediaSpec.MediaSize.Height) : CuttingMat.cutArea;
             return MediaSpec.GetMediaOffset(cutArea, CuttingMat == null ? "" : CuttingMat.name);
@@ -314,7 +315,8 @@ namespace DraveBex.Views.Controls
             {
                 DraveBex.App.mainscene.DrawShapes(canvas, offsetMatrix);
                 canvas.GetLocalClipBounds(out SKRect cliprect);
-                canvas.DrawRect(cliprect, new SKPaint() { Color = new Color(129u << 24 | ((uint)App.mainscene.CutColour & 0x00ffffffu)), Style = SKPaintStyle.Fill });
+                using var cutFill = new SKPaint() { Color = new Color(129u << 24 | ((uint)App.mainscene.CutColour & 0x00ffffffu)), Style = SKPaintStyle.Fill };
+                canvas.DrawRect(cliprect, cutFill);
                 DraveBex.App.mainscene.DrawCutlines(canvas, offsetMatrix);
                 if (selectionCount > 0)
                     DraveBex.App.mainscene.DrawSelectRectangles(canvas, offsetMatrix);
@@ -323,15 +325,18 @@ namespace DraveBex.Views.Controls
             {
                 DraveBex.App.mainscene.DrawShapes(canvas, offsetMatrix);
                 canvas.GetLocalClipBounds(out SKRect cliprect);
-                canvas.DrawLine(cliprect.Left, FeedLength, cliprect.Right, FeedLength, new SKPaint() { Color = new Color(128u << 24 | ((uint)App.mainscene.TextColour & 0x00ffffffu)), Style = SKPaintStyle.Stroke, StrokeWidth = 3f });
+                using var feedLine = new SKPaint() { Color = new Color(128u << 24 | ((uint)App.mainscene.TextColour & 0x00ffffffu)), Style = SKPaintStyle.Stroke, StrokeWidth = 3f };
+                canvas.DrawLine(cliprect.Left, FeedLength, cliprect.Right, FeedLength, feedLine);
             } else
                 //Draws all shapes with no additional information
                 DraveBex.App.mainscene.DrawShapes(canvas, offsetMatrix);
 
             if (IsTextEditing && TextHit != null && TextHit.Caret != null)
             {
-                canvas.DrawPath(TextHit.Caret, new() { StrokeWidth = 0.5f, Color = SKColors.Blue, Style = SKPaintStyle.Fill });
-                selectedTextRects.ForEach(path => canvas.DrawPath(path, new() { Color = new(128u << 24 | 0x0077b5feu), StrokeWidth = 1f, IsStroke = false }));
+                using SKPaint caretPaint = new() { StrokeWidth = 0.5f, Color = SKColors.Blue, Style = SKPaintStyle.Fill };
+                using SKPaint selPaint = new() { Color = new(128u << 24 | 0x0077b5feu), StrokeWidth = 1f, IsStroke = false };
+                canvas.DrawPath(TextHit.Caret, caretPaint);
+                selectedTextRects.ForEach(path => canvas.DrawPath(path, selPaint));
             }
             if (SelectionIsVisible || IsEditor == "Edit")
                 DrawSelectRect(canvas, offset);
@@ -677,6 +682,7 @@ namespace DraveBex.Views.Controls
                 q = new SKPoint(q.X / 2.0f, q.Y / 2.0f);
                 if (newpress)
                 {
+                    q = p;
                     scaleCentre = p + q;
                     scaleCentre = ConvertPixelsToVectorUnits(new SKPoint(scaleCentre.X / 2.0f, scaleCentre.Y / 2.0f));
                 }
@@ -880,8 +886,8 @@ namespace DraveBex.Views.Controls
             IsTapScale = false;
             StartTransformUndo();
             var sel = DraveBex.App.mainscene.Shapes.GetRectFromSelections(false);
-            var scalex = TapWidth / sel.Width;
-            var scaley = TapHeight / sel.Height;
+            var scalex = sel.Width > 0 ? TapWidth / sel.Width : 1f;
+            var scaley = sel.Height > 0 ? TapHeight / sel.Height : 1f;
             DraveBex.App.mainscene.Shapes.ScaleSelections(scalex, scaley, new SKPoint(sel.MidX, sel.MidY));
             FinishTransformUndo();
             InvalidateSurface();
@@ -898,6 +904,7 @@ namespace DraveBex.Views.Controls
             editbox.Dispose();
             MatMediaStyle.Dispose();
             selRectStyle.Dispose();
+            gridLineStyle.Dispose();
         }
 
         // Text Editing
@@ -934,12 +941,13 @@ namespace DraveBex.Views.Controls
         public async void TextChanged(string text, int newCursorPos, int delta)
         {
             if (TextHit is null) return;
+            var textShape = TextHit.TextShape;
 
-            await TextHit.TextShape.RecreateTextAsync(text, FontManager);
+            await textShape.RecreateTextAsync(text, FontManager);
 
             SetTextCursor(newCursorPos, true);
             ClearTextSelections();
-            TextHit.TextShape.BoundsRefresh();
+            textShape.BoundsRefresh();
             InvalidateSurface();
         }
 
@@ -1056,7 +1064,13 @@ namespace DraveBex.Views.Controls
             if (IsTextEditing)
             {
                 // Ensure we have a valid index
+                var editHit = TextHit;
                 bool contains = TouchText(e.Location) && !(pressCaretIndex < -1);
+                if (!ReferenceEquals(TextHit?.TextShape, editHit?.TextShape))
+                {
+                    TextHit = editHit;
+                    contains = false;
+                }
 
                 // Perform the selection
                 if (contains && pressCaretIndex != TextHit?.Index && TextHit != null)
@@ -1142,6 +1156,7 @@ namespace DraveBex.Views.Controls
         void ClearTextSelections()
         {
             TextDummy.SelectionLength = 0;
+            selectedTextRects.ForEach(path => path.Dispose());
             selectedTextRects.Clear();
             textSelectEnd = 0;//selection index
             textSelectStart = 0;
