@@ -106,7 +106,7 @@ namespace DraveBex.Views.Controls
                 };
                 instructionText.Bindings.Add(new Binding("."));
                 instructionText.Bindings.Add(new Binding("BindingContext.Tool1Name", converter: (IValueConverter)FindResource("Translate"), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
-                instructionText.Bindings.Add(new Binding("BindingContext.Tool1Name", converter: (IValueConverter)FindResource("Translate"), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
+                instructionText.Bindings.Add(new Binding("BindingContext.Tool2Name", converter: (IValueConverter)FindResource("Translate"), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
                 instructionText.Bindings.Add(new Binding("BindingContext.BladeDepthTool1", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ContentPage))));
                 instructionLabel.SetBinding(Label.TextProperty, instructionText);
                 selector.FalseView = instructionLabel;
