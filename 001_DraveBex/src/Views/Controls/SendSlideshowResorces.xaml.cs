@@ -44,9 +44,9 @@ namespace DraveBex.Views.Controls
             Add(key, template);
         }
         
-		private void Curio2HyperlinkTapped(object sender, EventArgs e)
+		private async void Curio2HyperlinkTapped(object sender, EventArgs e)
 		{
-            try { Browser.OpenAsync("https://cutter-guide.example", BrowserLaunchMode.SystemPreferred); }
+            try { await Browser.OpenAsync("https://cutter-guide.example", BrowserLaunchMode.SystemPreferred); }
             catch { throw new Exception("Something went wrong with the clicked link!"); }
 		}
 
