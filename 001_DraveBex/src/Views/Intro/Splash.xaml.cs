@@ -10,8 +10,10 @@ namespace DraveBex.Views.Intro
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // https://en.wikipedia.org/wiki/Enclosed_Alphanumerics_(Unicode_block)
-            if ((int)value >= 10 && (int)value <= 20)
+            if ((int)value >= 10 && (int)value <= 19)
                 return new string((char)((ushort)0x24EA + (ushort)((int)value / 10) + (ushort)((int)value % 10)), 1);
+            else if ((int)value >= 20)
+                return ((int)value + 1).ToString(culture);
             else
                 return new string((char)((ushort)0x2776 + (ushort)(int)value), 1);
         }
