@@ -68,7 +68,7 @@ namespace DraveBex.Views.Login
     }
     private void PasswordText_Changed(object sender, TextChangedEventArgs e)
     {
-      if(Password.Text.Equals(ConfirmPassword.Text))
+      if(string.Equals(Password.Text, ConfirmPassword.Text))
       {
         ConfirmPasswordValidatorError.IsVisible = false;
         PasswordValidator.IsValid = true;
