@@ -105,10 +105,7 @@ namespace DraveBex.Views.Send
             if (obj != null)
             {
                 this.SelectedView = view;
-                if (selectedButton != obj)
-                {
-                    this.SelectedButton = obj;
-                }
+                this.SelectedButton = selectedButton == view ? obj : null;
 
             }
         }
