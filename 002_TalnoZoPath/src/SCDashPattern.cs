@@ -36,8 +36,9 @@ namespace TalnoZo.Path
         {
             if (pattern.Length > 0)
             {
-                dashPoint = (dashPoint + 1) % pattern.Length;
-                dashOffset += pattern[dashPoint] * patternScale;
+                int cycle = (pattern.Length % 2 == 1) ? pattern.Length * 2 : pattern.Length;
+                dashPoint = (dashPoint + 1) % cycle;
+                dashOffset += pattern[dashPoint % pattern.Length] * patternScale;
             }
         }
         private static SKPoint LineFrag(SKPoint p, float d) { return new SKPoint(p.X * d, p.Y * d); }
@@ -49,7 +50,7 @@ namespace TalnoZo.Path
             if (dashOffset < 0)
             {
                 SKPoint lastDot = fromPoint;
-                while (dashOffset < 0)
+                while (dashOffset < 0 && pattern.Length > 0)
                 {
                     float l = (d + dashOffset) / d;
                     SKPoint thisDot = fromPoint + LineFrag(toPoint - fromPoint, l);

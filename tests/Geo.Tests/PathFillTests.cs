@@ -69,5 +69,17 @@ namespace Geo.Tests
             var dashes = Contours(paths.Single()).Select(c => (c.Points[0].X, c.Points[^1].X)).ToList();
             Assert.Equal(new[] { (0f, 2f), (5f, 7f), (10f, 12f), (15f, 17f) }, dashes.Select(d => (MathF.Round(d.Item1, 3), MathF.Round(d.Item2, 3))));
         }
+
+        // A pattern of one length is used twice, as on and off runs of that length.
+        [Fact]
+        public void OddDashPatternAlternatesOnAndOff()
+        {
+            var shape = new SCShape(new SCPath(SCPathCreate.Line(new SKPoint(0, 0), new SKPoint(20, 0))), SKColors.Transparent, SKColors.Black);
+            var paths = new List<SKPath>();
+            shape.ToSKPathDashedList(SKMatrix.Identity, ref paths, new SCDashPattern(new float[] { 2 }, 0, 1));
+
+            var dashes = Contours(paths.Single()).Select(c => (MathF.Round(c.Points[0].X, 3), MathF.Round(c.Points[^1].X, 3)));
+            Assert.Equal(new[] { (0f, 2f), (4f, 6f), (8f, 10f), (12f, 14f), (16f, 18f) }, dashes);
+        }
     }
 }
