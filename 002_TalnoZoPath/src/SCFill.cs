@@ -108,7 +108,9 @@ public abstract class SCFill
         Dictionary<string, SKImage>? ImageDict)
     {
         clip.FillType = SKPathFillType.EvenOdd;
-        canvas.DrawPath(clip, GetPaint());
+        using var paint = GetPaint();
+        canvas.DrawPath(clip, paint);
+        paint.Shader?.Dispose();
     }
 
     public virtual SKPath GetPath(SKPath clip)
@@ -171,7 +173,7 @@ public class SCFillGradient : SCFill
     {
         var fill = new SCFillGradient();
         CloneBase(fill);
-        fill.gradientColors = gradientColors;
+        fill.gradientColors = new List<SKColor>(gradientColors);
         fill.gradientStart = gradientStart;
         fill.gradientEnd = gradientEnd;
         fill.matrix = matrix;
@@ -188,7 +190,7 @@ public class SCFillGradient : SCFill
         Dictionary<string, SKImage>? imageDict)
     {
         // Combine this fill's matrix with that passed for path.
-        matrix.PostConcat(parentmatrix);
+        SKMatrix matrix = this.matrix.PostConcat(parentmatrix);
 
         var mid = new SKPoint(clip.Bounds.MidX, clip.Bounds.MidY);
         float rad = (new SKPoint(clip.Bounds.Left, clip.Bounds.Top) - mid).Length;
