@@ -42,9 +42,9 @@ public class SCParallelogram
         var x = MathF.Sqrt((vecX.X * vecX.X) + (vecX.Y * vecX.Y));
         var y = MathF.Sqrt((vecY.X * vecY.X) + (vecY.Y * vecY.Y));
 
-        origin = origin = new SKPoint(matrix.TransX, matrix.TransY);
-        vecX = matrix.MapPoint(new SKPoint(x, 0)) - origin;
-        vecY = matrix.MapPoint(new SKPoint(0, y)) - origin;
+        origin = matrix.MapPoint(origin);
+        vecX = matrix.MapVector(vecX);
+        vecY = matrix.MapVector(vecY);
     }
 
     public SKPoint Origin
