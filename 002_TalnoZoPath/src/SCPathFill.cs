@@ -237,9 +237,14 @@ namespace TalnoZo.Path
             else
             {
                 inputpath.Transform(SKMatrix.CreateTranslation(d.X, d.Y));
+                outputpath.Dispose();
                 outputpath = inputpath;
             }
-            return SCClipper.SKPathToPaths64(outputpath);
+            var result = SCClipper.SKPathToPaths64(outputpath);
+            if (outputpath != inputpath)
+                outputpath.Dispose();
+            inputpath.Dispose();
+            return result;
         }
         private static float degree = (float)Math.PI / 180.0f;
         private static float[] coslut = new float[maxVals];
