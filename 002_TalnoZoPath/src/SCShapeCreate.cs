@@ -24,7 +24,7 @@ public static class SCShapeCreate
             return;
         }
 
-        var textPaint = new SKPaint
+        using var textPaint = new SKPaint
         {
             Typeface = shape.LetterStyle.GetTypeFace(),
             TextSize = 1 // This is how we get correct internal scaling (as fallout of poor Skia API design).
