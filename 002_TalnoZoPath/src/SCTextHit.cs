@@ -53,7 +53,7 @@ public class SCTextHit
 
         int visIndex = 0;
 
-        for (int i = Index; i > 0; i--)
+        for (int i = Index - 1; i >= 0; i--)
         {
             var shape = TextShape.Children[i];
             if (shape != null && shape.NotDeletedAndVisible)
