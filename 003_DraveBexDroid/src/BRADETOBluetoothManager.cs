@@ -103,6 +103,17 @@ namespace DraveBex.Droid
                 if (BLEScanner == null)
                     return false;
             }
+            if (ScanningCallback != null)
+            {
+                try
+                {
+                    BLEScanner.StopScan(ScanningCallback);
+                }
+                catch (Exception ex)
+                {
+                    System.Console.WriteLine(ex.ToString());
+                }
+            }
             ScanningCallback = new leScanCallback();
             ScanningCallback.DeviceFound += deviceFound;
 
@@ -248,7 +259,7 @@ namespace DraveBex.Droid
                 foreach (var entry in Devices)
                 {
                     ISRTBluetoothDevice d = entry.Item1;
-                    if (d.Name == device.Name)
+                    if (d.UID == device.Address)
                         return (BRADETOBluetoothDevice)d;
                 }
 
@@ -370,7 +381,7 @@ namespace DraveBex.Droid
                     broadcastReceiverRegistered = false;
                     try
                     {
-                        e.Activity.UnregisterReceiver(broadcastReceiver);
+                        Android.App.Application.Context.UnregisterReceiver(broadcastReceiver);
                     }
                     catch (Exception ex)
                     {
@@ -379,7 +390,7 @@ namespace DraveBex.Droid
             }
             else if (e.Event == ActivityEvent.Resumed)
             {
-                RegisterBroadcastReceiver(e.Activity);
+                RegisterBroadcastReceiver(Android.App.Application.Context);
             }
         }
 
