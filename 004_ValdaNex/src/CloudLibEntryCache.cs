@@ -75,6 +75,8 @@ namespace ValdaNex
                 });
 
                 db = null;
+                libEntries.Clear();
+                newLibEntries.Clear();
             }
         }
 
@@ -87,30 +89,36 @@ namespace ValdaNex
         public async Task AddNewEntryAsync(NewLibEntry entry)
         {
             newLibEntries.Add(entry.Id, entry);
-            await db.InsertAsync(entry);
+            if (db != null)
+                await db.InsertAsync(entry);
         }
 
         public async Task ReplaceNewEntryAsync(NewLibEntry entry)
         {
             newLibEntries[entry.Id] = entry;
-            await db.InsertOrReplaceAsync(entry);
+            if (db != null)
+                await db.InsertOrReplaceAsync(entry);
         }
 
         public async Task RemoveNewEntryAsync(NewLibEntry entry)
         {
-            await db.DeleteAsync(entry);
+            if (db != null)
+                await db.DeleteAsync(entry);
             newLibEntries.Remove(entry.Id);
         }
 
         public async Task RemoveNewEntryByIdAsync(string id)
         {
-            await db.DeleteAsync<NewLibEntry>(id);
+            if (db != null)
+                await db.DeleteAsync<NewLibEntry>(id);
             newLibEntries.Remove(id);
         }
 
         public Task UpdateNewEntryAsync(NewLibEntry entry)
         {
             newLibEntries[entry.Id] = entry;
+            if (db == null)
+                return Task.CompletedTask;
             return db.UpdateAsync(entry);
         }
     }
