@@ -185,7 +185,7 @@ namespace ValdaNex
 						.Add ("filesize", stream.Length)
 						.Add ("chunks", chunks));
 
-			int numOfChunks = (int)Math.Ceiling((float)stream.Length / (float)Constants.UploadChunkSize);
+			int numOfChunks = (int)((stream.Length + Constants.UploadChunkSize - 1) / Constants.UploadChunkSize);
 
 			Func<int, Task> prepareChunk = async (index) =>
 				{

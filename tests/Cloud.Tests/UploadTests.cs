@@ -51,6 +51,18 @@ namespace Cloud.Tests
         }
 
         [Fact]
+        public async Task LargeFile_OneByteOverAChunkMultiple_UploadsWhole()
+        {
+            var (cloud, a) = await NewAccountAsync(NewEmail());
+            var design = Bytes(20000001); // 2001 chunks
+            var entry = Home(a).CreateChildFile(new CloudFileProperties() { Name = "big.svg", FileHash = CloudUtils.GetHexSha1(new MemoryStream(design)), FileSize = design.Length.ToString() });
+
+            await cloud.Tasks.UploadUserFileChunks(cloud, entry, new MemoryStream(design), true, default);
+
+            Assert.Equal(design, await cloud.Tasks.DownloadUserCreatedFile(cloud, entry, null, default));
+        }
+
+        [Fact]
         public async Task PendingUpload_IsRestoredAfterARestart_AndCompletes()
         {
             var email = NewEmail();
