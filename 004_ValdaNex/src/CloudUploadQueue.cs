@@ -188,7 +188,7 @@ namespace ValdaNex
 				// Remove item from the queue.
 				var item = queue.Dequeue();
 
-				if (! item.IsCancelled) {
+				if (! item.IsCancelled && item != retryFailedUploadItem) {
 					pendingUploads.Add (item);
 				}
 
@@ -314,7 +314,7 @@ namespace ValdaNex
 				{
 					var item = await dequeueTask;
 
-					if (item != null)
+					if (item != null && !item.IsCancelled)
 					{
 						if (item == this.retryFailedUploadItem) {
 							if (! Cloud.OfflineMode) await RetryFailedUploads(cancellation.Token);
@@ -359,7 +359,7 @@ namespace ValdaNex
 		public async Task<Dictionary<string, NewLibEntry>> GetPendingUploads()
 		{
 			using (await mutex.LockAsync()) {
-				return queue.Where (i => !i.IsCancelled).Union (pendingUploads).ToDictionary(e => e.CacheItem.Id, e => e.CacheItem);
+				return queue.Where (i => !i.IsCancelled && i != retryFailedUploadItem).Union (pendingUploads).ToDictionary(e => e.CacheItem.Id, e => e.CacheItem);
 			}
 		}
 
