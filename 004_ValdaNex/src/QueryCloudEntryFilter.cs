@@ -19,7 +19,7 @@ namespace ValdaNex
         /// Text between quotes sets group 1, which marks a phrase; otherwise a run without spaces
         /// or quotes matches. red "big cat" gives red and big cat.
         /// </summary>
-        Regex re = new Regex(@"(?<=\"")[^\""]*(?=(\""))|[^\"" ]+");
+        Regex re = new Regex(@"\""([^\""]*)\""|[^\"" ]+");
         /// <summary>
         /// " #123 " gives id 123 and keyword #123.
         /// </summary>
@@ -41,7 +41,7 @@ namespace ValdaNex
             }
 
             matches = re.Matches(query).Cast<Match>().ToArray();
-            Keywords = matches.Select(x => x.Value).ToArray();
+            Keywords = matches.Select(x => x.Groups[1].Success ? x.Groups[1].Value : x.Value).ToArray();
         }
 
         public bool HasId => id != null;
