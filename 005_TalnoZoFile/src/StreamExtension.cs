@@ -145,7 +145,13 @@ namespace TalnoZo.File
         {
             reader.CheckReadLength(size);
             var bytes = new Byte[size];
-            await reader.ReadAsync(bytes, 0, size);
+            int read = 0;
+            while (read < size)
+            {
+                int n = await reader.ReadAsync(bytes, read, size - read);
+                if (n == 0) break;
+                read += n;
+            }
             return bytes;
         }
 
@@ -414,7 +420,7 @@ namespace TalnoZo.File
             {
                 await writer.WriteLong(ptr + offsetPtr);
             }
-            if (changed && ptr > 0)
+            if (changed)
             {
                 await Write(writer);
             }
