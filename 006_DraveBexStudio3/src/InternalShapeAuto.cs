@@ -195,6 +195,7 @@ namespace DraveBex.Studio3 {
 		public override async Task Read(Stream reader) {
 		
 			internalShapePtr = await reader.StartBlockRead();
+			ptr = internalShapePtr;
 			byte t = await reader.ReadByteAsync();  
 			afn = (S3_InternalTypes) t;
 			await base.ReadProps(reader);
