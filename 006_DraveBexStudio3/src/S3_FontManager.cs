@@ -175,11 +175,15 @@ namespace DraveBex.Studio3
                     // A value starting with 'G' is taken as a "GF:" entry and resolved one step
                     // further. If the match name is not a key, TryGetValue sets val to null, which
                     // the IsNullOrEmpty check below covers.
+                    string matchName = familyName;
                     if (!string.IsNullOrEmpty(val) && val[0] == 'G')
-                        fonts.TryGetValue(val.Substring(3), out val);
+                    {
+                        matchName = val.Substring(3);
+                        fonts.TryGetValue(matchName, out val);
+                    }
 
                     if (string.IsNullOrEmpty(val))
-                        typeface = fontManager.MatchFamily(familyName);
+                        typeface = fontManager.MatchFamily(matchName);
                     else if (val[0] == 'h')
                     {
                         string url = val;
