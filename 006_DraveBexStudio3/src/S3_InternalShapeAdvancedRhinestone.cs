@@ -65,6 +65,7 @@ namespace DraveBex.Studio3
 
             int1 = await reader.GetInt32(0);
             var rspec_size = int1;
+            rhinestones_spec.Clear();
             for (int i = 0; i < rspec_size; i++)
                 rhinestones_spec.Add(await reader.S3String());
 
