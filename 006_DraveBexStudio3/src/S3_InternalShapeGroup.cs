@@ -69,8 +69,9 @@ namespace DraveBex.Studio3
         {
             await WriteProps(writer, ptype); // double line, fill, stroke etc
 
-            await writer.S3Bool(true); // is shape
-            await group.Write(writer);
+            await writer.S3Bool(group != null); // is shape
+            if (group != null)
+                await group.Write(writer);
         }
 
         #region cache
