@@ -101,6 +101,7 @@ namespace DraveBex.Studio3
         /// <param name="props"></param>
         public S3_InternalShape(S3_ShapeProperties props)
         {
+            shape_properties = props ?? new S3_ShapeProperties();
             valid = true;
             afn = S3_InternalTypes.it_polygonGeneral;
             name = "";
@@ -109,7 +110,8 @@ namespace DraveBex.Studio3
 
         public S3_InternalShape(S3_InternalTypes internaltype)
         {
-            GetInstance(internaltype);
+            afn = internaltype;
+            valid = GetInstance(internaltype) != null;
         }
 
         public virtual async Task Read(Stream reader)
