@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.IO;
+using System.Globalization;
 
 using TalnoZo.File;
 
@@ -110,14 +111,14 @@ namespace DraveBex.Studio3
 
         public string MediaSize
         {
-            get => props.paperwidth.ToString() + "," + props.paperheight.ToString();
+            get => props.paperwidth.ToString(CultureInfo.InvariantCulture) + "," + props.paperheight.ToString(CultureInfo.InvariantCulture);
             set 
             {
                 string[] size = value.Split(",");
                 if(size.Length == 2)
                 {
-                    props.paperwidth = float.Parse(size[0]);
-                    props.paperheight = float.Parse(size[1]);
+                    props.paperwidth = float.Parse(size[0], CultureInfo.InvariantCulture);
+                    props.paperheight = float.Parse(size[1], CultureInfo.InvariantCulture);
                 }
             }
         }
