@@ -21,6 +21,7 @@ namespace DraveBex.Studio3
         {
             S3_Debug.Group("ScenePhotoScan - not implemented");
 
+            ptr = reader.Position;
             store = await reader.CopyBlock();
 
             S3_Debug.GroupEnd();
