@@ -19,6 +19,7 @@ namespace DraveBex.Studio3
 
         public async Task<S3_SceneSpelling> Read(Stream reader)
         {
+            ptr = reader.Position;
             S3_Debug.Group("SceneSpelling - not implemented");
             S3_Debug.GroupEnd();
 
