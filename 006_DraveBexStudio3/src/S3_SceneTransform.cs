@@ -67,12 +67,12 @@ namespace DraveBex.Studio3
         {
             var startpos = await writer.StartBlockWrite();
 
-            await writer.WriteSingle(0.0f);
-            await writer.WriteSingle(0.0f);
-            await writer.WriteSingle(1.0f);
+            await writer.WriteSingle(panx);
+            await writer.WriteSingle(pany);
+            await writer.WriteSingle(zoom);
             await writer.WriteSingle(angle);
-            await writer.WriteSingle(0.0f);
-            await writer.WriteSingle(0.0f);
+            await writer.WriteSingle(angle_offset);
+            await writer.WriteSingle(angle_offset);
 
             await writer.S3Bool(zoom_helper != null);
             if (zoom_helper != null)
