@@ -360,7 +360,7 @@ namespace DraveBex.Studio3
                     var block = await reader.CopyBlock();
 
                     // detect advanced rhinestones by magic number
-                    props.isAdvancedRhinestones = (block.Length > 4) && block[4] == '+';
+                    props.isAdvancedRhinestones = props.isAdvancedRhinestones || ((block.Length > 4) && block[4] == '+');
 
 
                     props.storage.Add("store" + i, Convert.ToBase64String(block));
@@ -467,9 +467,12 @@ namespace DraveBex.Studio3
                 await writer.WriteByteAsync((byte)props.shapetype);
             }
 
-            await writer.S3Bool(true);
+            await writer.S3Bool(internal_shape != null);
 
-            await internal_shape.Write(writer);
+            if (internal_shape != null)
+            {
+                await internal_shape.Write(writer);
+            }
 
 
             var m = new S3_Matrix3x3(props.matrix);
