@@ -165,6 +165,10 @@ namespace DraveBex.Studio3
         {
             return (flag & (int) flagCheck) == (int)flagCheck;
         }
+        private bool checkParam(S3_ShapePropertiesFlags paramCheck)
+        {
+            return (param & (ulong) paramCheck) == (ulong) paramCheck;
+        }
         private String FlagsToString()
         {
            String outString = "";
@@ -199,24 +203,24 @@ namespace DraveBex.Studio3
             if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_TRANSFORM_DASH_ARRAY)) { outString += "PROPERTIES_FLAG_TRANSFORM_DASH_ARRAY, ";}
             if (checkFlag(S3_ShapePropertiesFlags.BLEND_MODE_MULTIPLY)) { outString += "PROPERTIES_FLAG_UNGROUP_PATH, "; }
 
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_PARAM_CURVE_JUSTIFY_CENTRE)) { outString += "PROPERTIES_PARAM_CURVE_JUSTIFY_CENTRE, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_CURVE_HOLDING_TEXT)) { outString += "PROPERTIES_PARAM_CURVE_JUSTIFY_RIGHT, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_KNIFE)) { outString += "PROPERTIES_PARAM_LASSO, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_NESTING_SHAPE)) { outString += "PROPERTIES_PARAM_LASSO_ENCLOSE, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_AUTO_SELECT)) { outString += "PROPERTIES_PARAM_MAGNET, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_LINEAR_GRADIENT_TEXTURE)) { outString += "PROPERTIES_PARAM_PHOTOSCAN4, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_PARAM_CURVE_JUSTIFY_CENTRE)) { outString += "PROPERTIES_PARAM_CURVE_JUSTIFY_CENTRE, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_CURVE_HOLDING_TEXT)) { outString += "PROPERTIES_PARAM_CURVE_JUSTIFY_RIGHT, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_KNIFE)) { outString += "PROPERTIES_PARAM_LASSO, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_NESTING_SHAPE)) { outString += "PROPERTIES_PARAM_LASSO_ENCLOSE, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_AUTO_SELECT)) { outString += "PROPERTIES_PARAM_MAGNET, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_LINEAR_GRADIENT_TEXTURE)) { outString += "PROPERTIES_PARAM_PHOTOSCAN4, ";}
 
-            if (checkFlag(S3_ShapePropertiesFlags.BLEND_MODE_MULTIPLY)) { outString += "PROPERTIES_PARAM_POINT_FIELD, "; }
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_TRANSFORM_DASH_ARRAY)) { outString += "PROPERTIES_PARAM_RHINESTONE_10, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_ERASER)) { outString += "PROPERTIES_PARAM_RHINESTONE_16, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_ANTIMATTER)) { outString += "PROPERTIES_PARAM_RHINESTONE_20, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_FILL_OPEN_PATHS)) { outString += "PROPERTIES_PARAM_RHINESTONE_6, "; }
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_AUTO_APPLY)) { outString += "PROPERTIES_PARAM_RHINESTONE_OTHER, "; }
+            if (checkParam(S3_ShapePropertiesFlags.BLEND_MODE_MULTIPLY)) { outString += "PROPERTIES_PARAM_POINT_FIELD, "; }
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_TRANSFORM_DASH_ARRAY)) { outString += "PROPERTIES_PARAM_RHINESTONE_10, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_ERASER)) { outString += "PROPERTIES_PARAM_RHINESTONE_16, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_ANTIMATTER)) { outString += "PROPERTIES_PARAM_RHINESTONE_20, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_FILL_OPEN_PATHS)) { outString += "PROPERTIES_PARAM_RHINESTONE_6, "; }
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_AUTO_APPLY)) { outString += "PROPERTIES_PARAM_RHINESTONE_OTHER, "; }
 
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_INVISIBILITY_OVERRIDE)) { outString += "PROPERTIES_PARAM_SECONDARY_HANDLES, "; }
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_FLAG_NO_PRINT)) { outString += "PROPERTIES_PARAM_STIPPLE_FLAG, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_PARAM_TERTIARY_HANDLES)) { outString += "PROPERTIES_PARAM_TERTIARY_HANDLES, ";}
-            if (checkFlag(S3_ShapePropertiesFlags.PROPERTIES_PARAM_TOOL_2)) { outString += "PROPERTIES_PARAM_TOOL_2, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_INVISIBILITY_OVERRIDE)) { outString += "PROPERTIES_PARAM_SECONDARY_HANDLES, "; }
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_FLAG_NO_PRINT)) { outString += "PROPERTIES_PARAM_STIPPLE_FLAG, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_PARAM_TERTIARY_HANDLES)) { outString += "PROPERTIES_PARAM_TERTIARY_HANDLES, ";}
+            if (checkParam(S3_ShapePropertiesFlags.PROPERTIES_PARAM_TOOL_2)) { outString += "PROPERTIES_PARAM_TOOL_2, ";}
 
             return outString;
         }   
