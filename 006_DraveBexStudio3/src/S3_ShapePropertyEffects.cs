@@ -38,13 +38,14 @@ namespace DraveBex.Studio3
                     if (w.Contains(","))
                     {
                         String[] p = w.Split(',');
-                        if (p.Length == 2)
+                        float px, py;
+                        if (p.Length == 2 && float.TryParse(p[0], out px) && float.TryParse(p[1], out py))
                         {
-                            S3_Vertex x = new S3_Vertex(float.Parse(p[0]), float.Parse(p[1]));
-                            o.Add(v, w);
+                            S3_Vertex x = new S3_Vertex(px, py);
                         }
+                        o.Add(v, w);
                     }
-                    else if (Char.IsDigit(w[0]))
+                    else if (w.Length > 0 && Char.IsDigit(w[0]))
                     {
                         o.Add(v, w);
                     }

@@ -104,6 +104,16 @@ namespace Geo.Tests
             Assert.InRange(length, 390, 410); // 40 x 40 at 4 apart
         }
 
+        // J34: a file whose effect has a value left empty opens, and the effect is still drawn.
+        [Fact]
+        public async Task EffectWithAnEmptyValueOpens()
+        {
+            var hatch = await Reread(SCPathCreate.Rect(new SKRect(0, 0, 40, 40)), new() { { "Type", "Hatch" }, { "spacing", "4" }, { "offset", "" } });
+            Assert.Equal("", hatch.ShapeEffects.Single()["offset"]);
+            hatch.Paint.Stroke.StrokeEdge = null;
+            Assert.InRange(Contours(hatch).Count, 9, 11);
+        }
+
         // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
         [Fact]
         public async Task DesignSurvivesStudio3File()
