@@ -145,8 +145,15 @@ namespace DraveBex.Studio3 {
 			} else {
 
 				bool p1Exists = await reader.S3Bool();
-				if( p1Exists )
-					SceneFile = await new S3_Scene().Read( reader, file_version );
+				if( p1Exists ) {
+					if( !merge ) {
+						SceneFile = await new S3_Scene().Read( reader, file_version );
+					} else {
+						S3_Scene? new_scene = await new S3_Scene().Read( reader, file_version );
+						if( new_scene != null )
+							SceneFile.Merge( new_scene );
+					}
+				}
 
 				bool p2Exists = await reader.S3Bool();
 				if( p2Exists )
@@ -186,7 +193,7 @@ namespace DraveBex.Studio3 {
 
 			bool p2Exists = await reader.S3Bool();
 			if( p2Exists ) { 
-				if( !merge )
+				if( !merge || textures == null )
 					textures = await new S3_TexturePicA().Read( reader );	// first pass for v3 file
 				else
 					await textures.Merge( reader );		// merge into v5 file
@@ -194,7 +201,7 @@ namespace DraveBex.Studio3 {
 
 			bool p3Exists = await reader.S3Bool();
 			if( p3Exists ) { 
-				if( !merge )
+				if( !merge || patterns == null )
 					patterns = await new S3_PatternA().Read( reader );
 				else				
 					await patterns.Merge( reader );
