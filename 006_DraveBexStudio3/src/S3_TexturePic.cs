@@ -52,6 +52,10 @@ namespace DraveBex.Studio3
                         S3_TexturePic tp = await new S3_TexturePic().ReadInit(reader);
                         textures.Add(id, tp);
                     }
+                    else
+                    {
+                        await new S3_TexturePic().ReadInit(reader);
+                    }
                 }
             }
 
@@ -63,9 +67,10 @@ namespace DraveBex.Studio3
         {
 
             long startpos = await writer.StartBlockWrite();
-            await writer.WriteInt(this.textures.Count);
+            await writer.WriteInt(this.textures.Count - 1);
             foreach (KeyValuePair<string, S3_TexturePic> ptd in this.textures)
             {
+                await writer.S3Bool(true);
                 await ptd.Value.Write(writer);
             }
 
@@ -183,7 +188,7 @@ namespace DraveBex.Studio3
 
         public override SKImage AsImage()
         {
-            return SKImage.FromBitmap(jpeg_info.bitmap);
+            return jpeg_info.bitmap == null ? null : SKImage.FromBitmap(jpeg_info.bitmap);
         }
 
 
