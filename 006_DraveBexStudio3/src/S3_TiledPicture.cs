@@ -49,6 +49,9 @@ namespace DraveBex.Studio3
             Property("num_versions", num_versions.ToString());
             if (num_versions > 0)
             {
+                if (source_data.Length > 0) {
+                    bitmap = SKBitmap.Decode(source_data);
+                }
                 for (int i = 0; i < num_versions; ++i)
                 {
                     S3_TiledPicturePicture picture = await new S3_TiledPicturePicture().Read(reader);
