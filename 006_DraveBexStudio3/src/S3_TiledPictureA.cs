@@ -31,6 +31,10 @@ namespace DraveBex.Studio3
                         S3_TiledPicture tp = await new S3_TiledPicture().ReadInit(reader);
                         tiledPictures.Add(tp.ToString(), tp);
                     }
+                    else
+                    {
+                        await new S3_TiledPicture().ReadInit(reader);
+                    }
                 }
             }
             GroupEnd();
