@@ -298,6 +298,7 @@ namespace DraveBex.Studio3
             uint* colorMap,
             uint p,
             uint width,
+            uint height,
             uint glColor,
             uint strength
             )
@@ -305,6 +306,7 @@ namespace DraveBex.Studio3
             float als = ((glColor >> 24) & 255) / 255.0f;
 
             uint str = (uint)Math.Floor((float)strength / 25.5f);
+            str = Math.Min(str, Math.Min(Math.Min(p % width, width - 1 - p % width), Math.Min(p / width, height - 1 - p / width)));
             uint ostr = str * width;
 
             float pr = (((colorMap[p] & 255) * 4) + ((colorMap[p - str] & 255) * 2) + ((colorMap[p + str] & 255) * 2) + ((colorMap[p - ostr] & 255) * 2) + ((colorMap[p + ostr] & 255) * 2) + ((colorMap[p - str - ostr] & 255)) + ((colorMap[p - str + ostr] & 255)) + ((colorMap[p + str - ostr] & 255)) + ((colorMap[p + str + ostr] & 255))) / 4080.0f;
@@ -332,6 +334,7 @@ namespace DraveBex.Studio3
             uint* colorMap,
             uint p,
             uint width,
+            uint height,
             uint glColor,
             uint offset,
             uint det,
@@ -343,6 +346,7 @@ namespace DraveBex.Studio3
             float cg = (float)colint / 255.0f;
 
             int str = (int)Math.Floor((float)offset / 25.5f);
+            str = (int)Math.Min((uint)str, Math.Min(Math.Min(p % width, width - 1 - p % width), Math.Min(p / width, height - 1 - p / width)));
             int ostr = str * (int)width;
 
             float iR = (float)((colorMap[p] & 255)) / 255.0f;
@@ -432,20 +436,20 @@ namespace DraveBex.Studio3
             uint* parms
             )
         {
-            var bitmap = new SkiaSharp.SKBitmap((int)imgw, (int)imgh, SkiaSharp.SKImageInfo.PlatformColorType, SkiaSharp.SKAlphaType.Opaque);
-            var pixels = bitmap.PeekPixels();
+            using var bitmap = new SkiaSharp.SKBitmap((int)imgw, (int)imgh, SkiaSharp.SKImageInfo.PlatformColorType, SkiaSharp.SKAlphaType.Opaque);
+            using var pixels = bitmap.PeekPixels();
             var b = (uint*)pixels.GetPixels().ToPointer();
 
             var col = *parms;
 
             if (rect_x < 0) rect_x = 0;
             else if (rect_x >= imgw) return;
-            else  if (rect_x + rect_w > imgw) {
+            if (rect_x + rect_w > imgw) {
                 rect_w = (int)imgw - rect_x;
             }
             if (rect_y < 0) rect_y = 0;
             else if (rect_y >= imgh) return;
-            else if (rect_y + rect_h > imgh) {
+            if (rect_y + rect_h > imgh) {
                 rect_h = (int)imgh - rect_y;
             }
 
@@ -478,14 +482,18 @@ namespace DraveBex.Studio3
                             b[p] = shaderEffect_Colorize(img, p, imgw, col, parms[1]);
                             break;
                         case 7: // Blur
-                            b[p] = shaderEffect_Blur(img, p, imgw, col, parms[1]);
+                            b[p] = shaderEffect_Blur(img, p, imgw, imgh, col, parms[1]);
                             break;
                         case 8: // Sketch
-                            b[p] = shaderEffect_Sketch(img, p, imgw, col, parms[1], parms[2], parms[3]);
+                            b[p] = shaderEffect_Sketch(img, p, imgw, imgh, col, parms[1], parms[2], parms[3]);
                             break;
                     }
                 }
             }
+
+            for (uint y = (uint)rect_y; y < rect_y + rect_h - 1; y++)
+                for (uint x = (uint)rect_x; x < rect_x + rect_w - 1; x++)
+                    img[y * imgw + x] = b[y * imgw + x];
         }
        
     }
