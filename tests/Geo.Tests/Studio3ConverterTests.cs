@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -21,6 +22,7 @@ namespace Geo.Tests
             var rect = Rect(new SKRect(10, 20, 30, 50), SKColors.Red);
             rect.Name = "rect";
             rect.Matrix = SKMatrix.CreateTranslation(5, 7);
+            rect.s3flags = (int)S3_ShapePropertiesFlags.PROPERTIES_FLAG_NO_PRINT;
             root.AddChild(rect);
 
             var group = new SCShape();
@@ -125,7 +127,7 @@ namespace Geo.Tests
 
             Assert.Equal(new uint[] { 2, 5, 7, 8, 12 }, shapes.Select(s => s.InternalShapeType));
             var rect = shapes[0];
-            Assert.Equal(("rect", SKMatrix.CreateTranslation(5, 7)), (rect.Name, rect.Matrix));
+            Assert.Equal(("rect", SKMatrix.CreateTranslation(5, 7), (int)S3_ShapePropertiesFlags.PROPERTIES_FLAG_NO_PRINT), (rect.Name, rect.Matrix, rect.s3flags));
             Assert.Equal(new SKRect(10, 20, 30, 50), rect.Path.Path.Bounds);
             Assert.Equal((SKColors.Red, SKColors.Black, 0.5f), (rect.Paint.FillColor, rect.Paint.StrokeColor, rect.Paint.StrokeWidth));
 
@@ -143,6 +145,25 @@ namespace Geo.Tests
             Assert.Equal(new SKRect(0, 0, 10, 5), shapes[3].Path.Path.Bounds);
             Assert.Equal(new SKRect(40, 40, 60, 45), shapes[4].Path.Path.Bounds);
             Assert.Equal(new SKSizeI(8, 4), file.GetTextures()["tex1"].Info.Size);
+        }
+
+        // J34 on a phone set to a comma-decimal language: the numbers in the file are read with a point, so a hatch 2.5 apart is cut 2.5 apart.
+        [Fact]
+        public async Task HatchSpacingIsReadWithAPointUnderACommaLocale()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var hatch = await Reread(SCPathCreate.Rect(new SKRect(0, 0, 40, 40)), new() { { "Type", "Hatch" }, { "spacing", "2.5" } });
+                hatch.Paint.Stroke.StrokeEdge = null;
+                var length = Contours(hatch).Sum(c => c.Points.Zip(c.Points.Skip(1)).Sum(s => SKPoint.Distance(s.First, s.Second)));
+                Assert.InRange(length, 620, 660); // 40 x 40 at 2.5 apart
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

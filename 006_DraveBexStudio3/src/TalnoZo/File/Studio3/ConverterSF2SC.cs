@@ -2,6 +2,7 @@ using DraveBex.Studio3;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -240,6 +241,8 @@ namespace TalnoZo.File.Studio3
                     {
                         shape.InternalShape.ShapeType = shape.ShapeType;
                         shape.InternalShape.ShapeProperties = CreateS3ShapeProperties(item);
+                        if (item.s3flags != 0)
+                            shape.InternalShape.ShapeProperties.Flags = item.s3flags;
                     }
 
                     shape.InternalShape.ShapeProperties.BezExists = item.Path.Path.PointCount > 0;
@@ -805,7 +808,7 @@ namespace TalnoZo.File.Studio3
         static float GetEffectParamFloat(TalnoZo.Path.SCShape scshape, string key, float defval)
         {
             var result = GetEffectParamString(scshape, key);
-            return result == "" ? defval : Convert.ToSingle(result);
+            return result == "" ? defval : Convert.ToSingle(result, CultureInfo.InvariantCulture);
         }
 
         static SKPoint GetSKPoint(Dictionary<string, string> dict, string key)
@@ -825,7 +828,7 @@ namespace TalnoZo.File.Studio3
         {
             if (dict.TryGetValue(key, out string? value))
             {
-                return value == "" ? defval : Convert.ToSingle(value);
+                return value == "" ? defval : Convert.ToSingle(value, CultureInfo.InvariantCulture);
             }
             return 0;
         }
