@@ -133,14 +133,14 @@ namespace DraveBex.Studio3
 
         public string MatSize
         {
-            get => props.carriersheet.Width.ToString() + "," + props.carriersheet.Height.ToString();
+            get => props.carriersheet.Width.ToString(CultureInfo.InvariantCulture) + "," + props.carriersheet.Height.ToString(CultureInfo.InvariantCulture);
             set
             {
                 string[] size = value.Split(",");
                 if (size.Length == 2)
                 {
-                    props.carriersheet.Width = float.Parse(size[0]);
-                    props.carriersheet.Height = float.Parse(size[1]);
+                    props.carriersheet.Width = float.Parse(size[0], CultureInfo.InvariantCulture);
+                    props.carriersheet.Height = float.Parse(size[1], CultureInfo.InvariantCulture);
                 }
             }
         }
