@@ -158,7 +158,7 @@ namespace DraveBex.Studio3 {
 				bool p2Exists = await reader.S3Bool();
 				if( p2Exists )
 				{
-					if( !merge ) {
+					if( !merge || textures == null ) {
 						textures = await new S3_TexturePicA().Read( reader );	// first pass for v3 file
 					} else {
 						await textures.Merge( reader );		// merge into v5 file
