@@ -87,7 +87,7 @@ namespace TalnoZo.File
         public static async Task<float> ReadSingle(this Stream reader)
         {
             byte[] bytes = new byte[4];
-            await reader.ReadAsync(bytes, 0, 4);
+            await reader.ReadAtLeastAsync(bytes, 4, false);
             return BitConverter.ToSingle(bytes, 0);
         }
 
@@ -101,21 +101,21 @@ namespace TalnoZo.File
         public static async Task<int> ReadInt32(this Stream reader)
         {
             byte[] bytes = new byte[4];
-            await reader.ReadAsync(bytes, 0, 4);
+            await reader.ReadAtLeastAsync(bytes, 4, false);
             return BitConverter.ToInt32(bytes, 0);
         }
 
         public static async Task<Int64> ReadInt64(this Stream reader)
         {
             byte[] bytes = new byte[8];
-            await reader.ReadAsync(bytes, 0, 8);
+            await reader.ReadAtLeastAsync(bytes, 8, false);
             return BitConverter.ToInt64(bytes, 0);
         }
 
         public static async Task<UInt64> ReadUInt64(this Stream reader)
         {
             Byte[] bytes = new byte[8];
-            await reader.ReadAsync(bytes, 0, 8);
+            await reader.ReadAtLeastAsync(bytes, 8, false);
             return BitConverter.ToUInt64(bytes, 0);
         }
 
@@ -123,10 +123,7 @@ namespace TalnoZo.File
         {
             int count = (int)await reader.ReadUInt64();
             if (count <= 0) return new byte[0];
-            reader.CheckReadLength(count);
-            Byte[] bytes = new byte[count];
-            await reader.ReadAsync(bytes, 0, count);
-            return bytes;
+            return await reader.ReadBytesAsync(count);
         }
 
         public static bool CheckLimits(this Stream reader, int size)
