@@ -157,6 +157,36 @@ namespace Geo.Tests
             Assert.Equal(new[] { "tex1", "tex2" }, file.GetTextures().Keys.OrderBy(k => k));
         }
 
+        // A shape with no internal shape, and a group with no shapes in it, save and read back.
+        [Fact]
+        public async Task ShapesWithNothingInsideSaveAndReadBack()
+        {
+            var file = new S3_StudioFile();
+            await file.Open(await Write(new S3_ShapeA { Shapes = { new S3_Shape { Matrix = SKMatrix.CreateTranslation(5, 7) }, Shape(S3_InternalTypes.it_group) } }, new Dictionary<string, SKImage>()));
+            Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
+            Assert.Null(file.GetScene().Shapes[0].InternalShape);
+            Assert.Null(((S3_InternalShapeGroup)file.GetScene().Shapes[1].InternalShape).Group);
+        }
+
+        // J4: a second file of version 4 opened with an offset is merged into the one loaded.
+        [Fact]
+        public async Task Version4FileMergesIntoLoadedOne()
+        {
+            var file = new S3_StudioFile();
+            await file.Open(await Write(Scene(), new Dictionary<string, SKImage>()));
+            var v4 = new MemoryStream();
+            await v4.WriteString("silhouette04;");
+            await v4.S3Bool(true);
+            await new S3_Scene(new S3_SceneProps { shapes = new S3_ShapeA { Shapes = { Shape(S3_InternalTypes.it_polygonRect, Rect(100, 100, 120, 130)) } } }).Write(v4);
+            await v4.S3Bool(false);
+            v4.Position = 0;
+            await file.Open(v4, 1);
+
+            Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
+            Assert.Equal(6, file.GetScene().Count);
+            Assert.Equal(new SKRect(100, 100, 120, 130), file.GetScene().Shapes[5].GetSKPath().Bounds);
+        }
+
         // J2: a stream that is not a Studio file, or one of a later version, is refused.
         [Fact]
         public async Task OtherStreamsAreRefused()
