@@ -147,9 +147,10 @@ namespace Geo.Tests
             Assert.Equal(new SKSizeI(8, 4), file.GetTextures()["tex1"].Info.Size);
         }
 
-        // J34 on a phone set to a comma-decimal language: the numbers in the file are read with a point, so a hatch 2.5 apart is cut 2.5 apart.
+        // J34, J33 on a phone set to a comma-decimal language: the numbers in the file are read with a point, so a hatch 2.5 apart
+        // is cut 2.5 apart and a round rectangle to 10.5, 5.5 keeps its size.
         [Fact]
-        public async Task HatchSpacingIsReadWithAPointUnderACommaLocale()
+        public async Task FileNumbersAreReadWithAPointUnderACommaLocale()
         {
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
@@ -159,6 +160,15 @@ namespace Geo.Tests
                 hatch.Paint.Stroke.StrokeEdge = null;
                 var length = Contours(hatch).Sum(c => c.Points.Zip(c.Points.Skip(1)).Sum(s => SKPoint.Distance(s.First, s.Second)));
                 Assert.InRange(length, 620, 660); // 40 x 40 at 2.5 apart
+
+                var root = new SCShape();
+                var round = Rect(new SKRect(0, 0, 10.5f, 5.5f), SKColors.Yellow);
+                round.InternalShapeType = (uint)S3_InternalTypes.it_autoRoundRect;
+                round.AutoParams = new Dictionary<string, string> { { "subtype", "roundrect" }, { "p1", "0,0" }, { "p2", "10.5,5.5" }, { "x", "1" }, { "y", "1" } };
+                root.AddChild(round);
+                var file = new S3_StudioFile();
+                await file.Open(await Save(root, new Dictionary<string, SKImage>()));
+                Assert.Equal(new SKRect(0, 0, 10.5f, 5.5f), ConverterSF2SC.ImportStudio3(file.GetScene(), file.GetTextures()).Single().Path.Path.Bounds);
             }
             finally
             {

@@ -818,7 +818,7 @@ namespace TalnoZo.File.Studio3
                 string[] points = value.Split(',');
                 if (points.Length == 2)
                 {
-                    return new SKPoint(Convert.ToSingle(points[0]), Convert.ToSingle(points[1]));
+                    return new SKPoint(Convert.ToSingle(points[0], CultureInfo.InvariantCulture), Convert.ToSingle(points[1], CultureInfo.InvariantCulture));
                 }
             }
             return new SKPoint();
