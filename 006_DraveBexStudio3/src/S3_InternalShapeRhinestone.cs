@@ -23,6 +23,7 @@ namespace DraveBex.Studio3
         public override async Task Read(Stream reader)
         {
             internalShapePtr = await reader.StartBlockRead();
+            ptr = internalShapePtr;
             afn = (S3_InternalTypes)await reader.ReadByteAsync();
             await ReadProps(reader); 
             await origin.Read(reader);

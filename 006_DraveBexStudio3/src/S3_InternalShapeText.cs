@@ -37,6 +37,7 @@ namespace DraveBex.Studio3
         public override async Task Read(Stream reader)
         {
             internalShapePtr = await reader.StartBlockRead();
+            ptr = internalShapePtr;
             afn = (S3_InternalTypes)await reader.ReadByteAsync();
 
             S3_Debug.Group("InternalShapeText(" + afn.ToString() + ")");

@@ -20,6 +20,7 @@ namespace DraveBex.Studio3
         /* Stores the whole block unparsed */
         public override async Task Read(Stream reader)
         {
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             Print();
         }

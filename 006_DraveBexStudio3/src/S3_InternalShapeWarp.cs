@@ -30,6 +30,7 @@ namespace DraveBex.Studio3
         public override async Task Read(Stream reader)
         {
             internalShapePtr = await reader.StartBlockRead();
+            ptr = internalShapePtr;
             afn = (S3_InternalTypes)await reader.ReadByteAsync();
             await base.Read(reader);
             test1 = await reader.ReadInt32();

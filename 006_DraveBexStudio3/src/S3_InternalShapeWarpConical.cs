@@ -18,6 +18,7 @@ namespace DraveBex.Studio3
 
         public override async Task Read(Stream reader)
         {
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             Print();
         }

@@ -17,6 +17,7 @@ namespace DraveBex.Studio3
         public async override Task Read(Stream reader)
         {
             internalShapePtr = await reader.StartBlockRead();
+            ptr = internalShapePtr;
             
             var type = await reader.ReadByteAsync();
             afn = (S3_InternalTypes)type;

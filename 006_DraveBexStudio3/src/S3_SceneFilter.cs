@@ -11,6 +11,7 @@ namespace DraveBex.Studio3
         public async Task<S3_SceneFilter> Read(Stream reader) 
         {
             S3_Debug.Group("SceneFilter");
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             S3_Debug.GroupEnd();
             return this;

@@ -13,6 +13,7 @@ namespace DraveBex.Studio3
         public async Task<S3_SceneLayers> Read(Stream reader)
         {
             S3_Debug.Group("SceneLayers");
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             S3_Debug.GroupEnd();
             return this;

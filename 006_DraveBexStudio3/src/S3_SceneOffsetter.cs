@@ -10,6 +10,7 @@ namespace DraveBex.Studio3
         public async Task<S3_SceneOffsetter> Read(Stream reader) 
         {
             S3_Debug.Group("SceneOffsetter - not implemented");
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             S3_Debug.GroupEnd();
             return this;

@@ -13,6 +13,7 @@ namespace DraveBex.Studio3
         public async Task<S3_SceneWeed> Read(Stream reader)
         {
             S3_Debug.Group("SceneWeed");
+            ptr = reader.Position;
             store = await reader.CopyBlock();
             S3_Debug.GroupEnd();
             return this;
