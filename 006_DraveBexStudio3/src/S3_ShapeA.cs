@@ -150,6 +150,7 @@ namespace DraveBex.Studio3
             await fastfile.ReadByteAsync();
 
             int shape_no = await fastfile.ReadInt32();
+            Shapes.Clear();
 
 
             for (int sc = 0; sc < shape_no; sc++)
