@@ -736,7 +736,7 @@ namespace TalnoZo.File.Studio3
                     {
                         colors.Add(c.colour.AsSKColor());
                     }
-                    scshape.Paint.SetFillGradient(colors, new SKPoint(0, scshape.Path.Path.Bounds.Top), new SKPoint(0, scshape.Path.Path.Bounds.Bottom), matrix.PreConcat(shapeProperties.UVMatrix));
+                    scshape.Paint.SetFillGradient(colors, new SKPoint(0, scshape.Path.Path.Bounds.Top), new SKPoint(0, scshape.Path.Path.Bounds.Bottom), shapeProperties.UVMatrix);
                 }
             }
         }
