@@ -447,7 +447,7 @@ namespace DraveBex.Views.Arrange
         void HeightChanged(object sender, TextChangedEventArgs e)
         {
             // Make sure text change event is triggered by us, not by accessing individual shape 
-            if (!tapAspect || !TapHeight.IsFocused || string.IsNullOrEmpty(TapHeight.Text))
+            if (!tapAspect || !TapHeight.IsFocused || string.IsNullOrEmpty(TapHeight.Text) || originalSize.Y == 0)
                 return;
             float newWidth = 0;
             float newHeight = 0;
@@ -464,7 +464,7 @@ namespace DraveBex.Views.Arrange
         void WidthChanged(object sender, TextChangedEventArgs e)
         {
             // Make sure text change event is triggered by us, not by accessing individual shape 
-            if (!tapAspect || !TapWidth.IsFocused || string.IsNullOrEmpty(TapWidth.Text))
+            if (!tapAspect || !TapWidth.IsFocused || string.IsNullOrEmpty(TapWidth.Text) || originalSize.X == 0)
                 return;
             float newWidth = 0;
             float newHeight = 0;
