@@ -420,14 +420,14 @@ namespace DraveBex.Cutting
         private IList<CutAction> getValidActions(ToolSetting tool)
         {
             var cutterID = CheckCameoVariant(CutterID);
-            var toolm = cutterToolActionMapping[cutterID];
-            if (toolm == null) return null;
+            var cutterMapping = cutterToolActionMapping[cutterID];
+            if (cutterMapping == null) return null;
             var toolID = tool.ToolId;
-            var toolj = toolm[toolID];
-            if (toolj == null) return null;
-            var actionsj = toolj["actions"];
-            if (actionsj == null) return null;
-            var actions = actionsj.Children();
+            var toolMapping = cutterMapping[toolID];
+            if (toolMapping == null) return null;
+            var actionsToken = toolMapping["actions"];
+            if (actionsToken == null) return null;
+            var actions = actionsToken.Children();
             var materialJ = (JObject)draveBexMaterials[tool.Material.Parent ?? tool.Material.Id];
             if (materialJ == null) return null;
             return actions.Where(a => ((JObject)materialJ[a.ToString()])?.ContainsKey(cutterID + "-" + tool.ToolId) ?? false).Select(a => new CutAction(a.ToString())).ToList();
@@ -931,8 +931,8 @@ namespace DraveBex.Cutting
 
         public async Task<string> RetrieveMediaThickness(ISRTBluetoothDevice device)
         {
-            var pram = RetrieveMediaThicknessGPGL();
-            await SendDataLogged(device, System.Text.Encoding.ASCII.GetBytes(pram));
+            var command = RetrieveMediaThicknessGPGL();
+            await SendDataLogged(device, System.Text.Encoding.ASCII.GetBytes(command));
 
             string answer = "";
             while (device.DataAvailable)
@@ -1012,12 +1012,12 @@ namespace DraveBex.Cutting
         {
             string cmds = SetMatType(this.CuttingMat.cutterPram);
             cmds += SetCutterOrientation(0);
-            var tinfo = this.GetMaterialSettings(toolId);
-            cmds += SetSpeed(toolId, (int)tinfo.Speed);
+            var materialSettings = this.GetMaterialSettings(toolId);
+            cmds += SetSpeed(toolId, (int)materialSettings.Speed);
             
             if (this.IsCameo5withElectrostaticMat)
             {
-                cmds += tinfo.Speed > 10 ? SetSpeed(toolId, 10) : SetSpeed(toolId, (int)tinfo.Speed);
+                cmds += materialSettings.Speed > 10 ? SetSpeed(toolId, 10) : SetSpeed(toolId, (int)materialSettings.Speed);
                 cmds += this.PenDownSpeed;
             }
 
@@ -1166,16 +1166,16 @@ namespace DraveBex.Cutting
                 }
                     if (!runJob) return CutJobResult.UnexpectedError;
 
-                if (this.GetTool(0).Name == "tooltype-engrave" || this.GetTool(0).Name == "tooltype-carve-leather")
+                if (this.GetTool(TOOL1).Name == "tooltype-engrave" || this.GetTool(TOOL1).Name == "tooltype-carve-leather")
                 {
-                    if (App.mainscene.HasAnyCutData(0))
+                    if (App.mainscene.HasAnyCutData(TOOL1))
                         await this.SetPoweredToolOnOff(true, myDevice);
                 }
                 if (GetCutter.IsCarriage2Supported)
                 {
-                    if (this.GetTool(1).Name == "tooltype-engrave" || this.GetTool(1).Name == "tooltype-carve-leather")
+                    if (this.GetTool(TOOL2).Name == "tooltype-engrave" || this.GetTool(TOOL2).Name == "tooltype-carve-leather")
                     {
-                        if (App.mainscene.HasAnyCutData(1))
+                        if (App.mainscene.HasAnyCutData(TOOL2))
                             await this.SetPoweredToolOnOff(true, myDevice);
                     }
                 }
