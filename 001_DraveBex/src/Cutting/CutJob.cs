@@ -695,7 +695,7 @@ namespace DraveBex.Cutting
         private bool Is24inchProMedia()
         {
             if (CutterID == "cutter-cameo4pro" || CutterID=="cutter-cameoProMk2")
-                return (this.CuttingMat.cutterPram == 9 &&
+                return (this.CuttingMat.cutterMatCode == 9 &&
                         this.MediaSpec.MediaSize.Width > 23 * 25.4f);
             else
                 return false;
@@ -1010,7 +1010,7 @@ namespace DraveBex.Cutting
 
         private byte[] GenHeader1Media(bool generateRegMarks, int toolId, bool useRegMarks = false, bool testcut=false) // Steps 1-8 in GPGL command set: select media, cutter orientation, speed, and place clip rectangle starting at top left corner.
         {
-            string cmds = SetMatType(this.CuttingMat.cutterPram);
+            string cmds = SetMatType(this.CuttingMat.cutterMatCode);
             cmds += SetCutterOrientation(0);
             var materialSettings = this.GetMaterialSettings(toolId);
             cmds += SetSpeed(toolId, (int)materialSettings.Speed);

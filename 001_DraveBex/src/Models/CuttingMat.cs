@@ -14,7 +14,7 @@ namespace DraveBex.Models
         private const float INCH_TO_MM = 25.4f;
 
         // cut area width, height (inches), border left/right and top/bottom (mm), mat code sent with TG
-        private static readonly Dictionary<MatType, (float w, float h, float side, float top, int pram)> specs = new Dictionary<MatType, (float, float, float, float, int)>
+        private static readonly Dictionary<MatType, (float w, float h, float side, float top, int matCode)> specs = new Dictionary<MatType, (float, float, float, float, int)>
         {
             { MatType.None, (24, 720, 0, 0, 0) },
             { MatType.Protector, (8.5f, 12, 6.35f, 12.7f, 0) },
@@ -48,7 +48,7 @@ namespace DraveBex.Models
 
         /// <summary>The cut area in mm, at the media origin.</summary>
         public SKRect cutArea { get; private set; }
-        public int cutterPram => specs[MatType].pram;
+        public int cutterMatCode => specs[MatType].matCode;
 
         public void SetMat(MatType matType)
         {

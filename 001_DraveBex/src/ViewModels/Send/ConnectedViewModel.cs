@@ -102,15 +102,13 @@ namespace DraveBex.ViewModels.Send
             tool1 = job.GetTool(0);
             // Depth is scaled by ten and then truncated toward zero, so 2.5 gives "25" and 0.39
             // gives "3".
-            var b12 = ((int)(job.GetMaterialSettings(0).BladeDepth * 10f)).ToString();
-            this.BladeDepthTool1 = b12;
+            this.BladeDepthTool1 = ((int)(job.GetMaterialSettings(0).BladeDepth * 10f)).ToString();
             // Tool and material settings at index 1 are read only for two-carriage cutters. Every
             // slide builder checks tool2 for null before using it.
             if (isCarriage2Supported)
             {
                 tool2 = job.GetTool(1);
-                var b22 = ((int)(job.GetMaterialSettings(1).BladeDepth * 10f)).ToString();
-                this.BladeDepthTool2 = b22;
+                this.BladeDepthTool2 = ((int)(job.GetMaterialSettings(1).BladeDepth * 10f)).ToString();
             }
 
             cuttingMat = job.CuttingMat;
