@@ -39,7 +39,7 @@ namespace DraveBex.Views.Arrange
         bool isLoaded = false;
 
         bool isInches = true;
-        const float toInch = 25.4f;
+        const float INCH_TO_MM = 25.4f;
         bool tapAspect = true;
         SKPoint originalSize;
 
@@ -180,8 +180,8 @@ namespace DraveBex.Views.Arrange
                 float height = CanvasView.IsSelHeight;
                 originalSize = new SKPoint(width, height);
                 if (isInches) {
-                    width /= toInch;
-                    height /= toInch;
+                    width /= INCH_TO_MM;
+                    height /= INCH_TO_MM;
                 }
                 TapWidth.Text = width.ToString("0.00");
                 TapHeight.Text = height.ToString("0.00");
@@ -437,8 +437,8 @@ namespace DraveBex.Views.Arrange
                 return;
             }
             if (isInches) {
-                width *= toInch;
-                height *= toInch;
+                width *= INCH_TO_MM;
+                height *= INCH_TO_MM;
             }
             CanvasView.ResizeSelection(width, height, tapAspect, "in");
             viewModel.TapResize = false;
@@ -453,10 +453,10 @@ namespace DraveBex.Views.Arrange
             float newHeight = 0;
             if (!float.TryParse(TapHeight.Text, NumberStyles.Float, CultureInfo.InvariantCulture.NumberFormat, out newHeight))
                 return;
-            float scale = (isInches ? newHeight*toInch : newHeight) / originalSize.Y;
+            float scale = (isInches ? newHeight*INCH_TO_MM : newHeight) / originalSize.Y;
             newWidth = originalSize.X * scale;
             if (isInches) {
-                newWidth /= toInch;
+                newWidth /= INCH_TO_MM;
             }
             TapWidth.Text = newWidth.ToString(isInches ? "0.00" : "0");
         }
@@ -470,10 +470,10 @@ namespace DraveBex.Views.Arrange
             float newHeight = 0;
             if (!float.TryParse(TapWidth.Text, NumberStyles.Float, CultureInfo.InvariantCulture.NumberFormat, out newWidth))
                 return;
-            float scale = (isInches ? newWidth*toInch : newWidth) / originalSize.X;
+            float scale = (isInches ? newWidth*INCH_TO_MM : newWidth) / originalSize.X;
             newHeight = originalSize.Y * scale;
             if (isInches) {
-                newHeight /= toInch;
+                newHeight /= INCH_TO_MM;
             }
             TapHeight.Text = newHeight.ToString(isInches ? "0.00" : "0");
         }
@@ -903,10 +903,10 @@ namespace DraveBex.Views.Arrange
                 float height = 0;
                 if (!ValidEntries(TapWidth.Text, TapHeight.Text, ref width, ref height))
                     return;
-                float scale = (isInches ? width*toInch : width) / originalSize.X;
+                float scale = (isInches ? width*INCH_TO_MM : width) / originalSize.X;
                 height = originalSize.Y * scale;
                 if (isInches) {
-                    height /= toInch;
+                    height /= INCH_TO_MM;
                 }
                 TapHeight.Text = height.ToString(isInches ? "0.00" : "0");
             }
@@ -925,14 +925,14 @@ namespace DraveBex.Views.Arrange
             string format = "0.00";
             if (isInches)
             {
-                width = CheckNumberValid(TapWidth.Text, width, 1/toInch);
-                height = CheckNumberValid(TapHeight.Text, height, 1/toInch);
+                width = CheckNumberValid(TapWidth.Text, width, 1/INCH_TO_MM);
+                height = CheckNumberValid(TapHeight.Text, height, 1/INCH_TO_MM);
                 ToggleUnit.Text = Lang.unit_inch;
             }
             else
             {
-                width = CheckNumberValid(TapWidth.Text, width, toInch);
-                height = CheckNumberValid(TapHeight.Text, height, toInch);
+                width = CheckNumberValid(TapWidth.Text, width, INCH_TO_MM);
+                height = CheckNumberValid(TapHeight.Text, height, INCH_TO_MM);
                 ToggleUnit.Text = Lang.unit_mm;
                 format = "0";
             }
