@@ -87,13 +87,13 @@ namespace TalnoZo.Path
                 path.LineTo(center);
                 return;
             }
-            int num = (int)(MathF.Abs(sweepAngle) / 0.0175f);
-            float num2 = sweepAngle / (float)num;
+            int segments = (int)(MathF.Abs(sweepAngle) / 0.0175f);
+            float stepAngle = sweepAngle / segments;
 
-            for (int k = 0; k <= num; k++)
+            for (int k = 0; k <= segments; k++)
             {
                 path.LineTo(ArcPoint(center, r, angle));
-                angle += num2;
+                angle += stepAngle;
             }
         }
 

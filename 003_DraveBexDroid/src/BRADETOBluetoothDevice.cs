@@ -359,16 +359,16 @@ namespace DraveBex.Droid
             {
                 int bufferSize = transmitMaxPacketSize;
                 var buffer = new byte[bufferSize];
-                int bread = 0;
-                int btot = 0;
-                while ((bread = stream.Read(buffer, 0, bufferSize)) > 0)
+                int bytesRead = 0;
+                int totalBytesRead = 0;
+                while ((bytesRead = stream.Read(buffer, 0, bufferSize)) > 0)
                 {
 
                     // Shrinks the buffer so the last packet carries only the bytes actually read.
                     // Later reads then use the smaller size.
-                    if (bread < bufferSize)
+                    if (bytesRead < bufferSize)
                     {
-                        bufferSize = bread;
+                        bufferSize = bytesRead;
                         Array.Resize(ref buffer, bufferSize);
                     }
 
@@ -379,11 +379,11 @@ namespace DraveBex.Droid
 
                     cancellation.ThrowIfCancellationRequested();
 
-                    btot += bread;
+                    totalBytesRead += bytesRead;
 
                     // Reading Length requires a seekable stream. For example, a 100-byte stream at
                     // 32 per packet reports 0.32, 0.64, 0.96 and 1.0.
-                    progress?.Report((double)btot / ((double)stream.Length));
+                    progress?.Report((double)totalBytesRead / ((double)stream.Length));
                 }
             }
             finally

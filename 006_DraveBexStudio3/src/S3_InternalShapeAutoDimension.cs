@@ -21,8 +21,8 @@ namespace DraveBex.Studio3
             S3_Debug.Group("InternalShapeAutoDimension");
 
             this.internalShapePtr = await reader.StartBlockRead();
-            byte ifn = await reader.ReadByteAsync();
-            this.afn = (S3_InternalTypes)ifn;
+            byte typeByte = await reader.ReadByteAsync();
+            this.afn = (S3_InternalTypes)typeByte;
             await base.ReadProps(reader);
 
             await autoparams.Read(reader);

@@ -20,8 +20,8 @@ namespace DraveBex.Studio3
         public override async Task Read(Stream reader) {
 
             this.internalShapePtr = await reader.StartBlockRead();
-            byte ifn = await reader.ReadByteAsync();
-            this.afn = (S3_InternalTypes)ifn;
+            byte typeByte = await reader.ReadByteAsync();
+            this.afn = (S3_InternalTypes)typeByte;
             await base.ReadProps(reader);
 
             await autoparams.Read(reader);
