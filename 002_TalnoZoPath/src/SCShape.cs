@@ -1106,7 +1106,6 @@ public class SCShape
     // Returns the path transformed by the parent's matrix and including all the child shapes.
     public SKPath GetTransformedPath(SKMatrix parentMatrix, bool withStrokeFill = false)
     {
-        var tmat = parentMatrix;
         var path = GetPath()?.Path;
         if ((path is null) || path.PointCount == 0)
         {
@@ -1114,7 +1113,7 @@ public class SCShape
         }
 
         SKPath p = new SKPath(path);
-        p.Transform(tmat);
+        p.Transform(parentMatrix);
 
         // Special treatment for strokefill.
         if (withStrokeFill && Paint.Stroke is not null && Paint.Stroke.HasStrokeFill)
@@ -1661,8 +1660,6 @@ public class SCShape
 
     public bool IsTouchingText(SKPoint ptWorldTouch, SKMatrix parentMatrix, int depth = 0)
     {
-        var tmat = parentMatrix;
-
         // Check if point is inside "this" textBox new code...
         if (depth > 1)
             return false;
@@ -1675,7 +1672,7 @@ public class SCShape
 
         rec.Inflate(5f, 5f);
 
-        var wrec = tmat.MapRect(rec);
+        var wrec = parentMatrix.MapRect(rec);
 
         ts.LocalTextBB = rec;
 

@@ -67,8 +67,7 @@ namespace DraveBex.Studio3
                 attachment_text_start = await new S3_Vertex().Read(reader);
             }
 
-            bool hascheck5 = await reader.GetS3Bool();
-            attachment_reverse = hascheck5;
+            attachment_reverse = await reader.GetS3Bool();
             attachment_source_sink = await reader.GetSingle(0);
 
             //Older versions of the file do not contain the following components,

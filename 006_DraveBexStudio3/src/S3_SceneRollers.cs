@@ -44,8 +44,7 @@ namespace DraveBex.Studio3
             if (reader.CheckLimits(12))
             {
                 origin = await new S3_Vertex().Read(reader);
-                float a = await reader.ReadSingle();
-                angle = a;
+                angle = await reader.ReadSingle();
             }
         }
 

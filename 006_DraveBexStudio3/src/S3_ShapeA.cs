@@ -112,8 +112,7 @@ namespace DraveBex.Studio3
 
         private int getSelectedShapesCount()
         {
-            int count = 0;
-            return count;
+            return 0;
         }
 
         private void PrintStart()

@@ -29,8 +29,7 @@ namespace DraveBex.Studio3
                 ptr = await reader.StartBlockRead();
                 // Additional data
                 // Target bits per pixel
-                int target = await reader.ReadInt32();
-                targetBitsPerPixel = target;
+                targetBitsPerPixel = await reader.ReadInt32();
                 // Pattern transform matrix
                 if (await reader.S3Bool())
                 {

@@ -54,8 +54,7 @@ namespace DraveBex.Studio3
 
         public SKBitmap AsImage()
         {
-            SKBitmap temp = new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque );
-            return temp;
+            return new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque );
         }
 
         public async Task FastWrite(Stream writer)

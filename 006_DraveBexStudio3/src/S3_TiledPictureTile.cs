@@ -53,8 +53,7 @@ namespace DraveBex.Studio3
 
         public SKBitmap AsImage()
         {
-            SKBitmap temp = new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque);
-            return temp;
+            return new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque);
         }
 
         void RawDataSet(string data)
