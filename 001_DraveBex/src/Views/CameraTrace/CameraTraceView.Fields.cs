@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace DraveBex.Views.CameraTrace
 {
-    // The named elements that CameraTraceView.2.xaml.cs builds in code (there is no .xaml to generate them).
+    // The named elements that CameraTraceView.Layout.cs builds in code (there is no .xaml to generate them).
     public partial class CameraTraceView
     {
         private SKCanvasView CameraTraceGraphicsView;

@@ -9,7 +9,7 @@ namespace DraveBex.Views.Controls
     public partial class SendSlideshowResorces : ResourceDictionary
     {
         // Curio 2: tools, media thickness detection, heat pen and the guide link on the tray slide.
-        private sealed partial class be : SlideTemplate
+        private sealed partial class Curio2SlideTemplate : SlideTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -31,7 +31,7 @@ namespace DraveBex.Views.Controls
         }
 
         // Cameo 5: tools, preheat, heat pen and the electrostatic cart.
-        private sealed partial class bh : SlideTemplate
+        private sealed partial class Cameo5SlideTemplate : SlideTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -56,7 +56,7 @@ namespace DraveBex.Views.Controls
         }
 
         /// <summary>
-        /// What the templates of the newer cutters share with bg: the slide's picture, number and title,
+        /// What the templates of the newer cutters share with Portrait4SlideTemplate: the slide's picture, number and title,
         /// its text, and the controls some slides host (bound to the page's contexts).
         /// </summary>
         private abstract class SlideTemplate
@@ -185,7 +185,7 @@ namespace DraveBex.Views.Controls
                 return view;
             }
 
-            /// <summary>The heat pen's button: turns it on, then counts down until it is hot (as in bg).</summary>
+            /// <summary>The heat pen's button: turns it on, then counts down until it is hot (as in Portrait4SlideTemplate).</summary>
             protected Button PreheatButton()
             {
                 var button = new Button

@@ -27,11 +27,11 @@ namespace DraveBex.Views.Controls
             Add("isEqualTo", new IsEqualToConverter());
             Add("nameContains", new NameContainsConverter());
 
-            AddTemplate("slideTemplate", values => new bd { parentValues = values, root = this }.LoadDataTemplate);
-            AddTemplate("slideTemplateCurio2", values => new be { parentValues = values, root = this }.LoadDataTemplate);
-            AddTemplate("slideTemplateCameo", values => new bf { parentValues = values, root = this }.LoadDataTemplate);
-            AddTemplate("slideTemplatePortrait4", values => new bg { parentValues = values, root = this }.LoadDataTemplate);
-            AddTemplate("slideTemplateCameo5", values => new bh { parentValues = values, root = this }.LoadDataTemplate);
+            AddTemplate("slideTemplate", values => new DefaultSlideTemplate { parentValues = values, root = this }.LoadDataTemplate);
+            AddTemplate("slideTemplateCurio2", values => new Curio2SlideTemplate { parentValues = values, root = this }.LoadDataTemplate);
+            AddTemplate("slideTemplateCameo", values => new CameoSlideTemplate { parentValues = values, root = this }.LoadDataTemplate);
+            AddTemplate("slideTemplatePortrait4", values => new Portrait4SlideTemplate { parentValues = values, root = this }.LoadDataTemplate);
+            AddTemplate("slideTemplateCameo5", values => new Cameo5SlideTemplate { parentValues = values, root = this }.LoadDataTemplate);
             AddTemplate("slideTemplateCameoProMk2", values => new bi { parentValues = values, root = this }.LoadDataTemplate);
         }
 
@@ -50,7 +50,7 @@ namespace DraveBex.Views.Controls
             catch { throw new Exception("Something went wrong with the clicked link!"); }
 		}
 
-        private sealed partial class bd
+        private sealed partial class DefaultSlideTemplate
         {
             /// <summary>
             /// Holds the template and dictionary passed in by AddTemplate, so index 1 is the same

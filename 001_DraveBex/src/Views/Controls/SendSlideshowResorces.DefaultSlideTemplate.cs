@@ -7,7 +7,7 @@ namespace DraveBex.Views.Controls
 {
     public partial class SendSlideshowResorces : ResourceDictionary
     {
-        private sealed partial class bd
+        private sealed partial class DefaultSlideTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -9,7 +9,7 @@ namespace DraveBex.Views.Controls
 	public partial class SendSlideshowResorces : ResourceDictionary
 	{
 		// Cameo: both carriages, blade depth labels for adjustable tools.
-		private sealed partial class bf
+		private sealed partial class CameoSlideTemplate
 		{
 			internal object[] parentValues;
 			internal SendSlideshowResorces root;

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace DraveBex.Views.Controls {
     public partial class SendSlideshowResorces : global::Xamarin.Forms.ResourceDictionary
     {
-        private sealed partial class bg
+        private sealed partial class Portrait4SlideTemplate
         {
             internal object[] parentValues;
             internal SendSlideshowResorces root;
