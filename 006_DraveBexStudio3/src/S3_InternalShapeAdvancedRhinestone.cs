@@ -32,12 +32,11 @@ namespace DraveBex.Studio3
             ptr = await reader.StartBlockRead();
             
             var type = await reader.ReadByteAsync();
-            afn = (S3_InternalTypes)type;
+            internalType = (S3_InternalTypes)type;
 
             await ReadGroupInit(reader);
 
-            var int0 = await reader.ReadInt32();
-            test1 = int0;
+            test1 = await reader.ReadInt32();
 
             on = await reader.S3Bool();
 
@@ -53,18 +52,15 @@ namespace DraveBex.Studio3
                 await rhinestones.Read(reader);
             }
 
-            var str0 = await reader.S3String();
-            style = str0;
+            style = await reader.S3String();
 
             spacing = await reader.GetSingle(0f);
 
-            var int1 = await reader.GetInt32(0);
-            rhinestones_angle_pattern = int1;
+            rhinestones_angle_pattern = await reader.GetInt32(0);
 
             angle_offset = await reader.GetSingle(0f);
 
-            int1 = await reader.GetInt32(0);
-            var rspec_size = int1;
+            var rspec_size = await reader.GetInt32(0);
             rhinestones_spec.Clear();
             for (int i = 0; i < rspec_size; i++)
                 rhinestones_spec.Add(await reader.S3String());

@@ -274,19 +274,15 @@ namespace DraveBex.Studio3
 
         private async Task readOptionalParams(System.IO.Stream reader)
         {
-            bool temp = false;
-
             if (reader.CheckLimits(1))
             {
-                temp = await reader.GetS3Bool(false);
-                props.import = temp;
+                props.import = await reader.GetS3Bool(false);
             }
 
 
             if (reader.CheckLimits(1))
             {
-                temp = await reader.GetS3Bool(false);
-                props.bezExists = temp;
+                props.bezExists = await reader.GetS3Bool(false);
             }
 
 
@@ -301,8 +297,7 @@ namespace DraveBex.Studio3
 
             if (reader.CheckLimits(1))
             {
-                temp = await reader.GetS3Bool(false);
-                props.visible = temp;
+                props.visible = await reader.GetS3Bool(false);
             }
 
             if (reader.CheckLimits(8))
