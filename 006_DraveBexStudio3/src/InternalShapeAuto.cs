@@ -197,7 +197,7 @@ namespace DraveBex.Studio3 {
 			internalShapePtr = await reader.StartBlockRead();
 			ptr = internalShapePtr;
 			byte t = await reader.ReadByteAsync();  
-			afn = (S3_InternalTypes) t;
+			internalType = (S3_InternalTypes) t;
 			await base.ReadProps(reader);
 
 			await autoparams.Read(reader);

@@ -21,7 +21,7 @@ namespace DraveBex.Studio3 {
 			S3_Debug.Group("InternalShapeAutoArc");
 			internalShapePtr = await reader.StartBlockRead();
 			byte t = await reader.ReadByteAsync();
-			afn = (S3_InternalTypes) t;
+			internalType = (S3_InternalTypes) t;
 			await ReadProps(reader);
 			await autoparams.Read(reader);
 			S3_Debug.GroupEnd();

@@ -21,7 +21,7 @@ namespace DraveBex.Studio3
 
             this.internalShapePtr = await reader.StartBlockRead();
             byte typeByte = await reader.ReadByteAsync();
-            this.afn = (S3_InternalTypes)typeByte;
+            this.internalType = (S3_InternalTypes)typeByte;
             await base.ReadProps(reader);
 
             await autoparams.Read(reader);

@@ -20,7 +20,7 @@ namespace DraveBex.Studio3
             internalShapePtr = await reader.StartBlockRead();
 
             byte typeByte = await reader.ReadByteAsync();
-            afn = (S3_InternalTypes)typeByte;
+            internalType = (S3_InternalTypes)typeByte;
 
             await ReadProps(reader);
             await autoparams.Read(reader);

@@ -15,7 +15,7 @@ namespace DraveBex.Studio3
 
         public S3_InternalShapeGroup()
         {
-            afn = S3_InternalTypes.it_group;
+            internalType = S3_InternalTypes.it_group;
         }
 
         public override async Task Read(Stream reader)

@@ -24,7 +24,7 @@ namespace DraveBex.Studio3
         {
             internalShapePtr = await reader.StartBlockRead();
             ptr = internalShapePtr;
-            afn = (S3_InternalTypes)await reader.ReadByteAsync();
+            internalType = (S3_InternalTypes)await reader.ReadByteAsync();
             await ReadProps(reader); 
             await origin.Read(reader);
             radius = await reader.ReadSingle();
@@ -36,7 +36,7 @@ namespace DraveBex.Studio3
         public override async Task Write(Stream writer)
         {
             long startpos = await  writer.StartBlockWrite();
-            await writer.WriteByteAsync((byte)afn);
+            await writer.WriteByteAsync((byte)internalType);
             await WriteProps(writer, S3_ShapeType.vector);
             await origin.Write(writer);
             await writer.WriteSingle(radius);
@@ -57,7 +57,7 @@ namespace DraveBex.Studio3
         private void Print()
         {
             S3_Debug.Group("InternalShapeRhinestone");
-            S3_Debug.Property("type", afn.ToString());
+            S3_Debug.Property("type", internalType.ToString());
             S3_Debug.Property("origin", origin.ToString());
             S3_Debug.Property("radius", radius.ToString());
             S3_Debug.Property("typeid", typeid);

@@ -38,9 +38,9 @@ namespace DraveBex.Studio3
         {
             internalShapePtr = await reader.StartBlockRead();
             ptr = internalShapePtr;
-            afn = (S3_InternalTypes)await reader.ReadByteAsync();
+            internalType = (S3_InternalTypes)await reader.ReadByteAsync();
 
-            S3_Debug.Group("InternalShapeText(" + afn.ToString() + ")");
+            S3_Debug.Group("InternalShapeText(" + internalType.ToString() + ")");
 
             await ReadGroupWithShapeProperties(reader);
 

@@ -31,7 +31,7 @@ namespace DraveBex.Studio3
         {
             internalShapePtr = await reader.StartBlockRead();
             ptr = internalShapePtr;
-            afn = (S3_InternalTypes)await reader.ReadByteAsync();
+            internalType = (S3_InternalTypes)await reader.ReadByteAsync();
             await base.Read(reader);
             test1 = await reader.ReadInt32();
             Columns = await reader.ReadInt32();

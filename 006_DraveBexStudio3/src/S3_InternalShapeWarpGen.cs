@@ -20,7 +20,7 @@ namespace DraveBex.Studio3
             ptr = internalShapePtr;
             
             var type = await reader.ReadByteAsync();
-            afn = (S3_InternalTypes)type;
+            internalType = (S3_InternalTypes)type;
 
             await base.Read(reader);
             test2 = await reader.ReadInt32();
@@ -73,7 +73,7 @@ namespace DraveBex.Studio3
         protected long internalShapePtr;
         protected long shapePropsPtr;
 
-        protected S3_InternalTypes afn;
+        protected S3_InternalTypes internalType;
         protected bool valid;
         protected bool hasProps;
         protected S3_Vertex respawnPoint;
@@ -85,7 +85,7 @@ namespace DraveBex.Studio3
         public S3_InternalShape(S3_InternalShape internalShape)
         {
             shape_properties = new S3_ShapeProperties(internalShape.shape_properties);
-            afn = internalShape.afn;
+            internalType = internalShape.internalType;
             bbox = internalShape.bbox;
             name = internalShape.name;
             valid = internalShape.valid;
@@ -104,14 +104,14 @@ namespace DraveBex.Studio3
         {
             shape_properties = props ?? new S3_ShapeProperties();
             valid = true;
-            afn = S3_InternalTypes.it_polygonGeneral;
+            internalType = S3_InternalTypes.it_polygonGeneral;
             name = "";
             hasProps = false;
         }
 
         public S3_InternalShape(S3_InternalTypes internaltype)
         {
-            afn = internaltype;
+            internalType = internaltype;
             valid = GetInstance(internaltype) != null;
         }
 
@@ -124,7 +124,7 @@ namespace DraveBex.Studio3
         {
             shapePropsPtr = await reader.StartBlockRead();
             var type = await reader.ReadByteAsync();
-            afn = (S3_InternalTypes)type;
+            internalType = (S3_InternalTypes)type;
 
             if (await reader.S3Bool())
             {
@@ -159,7 +159,7 @@ namespace DraveBex.Studio3
         public virtual async Task WriteProps(Stream writer, S3_ShapeType ptype)
         {
             var startpos = await writer.StartBlockWrite();
-            writer.WriteByte((byte)afn);
+            writer.WriteByte((byte)internalType);
 
             await writer.S3Bool(shape_properties != null);
             if (shape_properties != null)
@@ -185,7 +185,7 @@ namespace DraveBex.Studio3
         {
             internalShapePtr = await reader.StartBlockRead();
             var type = await reader.ReadByteAsync();
-            afn = (S3_InternalTypes)type;
+            internalType = (S3_InternalTypes)type;
             await ReadProps(reader);
             if (await reader.S3Bool())
             {
@@ -208,7 +208,7 @@ namespace DraveBex.Studio3
             if (store != null)
                 await writer.WriteBytesAsync(store);
             else
-                await WritePathType(writer, afn);
+                await WritePathType(writer, internalType);
         }
 
         public async Task WritePathType(Stream writer, S3_InternalTypes type)
@@ -259,7 +259,7 @@ namespace DraveBex.Studio3
             var group = type == S3_InternalTypes.it_text ? new S3_InternalShapeText() : new S3_InternalShapeGroup();
             foreach (var shape in shapeGroup.Shapes) { group.Group.Shapes.Add(shape); }
             group.name = "Group";
-            group.afn = type;
+            group.internalType = type;
             return group;
         }
 
@@ -307,7 +307,7 @@ namespace DraveBex.Studio3
 
             if (shape != null)
             {
-                shape.afn = type;
+                shape.internalType = type;
                 shape.valid = true;
             }
 
