@@ -190,14 +190,14 @@ namespace DraveBex.Droid
                     BluetoothState state = d.GetState();
                     if (state == BluetoothState.Connected)
                     {
-                        BRADETOBluetoothDevice brivate_d = d as BRADETOBluetoothDevice;
-                        brivate_d.SetState(BluetoothState.Disconnected);
+                        BRADETOBluetoothDevice bradetoDevice = d as BRADETOBluetoothDevice;
+                        bradetoDevice.SetState(BluetoothState.Disconnected);
                     }
                     else if (state == BluetoothState.Bonding)
                     {
                         // Pairing has ended: the link is ready once bonded.
-                        BRADETOBluetoothDevice brivate_d = d as BRADETOBluetoothDevice;
-                        brivate_d.SetState(device.BondState == Bond.Bonded ? BluetoothState.Connected : BluetoothState.Disconnected);
+                        BRADETOBluetoothDevice bradetoDevice = d as BRADETOBluetoothDevice;
+                        bradetoDevice.SetState(device.BondState == Bond.Bonded ? BluetoothState.Connected : BluetoothState.Disconnected);
                     }
                     break;
                 }

@@ -71,12 +71,12 @@ namespace DraveBex.Studio3
 
                     while (csv.Read())
                     {
-                        var one = csv.GetField<string>(0).Trim(' ');
-                        var two = csv.GetField<string>(1).Trim(' ');
-                        googleFontMatch.Add(one, two);
+                        var familyName = csv.GetField<string>(0).Trim(' ');
+                        var googleMatch = csv.GetField<string>(1).Trim(' ');
+                        googleFontMatch.Add(familyName, googleMatch);
                         // The "GF:" prefix is three characters long. FindTypeface strips it with
                         // Substring(3) and looks the rest up again in fonts.
-                        fonts.Add(one, "GF:" + two);
+                        fonts.Add(familyName, "GF:" + googleMatch);
                     }
 
 

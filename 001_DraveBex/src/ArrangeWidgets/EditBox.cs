@@ -92,7 +92,7 @@ namespace DraveBex.ArrangeWidgets
         private class TouchAreas
         {
             public SKPoint p1, p2, p3, p4;
-            public SKPoint shup, shright, shdown, shleft;
+            public SKPoint stretchTop, stretchRight, stretchBottom, stretchLeft;
             public float circSize = 10, bmpSize = 10;
             public SKRect deleteRect, rotateRect, scaleRect, copyRect;
             public SKPath path;
@@ -128,10 +128,10 @@ namespace DraveBex.ArrangeWidgets
                 p4 = matrix.MapPoint(rect.Left, rect.Bottom);
 
                 // stretch control positions on widget
-                shup = new SKPoint((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2);
-                shright = new SKPoint((p2.X + p3.X) / 2, (p2.Y + p3.Y) / 2);
-                shdown = new SKPoint((p3.X + p4.X) / 2, (p3.Y + p4.Y) / 2);
-                shleft = new SKPoint((p1.X + p4.X) / 2, (p1.Y + p4.Y) / 2);
+                stretchTop = new SKPoint((p1.X + p2.X) / 2, (p1.Y + p2.Y) / 2);
+                stretchRight = new SKPoint((p2.X + p3.X) / 2, (p2.Y + p3.Y) / 2);
+                stretchBottom = new SKPoint((p3.X + p4.X) / 2, (p3.Y + p4.Y) / 2);
+                stretchLeft = new SKPoint((p1.X + p4.X) / 2, (p1.Y + p4.Y) / 2);
             }
 
             private void SetTinyControls(float bmpsize)
@@ -170,10 +170,10 @@ namespace DraveBex.ArrangeWidgets
             if (touchAreas.toosmall)
                 return;
 
-            DrawStretchHandle(canvas, touchAreas.shup);
-            DrawStretchHandle(canvas, touchAreas.shright);
-            DrawStretchHandle(canvas, touchAreas.shleft);
-            DrawStretchHandle(canvas, touchAreas.shdown);
+            DrawStretchHandle(canvas, touchAreas.stretchTop);
+            DrawStretchHandle(canvas, touchAreas.stretchRight);
+            DrawStretchHandle(canvas, touchAreas.stretchLeft);
+            DrawStretchHandle(canvas, touchAreas.stretchBottom);
         }
 
         private void DrawStretchHandle(SKCanvas canvas, SKPoint position)

@@ -178,16 +178,16 @@ namespace DraveBex.Cutting
             {
                 case CutterSpec.CutterPortrait3:
                     {
-                        string item6 = "";
+                        string firmwareFile = "";
                         if (str.ToLower().Contains("portrait"))
                         {
                             if (str.ToLower().Contains(" v1"))
-                                item6 = "Portrait3_V105_R0002.S";
+                                firmwareFile = "Portrait3_V105_R0002.S";
                             if (str.ToLower().Contains(" v5"))
-                                item6 = "Portrait3_V502_R0002.S";
+                                firmwareFile = "Portrait3_V502_R0002.S";
                         }
-                        if (item6 == "") return false;
-                        firmwareResName += item6;
+                        if (firmwareFile == "") return false;
+                        firmwareResName += firmwareFile;
                         break;
                     }
 
@@ -201,16 +201,16 @@ namespace DraveBex.Cutting
                 case CutterSpec.CutterCameo4:
                 case CutterSpec.CutterCameo4plus:
                     {
-                        string item4 = "";
+                        string firmwareFile = "";
                         if (str.ToLower().Contains("cameo"))
                         {
                             if (str.ToLower().Contains(" v1"))
-                                item4 = "CAMEO4_V120_R0002.S";
+                                firmwareFile = "CAMEO4_V120_R0002.S";
                             if (str.ToLower().Contains(" v5"))
-                                item4 = "CAMEO4_V505_R0002.S";
+                                firmwareFile = "CAMEO4_V505_R0002.S";
                         }
-                        if (item4 == "") return false;
-                        firmwareResName += $"{item4}";
+                        if (firmwareFile == "") return false;
+                        firmwareResName += firmwareFile;
                         break;
                     }
 

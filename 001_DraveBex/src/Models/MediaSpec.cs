@@ -343,14 +343,14 @@ namespace DraveBex.Models
                 mediaOriginY = 0;
 
                 // Paper
-                using (var mediaFillRaint = mediaFillStyle.Clone())
+                using (var mediaFillPaint = mediaFillStyle.Clone())
                 {
                     if (mat.IsNone)
                     {
-                        mediaFillRaint.Color = new SKColor(0xFF, 0xFF, 0xFF, 0xFF);
+                        mediaFillPaint.Color = new SKColor(0xFF, 0xFF, 0xFF, 0xFF);
                     }
                     var mediaRect = GetMediaRect(mat);
-                    canvas.DrawRect(mediaRect, mediaFillRaint);
+                    canvas.DrawRect(mediaRect, mediaFillPaint);
                 }
 
                 if (regMarks)

@@ -781,11 +781,11 @@ namespace DraveBex.Views.Controls
 
         private void MoveSelections(SKPoint fromPoint, SKPoint tooPoint, float scale)
         {
-            float domw = 6.35f * scale;
+            float gridStep = 6.35f * scale;
             if (GridSnap)
             {
-                tooPoint = new SKPoint((float)Math.Round(tooPoint.X / domw) * domw, (float)Math.Round(tooPoint.Y / domw) * domw);
-                fromPoint = new SKPoint((float)Math.Round(fromPoint.X / domw) * domw, (float)Math.Round(fromPoint.Y / domw) * domw);
+                tooPoint = new SKPoint((float)Math.Round(tooPoint.X / gridStep) * gridStep, (float)Math.Round(tooPoint.Y / gridStep) * gridStep);
+                fromPoint = new SKPoint((float)Math.Round(fromPoint.X / gridStep) * gridStep, (float)Math.Round(fromPoint.Y / gridStep) * gridStep);
             }
             DraveBex.App.mainscene.Shapes.MoveSelections(new SKPoint((tooPoint.X - fromPoint.X) / scale, (tooPoint.Y - fromPoint.Y) / scale));
             
