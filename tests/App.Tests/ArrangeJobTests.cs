@@ -139,7 +139,7 @@ namespace App.Tests
         static void Choose(Element popup, string item) => Main(() => All(popup).OfType<CollectionView>().Single().SelectedItem = item);
 
         [Fact]
-        public void J17_ShapesAreSelectedMovedGroupedAndUndone()
+        public void ShapesAreSelectedMovedGroupedAndUndone()
         {
             Start();
             var a = Add(Rect(10, 10, 90, 70));
@@ -195,7 +195,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J18_TextIsAddedTypedColouredAndGivenAFont()
+        public void TextIsAddedTypedColouredAndGivenAFont()
         {
             Start();
             Tool("TextButton");
@@ -249,7 +249,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J19_MatMediaBedAndCustomMediaChangeFromThePopups()
+        public void MatMediaBedAndCustomMediaChangeFromThePopups()
         {
             Start("cutter-curio2");
             Tool("MatMediaSelectorButton");
@@ -338,7 +338,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J20_RegMarksGoOnWithA4OrLetterAndOff()
+        public void RegMarksGoOnWithA4OrLetterAndOff()
         {
             Start();
             var off = Picture();
@@ -376,10 +376,10 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J21_NewSaveToDeviceOpenAndWebLaunch()
+        public void NewSaveToDeviceOpenAndWebLaunch()
         {
             Start();
-            var path = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "J21.studio3");
+            var path = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Saved.studio3");
             File.Delete(path);
 
             // New on a scene with shapes asks first; discarding empties it. On an empty scene it asks nothing.
@@ -396,7 +396,7 @@ namespace App.Tests
             Add(Rect(20, 30, 60, 50));
             Tool("SaveToDeviceButton");
             Assert.True(vm.SaveToDeviceDialogIsVisible);
-            Main(() => All(page.FindByName<Frame>("DownloadDialogFrame")).OfType<Entry>().Single().Text = "J21");
+            Main(() => All(page.FindByName<Frame>("DownloadDialogFrame")).OfType<Entry>().Single().Text = "Saved");
             Click(page, "PopupDownloadButton");
             Until(() => File.Exists(path) && !vm.IsBusy);
             Assert.False(vm.SaveToDeviceDialogIsVisible);
@@ -459,7 +459,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J22_CameraPhotoIsTracedFilledAndAddedInsideTheCutBorder()
+        public void CameraPhotoIsTracedFilledAndAddedInsideTheCutBorder()
         {
             Start();
             var (trace, tvm, preview) = TracePhoto();

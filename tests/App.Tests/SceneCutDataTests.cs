@@ -54,7 +54,7 @@ namespace App.Tests
             Assert.Contains("," + (int)System.Math.Round((304.8f - 10) * 20) + "\u0003", Chunks(scene)[0]);
         }
 
-        // J31/J34: a rhinestone design opened from a Studio3 file is cut as the 210 stones the mat shows.
+        // A rhinestone design opened from a Studio3 file is cut as the 210 stones the mat shows.
         [Fact]
         public async Task RhinestonesOfAStudio3FileAreCut()
         {

@@ -67,7 +67,7 @@ namespace App.Tests
         static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
 
         [Fact]
-        public void J24_ScanListsCuttersWithSignalAndPairedIcons_ConnectsThenAutoConnectsToTheLast_OtherModelAsksToSwitch()
+        public void ScanListsCuttersWithSignalAndPairedIcons_ConnectsThenAutoConnectsToTheLast_OtherModelAsksToSwitch()
         {
             var arrange = Start("CAMEO 4|rssi=-45;CAMEO 4 PLUS|rssi=-90");
             var preview = ToPreview(arrange);
@@ -103,7 +103,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J24_AnotherModelSwitchedToGoesBackToArrangeWithTheJobOnIt()
+        public void AnotherModelSwitchedToGoesBackToArrangeWithTheJobOnIt()
         {
             var arrange = Start("CAMEO 4 PLUS");
             Press(ToPreview(arrange), "Connect");
@@ -114,7 +114,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J25_FirmwareUpdateNeededIsStreamedWithProgressAndTheVersionsNoted()
+        public void FirmwareUpdateNeededIsStreamedWithProgressAndTheVersionsNoted()
         {
             var arrange = Start("CAMEO 4|fw=1.00");
             Press(ToPreview(arrange), "Connect");
@@ -133,7 +133,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J25_CancelMidUpdateSendsTheCancelAndGoesBackWithTheVersionsNotNoted()
+        public void CancelMidUpdateSendsTheCancelAndGoesBackWithTheVersionsNotNoted()
         {
             var arrange = Start("CAMEO 4|fw=1.00|flash=3000");
             Press(ToPreview(arrange), "Connect");
@@ -149,7 +149,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J26_MaterialActionToolChosenSettingsModifiedWithinLimitsSavedAsCustomMaterialAndMirror()
+        public void MaterialActionToolChosenSettingsModifiedWithinLimitsSavedAsCustomMaterialAndMirror()
         {
             var arrange = Start("CAMEO 4");
             Press(arrange, "Send");
@@ -218,7 +218,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J27_TestCutSendsTheTestBoxAndArrowsNudgeAndStop()
+        public void TestCutSendsTheTestBoxAndArrowsNudgeAndStop()
         {
             var arrange = Start("CAMEO 4");
             Press(arrange, "Send");
@@ -251,7 +251,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J28_AutoCrossCutFeedLengthAndForceReachTheJob()
+        public void AutoCrossCutFeedLengthAndForceReachTheJob()
         {
             var arrange = Start("CAMEO 5", "cutter-cameo5", job: j => { j.CuttingMat.SetMatByName("matType_None"); j.SetMaterial(0, "v4_media_VinylWood"); j.SetTool(0, "tooltype-autoadjust"); });
             Press(arrange, "Send");
@@ -273,7 +273,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J29_ActionPreviewSetsCutEdgeCutAndDontCutPerShapeAndTool2()
+        public void ActionPreviewSetsCutEdgeCutAndDontCutPerShapeAndTool2()
         {
             var arrange = Start("CAMEO 4", job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
             var preview = ToPreview(arrange);
@@ -294,7 +294,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J31_SendsHeaderBladeEveryPassOfTheShapesAndFooter_ThenTheResultPage()
+        public void SendsHeaderBladeEveryPassOfTheShapesAndFooter_ThenTheResultPage()
         {
             var arrange = Start("CAMEO 4", settings: s => s.Successes = 0, job: j => DraveBex.App.mainscene.Shapes.AddChild(Rect(100, 100, 150, 150)));
             Press(arrange, "Send");
@@ -321,7 +321,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J31_CancelMidJobStopsSendingAndGoesBackToThePreview()
+        public void CancelMidJobStopsSendingAndGoesBackToThePreview()
         {
             var arrange = Start("CAMEO 4", job: j => { for (int i = 0; i < 40; i++) DraveBex.App.mainscene.Shapes.AddChild(Rect(70 + i * 3, 70, 72 + i * 3, 200)); });
             Press(arrange, "Send");
@@ -347,7 +347,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J30_LoadingSlidesPerCutterFamilyDetectTheToolsTheCutterAnswers()
+        public void LoadingSlidesPerCutterFamilyDetectTheToolsTheCutterAnswers()
         {
             var arrange = Start("CAMEO 4|tools=2,7");
             var preview = ToPreview(arrange);
@@ -368,7 +368,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J32_PrintThenCutPrintsThePageWithMarksThenTheCutRegistersThem()
+        public void PrintThenCutPrintsThePageWithMarksThenTheCutRegistersThem()
         {
             var printer = Path.Combine(Path.GetTempPath(), "dbx-send-print-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("DRAVEBEX_PRINT_DIR", printer);
@@ -397,7 +397,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J24_NoCutterOnTheAirShowsItsMessageWhenTheScanEnds()
+        public void NoCutterOnTheAirShowsItsMessageWhenTheScanEnds()
         {
             var shown = UserDialogs.Shown.Count;
             Press(ToPreview(Start("")), "Connect");

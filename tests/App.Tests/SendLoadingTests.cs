@@ -22,7 +22,7 @@ namespace App.Tests
         });
 
         [Fact]
-        public void J30_MediaThicknessIsTheCutterAnswer_HeatPenPreheatBlocksSendAndThickness()
+        public void MediaThicknessIsTheCutterAnswer_HeatPenPreheatBlocksSendAndThickness()
         {
             // A Curio 2 with a heat pen in tool 2 that has a shape to draw.
             var arrange = Start("CURIO 2|tools=2,8|thickness=45", "cutter-curio2", job: j => j.SetTool(1, "tooltype-heatpen"));

@@ -22,7 +22,7 @@ using Lang = DraveBex.Resources.Translator;
 
 namespace App.Tests
 {
-    // Issue 8: the shell and account jobs, from the start, with the cloud service.
+    // The shell and account jobs, from the start, with the cloud service.
     public class ShellJobTests : AppRun
     {
         private static ISettings settings => ViewModelLocator.Resolve<ISettings>();
@@ -111,7 +111,7 @@ namespace App.Tests
             TapFrame(page.Descendants().OfType<Frame>().First(f => f.Descendants().OfType<Label>().Any(l => l.Text == name))));
 
         [Fact]
-        public void J3_IntroConsentAcceptedAndRememberedOverviewToTheEnd()
+        public void IntroConsentAcceptedAndRememberedOverviewToTheEnd()
         {
             Start();
             Main(() => { settings.RememberFontsConsent = false; settings.UseGoogleFonts = false; });
@@ -137,7 +137,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J4_MenuShowsVersionAndRunsItsCommands()
+        public void MenuShowsVersionAndRunsItsCommands()
         {
             Start();
             Assert.Contains(Main(() => MenuPage.Descendants().OfType<Label>().Select(l => l.Text).ToList()), t => t == "1.0.0");
@@ -174,7 +174,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J5_CutterChosenInPopupAndInChooseViewIsKeptAndTheMatResets()
+        public void CutterChosenInPopupAndInChooseViewIsKeptAndTheMatResets()
         {
             // No cutter chosen yet: at the next start Arrange asks for one when it first appears.
             Start();
@@ -204,7 +204,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J6_SignInWithRememberedPasswordSignsInAtTheNextStartThenSignOut()
+        public void SignInWithRememberedPasswordSignsInAtTheNextStartThenSignOut()
         {
             Start();
             var email = Account();
@@ -224,7 +224,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J7_SignUpCreatesTheAccountAndSignsIn()
+        public void SignUpCreatesTheAccountAndSignsIn()
         {
             Start();
             var email = $"new{Guid.NewGuid():N}@mail.example";
@@ -241,7 +241,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J2_LoginAndSignUpComeBackWithWhatWasTypedAndStillSignUp()
+        public void LoginAndSignUpComeBackWithWhatWasTypedAndStillSignUp()
         {
             var system = Start();
             var login = OpenLogin();
@@ -286,7 +286,7 @@ namespace App.Tests
         });
 
         [Fact]
-        public void J8_ForgotPasswordSendsTheResetMail()
+        public void ForgotPasswordSendsTheResetMail()
         {
             Start();
             var email = Account();
@@ -311,7 +311,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J9_SwitchUserSignsInTheChosenAccountAddAndRemoveAccounts()
+        public void SwitchUserSignsInTheChosenAccountAddAndRemoveAccounts()
         {
             Start();
             string a = Account(), b = Account();
@@ -333,7 +333,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void J10_TermsAndPrivacyShowTheirTextsAndLinksOpen()
+        public void TermsAndPrivacyShowTheirTextsAndLinksOpen()
         {
             Start();
             Menu("TermsOfUse");

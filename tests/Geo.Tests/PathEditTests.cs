@@ -8,7 +8,7 @@ namespace Geo.Tests
 {
     public class PathEditTests
     {
-        // J34: flattening follows lines, cubics and conics (a circle) and closes closed contours.
+        // Flattening follows lines, cubics and conics (a circle) and closes closed contours.
         [Fact]
         public void FlattenFollowsCurves()
         {
@@ -29,7 +29,7 @@ namespace Geo.Tests
             Assert.Equal(2, contours[1].Count);
         }
 
-        // J34: touching a point selects it, moving the selection moves it, and touching a line inserts a point there.
+        // Touching a point selects it, moving the selection moves it, and touching a line inserts a point there.
         [Fact]
         public void TouchSelectMoveAndInsertPoints()
         {

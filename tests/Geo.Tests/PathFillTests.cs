@@ -18,7 +18,7 @@ namespace Geo.Tests
 
         private static List<SCLinearContour> Contours(SKPath path) => new SCPath(path).Flatten().Contours;
 
-        // J34: a stripe fill gives lines across the outline, clipped to it; the vertical mask turns them upright.
+        // A stripe fill gives lines across the outline, clipped to it; the vertical mask turns them upright.
         [Fact]
         public void StripeFillsAreClippedToTheOutline()
         {
@@ -32,7 +32,7 @@ namespace Geo.Tests
             Assert.InRange(down, 9, 13);
         }
 
-        // J34: the offset fill insets the outline again and again until nothing is left.
+        // The offset fill insets the outline again and again until nothing is left.
         [Fact]
         public void OffsetFillMakesConcentricInsets()
         {
@@ -45,7 +45,7 @@ namespace Geo.Tests
             Assert.Equal(new SKRect(8, 8, 32, 12), new SKRect(MathF.Round(inner.Left, 2), MathF.Round(inner.Top, 2), MathF.Round(inner.Right, 2), MathF.Round(inner.Bottom, 2)));
         }
 
-        // J34: rhinestones (the Studio3 name of the linear fill) are rows of circles of the given size.
+        // Rhinestones (the Studio3 name of the linear fill) are rows of circles of the given size.
         [Fact]
         public void RhinestonesAreRowsOfCircles()
         {
@@ -58,7 +58,7 @@ namespace Geo.Tests
             Assert.Equal(4, circles.Select(c => MathF.Round(c.Points.Average(p => p.Y))).Distinct().Count());
         }
 
-        // J34: the dashed cut path alternates on and off runs of the pattern along the outline.
+        // The dashed cut path alternates on and off runs of the pattern along the outline.
         [Fact]
         public void DashedCutPathFollowsThePattern()
         {

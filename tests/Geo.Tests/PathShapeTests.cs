@@ -27,7 +27,7 @@ namespace Geo.Tests
             Assert.Equal(expected.Bottom, actual.Bottom, 3);
         }
 
-        // J34: select by rectangle, then move, scale, rotate, flip and align the selection; bounds follow.
+        // Select by rectangle, then move, scale, rotate, flip and align the selection; bounds follow.
         [Fact]
         public void SelectionTransformsMoveTheBounds()
         {
@@ -61,7 +61,7 @@ namespace Geo.Tests
             Assert.Equal(50, root.GetRectFromSelections().Left, 3);
         }
 
-        // J34: grouping makes one selected group of copies; ungrouping puts them back where the group was moved.
+        // Grouping makes one selected group of copies; ungrouping puts them back where the group was moved.
         [Fact]
         public void GroupAndUngroupKeepGeometry()
         {
@@ -84,7 +84,7 @@ namespace Geo.Tests
             Assert.True(root.NoUngroups());
         }
 
-        // J34: reorder under the app's names (Front/Back/Forward/Backward).
+        // Reorder under the app's names (Front/Back/Forward/Backward).
         [Fact]
         public void ReorderMovesTheSelectedShape()
         {
@@ -103,7 +103,7 @@ namespace Geo.Tests
             Assert.Equal("bac", Order());
         }
 
-        // J34: undo and redo swap whole snapshots of the tree; a new change drops what was undone.
+        // Undo and redo swap whole snapshots of the tree; a new change drops what was undone.
         [Fact]
         public void UndoRedoRestoresSnapshots()
         {

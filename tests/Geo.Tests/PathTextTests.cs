@@ -11,7 +11,7 @@ namespace Geo.Tests
 {
     public class PathTextTests
     {
-        // J34: a text shape lays its letter glyphs out left to right, a line feed starts a new line, and the
+        // A text shape lays its letter glyphs out left to right, a line feed starts a new line, and the
         // caret sits after the last letter or on the side of the letter that is touched.
         [Fact]
         public void TextLayoutAndCaretHits()
@@ -42,7 +42,7 @@ namespace Geo.Tests
             Assert.Null(scene.TouchText(new SKPoint(-100, -100), SKMatrix.Identity));
         }
 
-        // J34: the font manager lists system families and the families of an added folder (which win over a
+        // The font manager lists system families and the families of an added folder (which win over a
         // system family of the same name); letters recreated through it take the folder's nearest face.
         [Fact]
         public async Task FontManagerFamiliesGiveLetterFaces()

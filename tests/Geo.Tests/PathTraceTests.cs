@@ -6,7 +6,7 @@ namespace Geo.Tests
 {
     public class PathTraceTests
     {
-        // J34: a dark ring and a speck on white: the ring is traced with its hole, the speck is despeckled,
+        // A dark ring and a speck on white: the ring is traced with its hole, the speck is despeckled,
         // and a positive precision traces the light areas instead.
         [Fact]
         public void TraceOutlinesDarkAreas()

@@ -7,7 +7,7 @@ namespace Geo.Tests
 {
     public class StreamCodecTests
     {
-        // J1: a block written with its size is read back field by field; fields past its end read as defaults.
+        // A block written with its size is read back field by field; fields past its end read as defaults.
         [Fact]
         public async Task BlockRoundTripAndDefaultsPastEnd()
         {

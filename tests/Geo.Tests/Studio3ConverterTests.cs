@@ -68,7 +68,7 @@ namespace Geo.Tests
 
         static Dictionary<string, string> Stones => new() { { "Type", "Rhinestones" }, { "rhinestone_radius", "2" }, { "rhinestone_gap", "1" }, { "rhinestone_style", "lfill" } };
 
-        // J34: a polygon read from a file keeps the edge that closes it, and rhinestones fill it as they fill it made in code.
+        // A polygon read from a file keeps the edge that closes it, and rhinestones fill it as they fill it made in code.
         [Fact]
         public async Task RhinestonesFillAPolygonReadFromAFile()
         {
@@ -77,7 +77,7 @@ namespace Geo.Tests
             Assert.Equal(210, Contours(rect).Count);
         }
 
-        // J34: rhinestone rows are cut against the curve of a round outline of four cubics, not its control points:
+        // Rhinestone rows are cut against the curve of a round outline of four cubics, not its control points:
         // every stone (size 4) has its centre within the radius.
         [Fact]
         public async Task RhinestonesStayInsideACurve()
@@ -87,7 +87,7 @@ namespace Geo.Tests
             Assert.All(stones, c => Assert.True(new SKPoint(c.Points.Min(p => p.X) + 2, c.Points.Min(p => p.Y) + 2).Length <= 25.01f));
         }
 
-        // J34: each row of stones is cut against each contour: a 60 x 60 frame with a 20 x 20 hole holds 12 rows of 13, less 3 in 4 of them.
+        // Each row of stones is cut against each contour: a 60 x 60 frame with a 20 x 20 hole holds 12 rows of 13, less 3 in 4 of them.
         [Fact]
         public async Task RhinestonesFillAFrame()
         {
@@ -96,7 +96,7 @@ namespace Geo.Tests
             Assert.Equal(144, Contours(await Reread(frame, Stones)).Count);
         }
 
-        // J34: a hatch turned by an angle still covers the whole shape, its corners included.
+        // A hatch turned by an angle still covers the whole shape, its corners included.
         [Fact]
         public async Task TurnedHatchCoversTheShape()
         {
@@ -106,7 +106,7 @@ namespace Geo.Tests
             Assert.InRange(length, 390, 410); // 40 x 40 at 4 apart
         }
 
-        // J34: a file whose effect has a value left empty opens, and the effect is still drawn.
+        // A file whose effect has a value left empty opens, and the effect is still drawn.
         [Fact]
         public async Task EffectWithAnEmptyValueOpens()
         {
@@ -116,7 +116,7 @@ namespace Geo.Tests
             Assert.InRange(Contours(hatch).Count, 9, 11);
         }
 
-        // J33 (J6, J7): a design exported and written as a Studio3 file is opened and imported back as the same shapes.
+        // A design exported and written as a Studio3 file is opened and imported back as the same shapes.
         [Fact]
         public async Task DesignSurvivesStudio3File()
         {
@@ -147,7 +147,7 @@ namespace Geo.Tests
             Assert.Equal(new SKSizeI(8, 4), file.GetTextures()["tex1"].Info.Size);
         }
 
-        // J34, J33 on a phone set to a comma-decimal language: the numbers in the file are read with a point, so a hatch 2.5 apart
+        // On a phone set to a comma-decimal language the numbers in the file are read with a point, so a hatch 2.5 apart
         // is cut 2.5 apart and a round rectangle to 10.5, 5.5 keeps its size.
         [Fact]
         public async Task FileNumbersAreReadWithAPointUnderACommaLocale()

@@ -70,7 +70,7 @@ namespace Geo.Tests
 
         static SKImage Image(int w, int h) { using var b = new SKBitmap(w, h); b.Erase(SKColors.Blue); return SKImage.FromBitmap(b); }
 
-        // J2, J3, J5 in the S3 model: shapes written as a v5 file read back with their types, curves, children, letters, params, fills, dashes and effects.
+        // In the S3 model: shapes written as a v5 file read back with their types, curves, children, letters, params, fills, dashes and effects.
         [Fact]
         public async Task WrittenSceneReadsBack()
         {
@@ -142,7 +142,7 @@ namespace Geo.Tests
             Assert.Equal(2.5f, (await new S3_Scene().Read(ms, 5)).props.print_bleed);
         }
 
-        // J4: a second file opened with an offset is merged into the one loaded: shapes and textures of both.
+        // A second file opened with an offset is merged into the one loaded: shapes and textures of both.
         [Fact]
         public async Task SecondFileMergesIntoLoadedOne()
         {
@@ -168,7 +168,7 @@ namespace Geo.Tests
             Assert.Null(((S3_InternalShapeGroup)file.GetScene().Shapes[1].InternalShape).Group);
         }
 
-        // J4: a second file of version 4 opened with an offset is merged into the one loaded.
+        // A second file of version 4 opened with an offset is merged into the one loaded.
         [Fact]
         public async Task Version4FileMergesIntoLoadedOne()
         {
@@ -187,7 +187,7 @@ namespace Geo.Tests
             Assert.Equal(new SKRect(100, 100, 120, 130), file.GetScene().Shapes[5].GetSKPath().Bounds);
         }
 
-        // J2: a stream that is not a Studio file, or one of a later version, is refused.
+        // A stream that is not a Studio file, or one of a later version, is refused.
         [Fact]
         public async Task OtherStreamsAreRefused()
         {
