@@ -69,11 +69,11 @@ namespace DraveBex.Cutting
 
 		public void Populate(CutJob job, string result)
 		{
-			var material1 = job.GetMaterial(0);
+			var material1 = job.GetMaterial(CutJob.TOOL1);
 
 			if (job.GetCutter.IsCarriage2Supported)
 			{
-				var material2 = job.GetMaterial(1);
+				var material2 = job.GetMaterial(CutJob.TOOL2);
 				try
 				{
 					properties2 = new Dictionary<string, string>
@@ -83,8 +83,8 @@ namespace DraveBex.Cutting
 						{ "mat", job.CuttingMat.MatType.ToString() },
 						{ "media", job.MediaSpec.MediaType.ToString() },
 						{ "material", material2.Parent ?? material2.Id },
-						{ "action", job.GetAction(1).CutActionID.Replace("action-","") },
-						{ "tool", job.GetTool(1).ToolTypeID.Replace("tooltype-","") },
+						{ "action", job.GetAction(CutJob.TOOL2).CutActionID.Replace("action-","") },
+						{ "tool", job.GetTool(CutJob.TOOL2).ToolTypeID.Replace("tooltype-","") },
 						{ "result", result }					
 					};
 					if (job.MediaSpec.MediaType == Models.MediaType.Custom)
@@ -109,8 +109,8 @@ namespace DraveBex.Cutting
 					{ "mat", job.CuttingMat.MatType.ToString() },
 					{ "media", job.MediaSpec.MediaType.ToString() },
 					{ "material", material1.Parent ?? material1.Id },
-					{ "action", job.GetAction(0).CutActionID.Replace("action-","") },
-					{ "tool", job.GetTool(0).ToolTypeID.Replace("tooltype-","") },
+					{ "action", job.GetAction(CutJob.TOOL1).CutActionID.Replace("action-","") },
+					{ "tool", job.GetTool(CutJob.TOOL1).ToolTypeID.Replace("tooltype-","") },
 					{ "result", result }
 				};
 				if (job.MediaSpec.MediaType == Models.MediaType.Custom)

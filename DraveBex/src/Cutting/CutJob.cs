@@ -682,10 +682,10 @@ namespace DraveBex.Cutting
             switch (tool)
             {
                 case 0:
-                    var material1 = this.GetMaterial(0)?.Name;
+                    var material1 = this.GetMaterial(TOOL1)?.Name;
                     return material1 != null && mat.Any(x => material1.Equals(x));
                 case 1:
-                    var material2 = this.GetMaterial(1)?.Name;
+                    var material2 = this.GetMaterial(TOOL2)?.Name;
                     return material2 != null && mat.Any(x => material2.Equals(x));
                 default:
                     return false;

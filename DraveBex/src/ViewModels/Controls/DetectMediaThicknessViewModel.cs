@@ -37,8 +37,8 @@ namespace DraveBex.ViewModels.Controls
             this.btManager = btManager;
             this.cutJobManager = cutJobManager;
             // Tool 0 is dereferenced unchecked, while tool 1 may be null.
-            var tool0 = cutJobManager.ActiveCutJob.GetTool(0);
-            var tool1 = cutJobManager.ActiveCutJob.GetTool(1);
+            var tool0 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL1);
+            var tool1 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL2);
             // The preheat subscription is made only if a heat pen is loaded when this view model
             // is created. Tools loaded later are not tracked.
             if (tool0.Name == "tooltype-heatpen" || (tool1 != null && tool1.Name == "tooltype-heatpen"))

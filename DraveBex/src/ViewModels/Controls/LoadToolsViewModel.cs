@@ -109,7 +109,7 @@ namespace DraveBex.ViewModels.Controls
             this.btManager = btManager;
             cutjob = cutJobManager;
 
-            tool1 = cutJobManager.ActiveCutJob.GetTool(0);
+            tool1 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL1);
 
             Cutter = cutJobManager.ActiveCutJob.GetCutter;
             bool cutter2Support = cutJobManager.ActiveCutJob.GetCutter.IsCarriage2Supported;
@@ -117,7 +117,7 @@ namespace DraveBex.ViewModels.Controls
 
             if (cutter2Support)
             {
-                tool2 = cutJobManager.ActiveCutJob.GetTool(1);
+                tool2 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL2);
             }
 
             StartPolling();

@@ -137,7 +137,7 @@ namespace DraveBex.ViewModels.Send
         {
             // Connects only when layer 0 or layer 1 has cut data; otherwise it warns and does not
             // connect.
-            if (App.mainscene.HasAnyCutData(0) || App.mainscene.HasAnyCutData(1))
+            if (App.mainscene.HasAnyCutData(CutJob.TOOL1) || App.mainscene.HasAnyCutData(CutJob.TOOL2))
             {
                 return TryConnect();
             }

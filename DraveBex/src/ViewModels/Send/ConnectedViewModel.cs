@@ -99,16 +99,16 @@ namespace DraveBex.ViewModels.Send
 
             Cutter = cutJobManager.ActiveCutJob.GetCutter.CutterSpecID;
 
-            tool1 = job.GetTool(0);
+            tool1 = job.GetTool(CutJob.TOOL1);
             // Depth is scaled by ten and then truncated toward zero, so 2.5 gives "25" and 0.39
             // gives "3".
-            this.BladeDepthTool1 = ((int)(job.GetMaterialSettings(0).BladeDepth * 10f)).ToString();
+            this.BladeDepthTool1 = ((int)(job.GetMaterialSettings(CutJob.TOOL1).BladeDepth * 10f)).ToString();
             // Tool and material settings at index 1 are read only for two-carriage cutters. Every
             // slide builder checks tool2 for null before using it.
             if (isCarriage2Supported)
             {
-                tool2 = job.GetTool(1);
-                this.BladeDepthTool2 = ((int)(job.GetMaterialSettings(1).BladeDepth * 10f)).ToString();
+                tool2 = job.GetTool(CutJob.TOOL2);
+                this.BladeDepthTool2 = ((int)(job.GetMaterialSettings(CutJob.TOOL2).BladeDepth * 10f)).ToString();
             }
 
             cuttingMat = job.CuttingMat;
@@ -123,8 +123,8 @@ namespace DraveBex.ViewModels.Send
 
             // Both flags come from the scene even on single-carriage cutters. Tool2HasData is only
             // used where tool2 is non-null.
-            Tool1HasData = App.mainscene.HasAnyCutData(0);
-            Tool2HasData = App.mainscene.HasAnyCutData(1);
+            Tool1HasData = App.mainscene.HasAnyCutData(CutJob.TOOL1);
+            Tool2HasData = App.mainscene.HasAnyCutData(CutJob.TOOL2);
 
             bool isCameo4Pro = job.GetCutter.CutterSpecID == "cutter-cameo4pro";
             // A protector sheet is treated the same as having no mat.
@@ -218,15 +218,15 @@ namespace DraveBex.ViewModels.Send
         /// </summary>
         private bool IsManualCheckMaterialThicknessRequired()
         {
-            var material1 = cutJobManager.ActiveCutJob.GetMaterial(0)?.Name;
-            var material2 = cutJobManager.ActiveCutJob.GetMaterial(1)?.Name;
+            var material1 = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL1)?.Name;
+            var material2 = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL2)?.Name;
 
 
             var match1 = false;
             var match2 = false;
 
-            var tool1HasData = App.mainscene.HasAnyCutData(0);
-            var tool2HasData = App.mainscene.HasAnyCutData(1);
+            var tool1HasData = App.mainscene.HasAnyCutData(CutJob.TOOL1);
+            var tool2HasData = App.mainscene.HasAnyCutData(CutJob.TOOL2);
 
             // Names are compared exactly and case-sensitively. A listed material only counts when
             // its own tool has cut data.
@@ -482,8 +482,8 @@ namespace DraveBex.ViewModels.Send
                 Slides.Add(SendSlide.Cameo5LoadFoil);
             }
 
-            Material tool1Material = cutJobManager.ActiveCutJob.GetMaterial(0);
-            Material tool2Material = cutJobManager.ActiveCutJob.GetMaterial(1);
+            Material tool1Material = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL1);
+            Material tool2Material = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL2);
             // The roll steps apply only without a mat, when either material name contains "Vinyl"
             // or "Heat" in any letter case. They come before the load-media slide.
             var hasVinylMaterial = (tool1Material != null && tool1Material.Name.Contains("Vinyl", comparisonType: StringComparison.OrdinalIgnoreCase)) || (tool2Material != null && tool2Material.Name.Contains("Vinyl", comparisonType: StringComparison.OrdinalIgnoreCase));
@@ -557,8 +557,8 @@ namespace DraveBex.ViewModels.Send
                 Slides.Add(SendSlide.CameoProMK2LoadFoil);
             }
 
-            Material tool1Material = cutJobManager.ActiveCutJob.GetMaterial(0);
-            Material tool2Material = cutJobManager.ActiveCutJob.GetMaterial(1);
+            Material tool1Material = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL1);
+            Material tool2Material = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL2);
             var hasVinylMaterial = (tool1Material != null && tool1Material.Name.Contains("Vinyl", comparisonType: StringComparison.OrdinalIgnoreCase)) || (tool2Material != null && tool2Material.Name.Contains("Vinyl", comparisonType: StringComparison.OrdinalIgnoreCase));
             var hasHeatMaterial = (tool1Material != null && tool1Material.Name.Contains("Heat", comparisonType: StringComparison.OrdinalIgnoreCase)) || (tool2Material != null && tool2Material.Name.Contains("Heat", comparisonType: StringComparison.OrdinalIgnoreCase));
             // Uses the same material rule as the Cameo 5 builder, but with roll-feeder slides.

@@ -22,11 +22,11 @@ namespace DraveBex.ViewModels.Send
 			IsCarriage2Visible = cutJobManager.ActiveCutJob.GetCutter.IsCarriage2Supported;
 			var cutter = cutJobManager.ActiveCutJob.GetCutter;
 
-			material1 = cutJobManager.ActiveCutJob.GetMaterial(0);
-			matSettings1 = cutJobManager.ActiveCutJob.GetMaterialSettings(0);
+			material1 = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL1);
+			matSettings1 = cutJobManager.ActiveCutJob.GetMaterialSettings(CutJob.TOOL1);
 			if (material1 != null)
 			{
-                string id = cutJobManager.ActiveCutJob.GetTool(0).Name;
+                string id = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL1).Name;
                 if (id == "tooltype-heatpen" || id == "tooltype-engrave")
                 {
                     MaximumSpeed1 = 1f;
@@ -48,23 +48,23 @@ namespace DraveBex.ViewModels.Send
 				BladeDepth1 = (int)(matSettings1.BladeDepth * 10);
 				NthPass1 = matSettings1.NthPass;
 
-                Action1UsesBladeDepth = new[] { "action-cut", "action-kraft-cut", "action-score" }.Any(a => cutJobManager.ActiveCutJob.GetAction(0).CutActionID == a);
+                Action1UsesBladeDepth = new[] { "action-cut", "action-kraft-cut", "action-score" }.Any(a => cutJobManager.ActiveCutJob.GetAction(CutJob.TOOL1).CutActionID == a);
 
                 Speed1 = matSettings1.Speed;
 
-				MaximumBladeDepth1 = cutJobManager.ActiveCutJob.GetTool(0).Name == "tooltype-deepcut" ? 20 : 10;
+				MaximumBladeDepth1 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL1).Name == "tooltype-deepcut" ? 20 : 10;
 
                 Ipt1 = matSettings1.IPT;
 			}
 			
 			if (IsCarriage2Visible)
 			{
-				material2 = cutJobManager.ActiveCutJob.GetMaterial(1);
-				matSettings2 = cutJobManager.ActiveCutJob.GetMaterialSettings(1);
+				material2 = cutJobManager.ActiveCutJob.GetMaterial(CutJob.TOOL2);
+				matSettings2 = cutJobManager.ActiveCutJob.GetMaterialSettings(CutJob.TOOL2);
 				
 				if (material2 != null)
 				{
-					string id = cutJobManager.ActiveCutJob.GetTool(1).Name;
+					string id = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL2).Name;
 					if (id == "tooltype-heatpen" || id == "tooltype-engrave")
 					{
 						MaximumSpeed2 = 1f;
@@ -86,11 +86,11 @@ namespace DraveBex.ViewModels.Send
 					BladeDepth2 = (int)(matSettings2.BladeDepth * 10);
 					NthPass2 = matSettings2.NthPass;
 
-                    Action2UsesBladeDepth = new[] { "action-cut", "action-kraft-cut", "action-score" }.Any(a => cutJobManager.ActiveCutJob.GetAction(1).CutActionID == a);
+                    Action2UsesBladeDepth = new[] { "action-cut", "action-kraft-cut", "action-score" }.Any(a => cutJobManager.ActiveCutJob.GetAction(CutJob.TOOL2).CutActionID == a);
 
                     Speed2 = matSettings2.Speed;
 
-					MaximumBladeDepth2 = cutJobManager.ActiveCutJob.GetTool(1).Name == "tooltype-deepcut" ? 20 : 10;
+					MaximumBladeDepth2 = cutJobManager.ActiveCutJob.GetTool(CutJob.TOOL2).Name == "tooltype-deepcut" ? 20 : 10;
 
                     Ipt2 = matSettings2.IPT;
 				}
@@ -255,14 +255,14 @@ namespace DraveBex.ViewModels.Send
 
         private bool CheckAutoCrossCutSupported(CutJob cutJob)
         {
-            var material = cutJob.GetMaterial(0);
+            var material = cutJob.GetMaterial(CutJob.TOOL1);
             if (material != null)
             {
                 if (cutJob.GetCutter.IsAutoCrossCutSupported)
                 {
                     if (material.Name.Contains("Vinyl", StringComparison.OrdinalIgnoreCase) || material.Name.Contains("Heat", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (cutJob.GetTool(0).Name == "tooltype-autoadjust")
+                        if (cutJob.GetTool(CutJob.TOOL1).Name == "tooltype-autoadjust")
                         {
                             return cutJob.CuttingMat.IsNoneAndNotProtector;
 					    }

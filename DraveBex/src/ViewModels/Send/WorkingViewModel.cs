@@ -125,7 +125,7 @@ namespace DraveBex.ViewModels.Send
             {
                 RegistrationFailed = false;
                 // When tool 0 has no cut data, registration uses origin 1 instead of 0.
-                bool isRetry = App.mainscene.HasAnyCutData(0) == false;
+                bool isRetry = App.mainscene.HasAnyCutData(CutJob.TOOL1) == false;
                 int mediaOffsetOrigin = isRetry ? 1 : 0;
                 result = await cutJobManager.ActiveCutJob.RetryRegistration(btManager.getActiveDevice(), mediaOffsetOrigin);
 

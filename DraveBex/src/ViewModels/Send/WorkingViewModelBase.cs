@@ -29,7 +29,7 @@ public abstract partial class WorkingViewModelBase(ICutJobManager cutJobManager)
 	{
 		// Only the action on the first tool holder (index 0) picks the help topic, so a sketch
 		// there opens the pen sketching help even when the second holder cuts.
-		if (cutJobManager.ActiveCutJob!.GetAction(0).CutActionID == "action-sketch")
+		if (cutJobManager.ActiveCutJob!.GetAction(CutJob.TOOL1).CutActionID == "action-sketch")
 		{
 			// Sketching is unique
 			return OpenHelpAsync("sketching-with-pens");

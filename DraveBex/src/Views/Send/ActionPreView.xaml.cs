@@ -1,3 +1,4 @@
+using DraveBex.Cutting;
 using DraveBex.ViewModels.Send;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
@@ -100,7 +101,7 @@ namespace DraveBex.Views.Send
             Tool_1_Label.TextColor = Color.White;
             tool2_boxView.BackgroundColor = Color.White;
             Tool_2_Label.TextColor = Color.Gray;
-            viewModel.SetTool(0);
+            viewModel.SetTool(CutJob.TOOL1);
         }
 
         private void Tool2_Pressed(object sender, EventArgs e)
@@ -109,7 +110,7 @@ namespace DraveBex.Views.Send
             Tool_2_Label.TextColor = Color.White;
             tool1_boxView.BackgroundColor = Color.White;
             Tool_1_Label.TextColor = Color.Gray;
-            viewModel.SetTool(1);
+            viewModel.SetTool(CutJob.TOOL2);
         }
     }
 }
