@@ -390,7 +390,7 @@ namespace DraveBex.Views.Controls
             CentreCanvas();
         }
 
-        public void ZoomFitMediaWidth()
+        public void ZoomFitMediaLength()
         {
             float medL = MediaSpec.MediaSize.Height + 500f;
             scale = ScreenHeight / medL;

@@ -19,7 +19,7 @@ namespace DraveBex.Views.Send
             this.viewModel = (AutoCrossCutViewModel)BindingContext;
             CanvasView.IsCameoProMk2 = viewModel.Cutter.IsCameoProMk2;
             this.AutoCrossCutSlider.Maximum = CanvasView.GetMediaLength;
-            CanvasView.ZoomFitMediaWidth();
+            CanvasView.ZoomFitMediaLength();
             CanvasView.FeedLength = viewModel.FeedLength;
             CanvasView.InvalidateSurface();
             this.AutoCrossCutSlider.Value = viewModel.FeedLength;
