@@ -31,6 +31,10 @@ namespace DraveBex.Studio3
             return v;
         }
 
+        // Pixels from p to the nearest edge of the image, so that a neighbourhood reaches no further.
+        private static uint EdgeDistance(uint p, uint width, uint height)
+            => Math.Min(Math.Min(p % width, width - 1 - p % width), Math.Min(p / width, height - 1 - p / width));
+
         private uint vec4toInt(float r, float g, float b, float a)
         {
             uint R = (byte)(r * 255d);
@@ -306,7 +310,7 @@ namespace DraveBex.Studio3
             float als = ((glColor >> 24) & 255) / 255.0f;
 
             uint str = (uint)Math.Floor((float)strength / 25.5f);
-            str = Math.Min(str, Math.Min(Math.Min(p % width, width - 1 - p % width), Math.Min(p / width, height - 1 - p / width)));
+            str = Math.Min(str, EdgeDistance(p, width, height));
             uint ostr = str * width;
 
             float pr = (((colorMap[p] & 255) * 4) + ((colorMap[p - str] & 255) * 2) + ((colorMap[p + str] & 255) * 2) + ((colorMap[p - ostr] & 255) * 2) + ((colorMap[p + ostr] & 255) * 2) + ((colorMap[p - str - ostr] & 255)) + ((colorMap[p - str + ostr] & 255)) + ((colorMap[p + str - ostr] & 255)) + ((colorMap[p + str + ostr] & 255))) / 4080.0f;
@@ -346,7 +350,7 @@ namespace DraveBex.Studio3
             float cg = (float)colint / 255.0f;
 
             int str = (int)Math.Floor((float)offset / 25.5f);
-            str = (int)Math.Min((uint)str, Math.Min(Math.Min(p % width, width - 1 - p % width), Math.Min(p / width, height - 1 - p / width)));
+            str = (int)Math.Min((uint)str, EdgeDistance(p, width, height));
             int ostr = str * (int)width;
 
             float iR = (float)((colorMap[p] & 255)) / 255.0f;
