@@ -76,9 +76,6 @@ namespace DraveBex.ViewModels.Send
 
         public override Task InitializeAsync(object parameter)
         {
-            // The handler is subscribed before the job starts, so a disconnect during cutting
-            // updates ErrorMessage.
-            btManager.getActiveDevice().StateChanged += Device_StateChanged;
             // The parameter must be a boxed bool. Null or any other type throws on this cast.
             isDevModeActive = (bool)parameter;
             return StartCutJob();
@@ -98,7 +95,8 @@ namespace DraveBex.ViewModels.Send
 
         public async Task StartCutJob()
         {
-            // Every flag is reset so that a rerun starts from a clean state.
+            // Every flag is reset so that a rerun starts from a clean state. The handler is
+            // subscribed (once) before the job starts, so a disconnect during cutting updates ErrorMessage.
             btManager.getActiveDevice().StateChanged -= Device_StateChanged;
             btManager.getActiveDevice().StateChanged += Device_StateChanged;
             IsJobComplete = false;
