@@ -140,9 +140,10 @@ public class SCFillGradient : SCFill
 
     public SCFillGradient()
     {
+        Type = FillType.Gradient;
     }
 
-    public SCFillGradient(SKPoint start, SKPoint end, SKMatrix matrix, List<SKColor> colors)
+    public SCFillGradient(SKPoint start, SKPoint end, SKMatrix matrix, List<SKColor> colors) : this()
     {
         Set(start, end, matrix, colors);
     }
@@ -247,10 +248,15 @@ public class SCFillGradient : SCFill
         await base.Read(reader);
 
         // this
-        await Start.Read(reader);
-        await End.Read(reader);
+        Start = await Start.Read(reader);
+        End = await End.Read(reader);
         // Private fields
         int m_count = await reader.GetInt32();
+        for (int i = 0; i < m_count; i++)
+        {
+            var c = await reader.ReadBytesAsync(4); // gradient colors
+            gradientColors.Add(new SKColor(c[0], c[1], c[2], c[3]));
+        }
 
         // End with this.
         reader.EndBlock();
@@ -259,11 +265,11 @@ public class SCFillGradient : SCFill
     // Write gradient to file.
     public override async Task Write(Stream writer)
     {
+        // Write base class: the type, which ReadFillType reads ahead of the block.
+        await base.Write(writer);
+
         // Start writing data block.
         long startpos = await writer.StartBlockWrite();
-
-        // Write base class.
-        await base.Write(writer);
 
         // this.
         await Start.Write(writer);

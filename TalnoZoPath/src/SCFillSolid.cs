@@ -1,6 +1,7 @@
 using SkiaSharp;
 using System.IO;
 using System.Threading.Tasks;
+using TalnoZo.File;
 
 namespace TalnoZo.Path
 {
@@ -40,7 +41,7 @@ namespace TalnoZo.Path
                     Style = SKPaintStyle.Fill
                 };
         }
-        public override Task Read(Stream reader) { return Task.CompletedTask; }
-        public override Task Write(Stream reader) { return Task.CompletedTask; }
+        public override async Task Read(Stream reader) { var c = await reader.ReadBytesAsync(4); color = new SKColor(c[0], c[1], c[2], c[3]); }
+        public override async Task Write(Stream reader) { await base.Write(reader); color.Write(reader); }
     }
 }

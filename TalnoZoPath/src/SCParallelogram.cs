@@ -102,12 +102,13 @@ public static class SKExtensions
         await writer.WriteSingle(rect.Bottom); // Bottom
     }
 
-    public static async Task Read(this SKRect rect, Stream reader)
+    public static async Task<SKRect> Read(this SKRect rect, Stream reader)
     {
         rect.Left = await reader.GetSingle(); // Left
         rect.Top = await reader.GetSingle(); // Top
         rect.Right = await reader.GetSingle(); // Right
         rect.Bottom = await reader.GetSingle(); // Bottom
+        return rect;
     }
 
     // Write an SKPoint to file.
@@ -117,11 +118,12 @@ public static class SKExtensions
         await writer.WriteSingle(point.Y); // Y
     }
 
-    // Read an SKPoint from file.
-    public static async Task Read(this SKPoint point, Stream reader)
+    // Read an SKPoint from file; returns the point read.
+    public static async Task<SKPoint> Read(this SKPoint point, Stream reader)
     {
         point.X = await reader.GetSingle(); // X
         point.Y = await reader.GetSingle(); // Y
+        return point;
     }
 
     public static async Task Write(this SKPath path, Stream writer)
@@ -212,14 +214,17 @@ public static class SKExtensions
         }
     }
 
-    public static async void Read(this SKMatrix matrix, Stream reader)
+    public static async Task<SKMatrix> Read(this SKMatrix matrix, Stream reader)
     {
         int count = await reader.GetInt32();
+        var values = matrix.Values;
 
         for (int i = 0; i < count; i++)
         {
-            matrix.Values[i] = await reader.ReadSingle();
+            values[i] = await reader.ReadSingle();
         }
+        matrix.Values = values;
+        return matrix;
     }
 
     public static void Write(this SKColor color, Stream writer)

@@ -75,30 +75,30 @@ namespace TalnoZo.Path
                 p.CutForce = force;
         }
 
-        public async void Read(System.IO.Stream reader)
+        public async System.Threading.Tasks.Task Read(System.IO.Stream reader)
         {
             ptr = await reader.StartBlockRead();
-            await bounds.Read(reader);
+            bounds = await bounds.Read(reader);
             var count = await reader.ReadInt32();
             if (count < 0 || (reader.CanSeek && count > reader.Length - reader.Position))
                 throw new System.IO.InvalidDataException("Invalid point count.");
             for (int i = 0; i < count; i++)
             {
                 var pt = new SCPoint(new SKPoint());
-                pt.ReadWrite(reader);
+                await pt.ReadWrite(reader);
                 points.Add(pt);
             }
             Update();
             reader.EndBlock();
         }
 
-        public async void Write(System.IO.Stream writer)
+        public async System.Threading.Tasks.Task Write(System.IO.Stream writer)
         {
             long startpos = await writer.StartBlockWrite();
             await bounds.Write(writer);
             await writer.WriteInt(Points.Count);
             foreach (var pt in Points)
-                pt.ReadWrite(writer);
+                await pt.ReadWrite(writer);
             await writer.EndBlock(startpos);
 
         }

@@ -472,17 +472,18 @@ public class SCShape
         paintStale = false;
     }
 
-    public async void Write(Stream writer)
+    public async Task Write(Stream writer)
     {
         var startpos = await writer.StartBlockWrite();
         await writer.WriteULong(flags);
         await bounds.Write(writer);
         await paint.Write(writer);
+        await scpath.Write(writer);
 
         await writer.WriteInt(children.Count);
         foreach (var child in children)
         {
-            child.scpath.Write(writer);
+            await child.Write(writer);
         }
 
         await matrix.Write(writer);
@@ -501,16 +502,19 @@ public class SCShape
                 }
             }
         }
+        else
+            await writer.WriteByteAsync(0);
 
         await writer.EndBlock(startpos);
     }
 
-    public async void Read(Stream reader)
+    public async Task Read(Stream reader)
     {
         await reader.StartBlockRead();
         flags = await reader.ReadUInt64();
-        await bounds.Read(reader);
+        bounds = await bounds.Read(reader);
         await paint.Read(reader);
+        await scpath.Read(reader);
 
         var numChild = await reader.ReadInt32();
         if (numChild < 0)
@@ -522,11 +526,11 @@ public class SCShape
         {
             var child = new SCShape();
             children.Add(child);
-            child.Read(reader);
+            await child.Read(reader);
         }
 
-        matrix.Read(reader);
-        await centre.Read(reader);
+        matrix = await matrix.Read(reader);
+        centre = await centre.Read(reader);
         var bezX = await reader.ReadByteAsync();
         if (bezX > 0)
         {
@@ -536,7 +540,7 @@ public class SCShape
             {
                 for (var x = 0; x < bezX; x++)
                 {
-                    await bezpatch[x, y].Read(reader);
+                    bezpatch[x, y] = await bezpatch[x, y].Read(reader);
                 }
             }
         }

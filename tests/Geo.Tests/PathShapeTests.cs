@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using SkiaSharp;
 using TalnoZo.Path;
 using Xunit;
@@ -25,6 +28,38 @@ namespace Geo.Tests
             Assert.Equal(expected.Top, actual.Top, 3);
             Assert.Equal(expected.Right, actual.Right, 3);
             Assert.Equal(expected.Bottom, actual.Bottom, 3);
+        }
+
+        // Saved in the path library's own format, a group comes back whole: each child with its
+        // path and fill (a gradient with its ends and colours), bend patch, matrix and centre.
+        [Fact]
+        public async Task ShapeSavesAndReadsBack()
+        {
+            var gradient = new SCPaint { Fill = new SCFillGradient(new SKPoint(1, 2), new SKPoint(30, 40), SKMatrix.Identity, new List<SKColor> { SKColors.Red, SKColors.Blue }) };
+            var bent = new SCShape(new SCPath(SCPathCreate.Rect(new SKRect(0, 0, 20, 10))), gradient) { BezPatch = new SKPoint[,] { { new SKPoint(1, 2) } } };
+            var root = Scene(Rect(5, 5, 15, 15), bent);
+            root.Matrix = SKMatrix.CreateTranslation(7, 8);
+            root.Centre = new SKPoint(3, 4);
+            // Points are written to a stream that can't be read, as their codec tells the two apart.
+            var file = System.IO.Path.GetTempFileName();
+            using (var w = new FileStream(file, FileMode.Create, FileAccess.Write))
+                await root.Write(w);
+
+            var back = new SCShape();
+            using var r = File.OpenRead(file);
+            await back.Read(r);
+
+            Assert.Equal(r.Length, r.Position);
+            Assert.Equal(2, back.Children.Count);
+            Assert.Equal(SKColors.Red, back.Children[0].Paint.FillColor);
+            AssertRect(new SKRect(5, 5, 15, 15), back.Children[0].Path.ToSKPath().Bounds);
+            Assert.Null(back.Children[0].BezPatch);
+            var fill = Assert.IsType<SCFillGradient>(back.Children[1].Paint.Fill);
+            Assert.Equal(new SKPoint(30, 40), fill.End);
+            Assert.Equal(new[] { SKColors.Red, SKColors.Blue }, fill.GradientColors);
+            Assert.Equal(new SKPoint(1, 2), back.Children[1].BezPatch![0, 0]);
+            Assert.Equal(7, back.Matrix.TransX);
+            Assert.Equal(new SKPoint(3, 4), back.Centre);
         }
 
         // Select by rectangle, then move, scale, rotate, flip and align the selection; bounds follow.
