@@ -38,13 +38,13 @@ namespace TalnoZo.File
             return stream.CanRead ? BitConverter.ToSingle(tx) : val;
         }
 
-        public static async Task<float> IntegerRW(this Stream stream, int val)
+        public static async Task<int> IntegerRW(this Stream stream, int val)
         {
             byte[] tx = await stream.BytesRW(BitConverter.GetBytes(val));
             return stream.CanRead ? BitConverter.ToInt32(tx) : val;
         }
 
-        public static async Task<float> LongRW(this Stream stream, Int64 val)
+        public static async Task<Int64> LongRW(this Stream stream, Int64 val)
         {
             byte[] tx = await stream.BytesRW(BitConverter.GetBytes(val));
             return stream.CanRead ? BitConverter.ToInt64(tx) : val;
