@@ -163,7 +163,7 @@ namespace DraveBex.Studio3 {
 				await props.properties.Write( writer );
 
 			await writer.S3Bool( props.has_shapes );
-			if( props.has_shapes && props.shapes.Count > 0 )
+			if( props.has_shapes )
 				await props.shapes.Write( writer );
 
 			await writer.S3Bool( props.has_weed );

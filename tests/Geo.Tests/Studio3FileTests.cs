@@ -126,7 +126,7 @@ namespace Geo.Tests
             Assert.Equal(("tray2", "300,400", "305,610"), (reread.TrayID, reread.MediaSize, reread.MatSize));
         }
 
-        // An empty design saves and reopens empty; the scene block keeps the print bleed written after its optional parts.
+        // An empty design saves and reopens empty; the scene block keeps the nesting after the empty shape list and the print bleed written after its optional parts.
         [Fact]
         public async Task EmptySceneAndPrintBleedReadBack()
         {
@@ -137,9 +137,10 @@ namespace Geo.Tests
             Assert.Null(file.GetTextures());
 
             var ms = new MemoryStream();
-            await new S3_Scene(new S3_SceneProps { print_bleed = 2.5f, shapes = new S3_ShapeA() }).Write(ms);
+            await new S3_Scene(new S3_SceneProps { print_bleed = 2.5f, shapes = new S3_ShapeA(), nesting = new S3_SceneNesting() }).Write(ms);
             ms.Position = 0;
-            Assert.Equal(2.5f, (await new S3_Scene().Read(ms, 5)).props.print_bleed);
+            var read = (await new S3_Scene().Read(ms, 5)).props;
+            Assert.Equal((0, true, 2.5f), (read.shapes.Count, read.has_nesting, read.print_bleed));
         }
 
         // A second file opened with an offset is merged into the one loaded: shapes and textures of both.
