@@ -165,7 +165,7 @@ namespace DraveBex.Studio3 {
 					}
 
 					if( textures.Count > 0 ) {
-						tiledPics = textures.AsTiledPictures();
+						tiledPics = textures.AsTiledPictures( merge ? tiledPics : null );
 						textures = null;
 					}
 				}

@@ -109,9 +109,9 @@ namespace DraveBex.Studio3
             return di;
         }
 
-        public S3_TiledPictureA AsTiledPictures()
+        public S3_TiledPictureA AsTiledPictures(S3_TiledPictureA tp = null)
         {
-            S3_TiledPictureA tp = new S3_TiledPictureA();
+            tp = tp ?? new S3_TiledPictureA();
             foreach (KeyValuePair<string, S3_TexturePic> kv in textures)
             {
                 S3_TiledPicture t = new S3_TiledPicture(kv.Key, kv.Value.AsBitmap());

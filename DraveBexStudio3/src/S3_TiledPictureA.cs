@@ -50,7 +50,7 @@ namespace DraveBex.Studio3
         }
 
         public void AddTiledPicture(S3_TiledPicture tiledpic) {
-            tiledPictures.Add(tiledpic.ToString(), tiledpic);
+            tiledPictures.TryAdd(tiledpic.ToString(), tiledpic);
         }
 
         private async Task<string> checkTiledPictureID(Stream reader)

@@ -169,23 +169,39 @@ namespace Geo.Tests
             Assert.Null(((S3_InternalShapeGroup)file.GetScene().Shapes[1].InternalShape).Group);
         }
 
-        // A second file of version 4 opened with an offset is merged into the one loaded.
+        // A second file of version 4 opened with an offset is merged into the one loaded: shapes and textures of both.
         [Fact]
         public async Task Version4FileMergesIntoLoadedOne()
         {
             var file = new S3_StudioFile();
-            await file.Open(await Write(Scene(), new Dictionary<string, SKImage>()));
+            await file.Open(await Write(Scene(), new Dictionary<string, SKImage> { { "tex1", Image(8, 4) } }));
             var v4 = new MemoryStream();
             await v4.WriteString("silhouette04;");
             await v4.S3Bool(true);
             await new S3_Scene(new S3_SceneProps { shapes = new S3_ShapeA { Shapes = { Shape(S3_InternalTypes.it_polygonRect, Rect(100, 100, 120, 130)) } } }).Write(v4);
-            await v4.S3Bool(false);
+            await v4.S3Bool(true);
+            long texturesAt = v4.Position;
+            await v4.WriteInt(0);
+            await v4.WriteInt(0);
+            await v4.S3Bool(true);
+            var pic = await v4.StartBlockWrite();
+            await v4.S3String("tex2");
+            await v4.WriteInt(2);
+            await v4.WriteInt(2);
+            var png = Image(2, 2).Encode().ToArray();
+            await v4.WriteByteAsync(0);
+            await v4.WriteInt(png.Length);
+            await v4.WriteBytesAsync(png);
+            await v4.EndBlock(pic);
+            v4.Position = texturesAt;
+            await v4.WriteInt(-(int)(v4.Length - texturesAt));
             v4.Position = 0;
             await file.Open(v4, 1);
 
             Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
             Assert.Equal(6, file.GetScene().Count);
             Assert.Equal(new SKRect(100, 100, 120, 130), file.GetScene().Shapes[5].GetSKPath().Bounds);
+            Assert.Equal(new[] { "tex1", "tex2" }, file.GetTextures().Keys.OrderBy(k => k));
         }
 
         // A stream that is not a Studio file, or one of a later version, is refused.
