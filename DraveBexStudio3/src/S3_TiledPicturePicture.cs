@@ -42,14 +42,14 @@ namespace DraveBex.Studio3
         }
         public async Task Write(Stream writer)
         {
-            long startpos = await writer.StartBlockWrite();
+            long startpos = await writer.StartBlockWrite64();
             await writer.WriteULong(resize_level);
             await writer.WriteULong((UInt64)tiles.Count - 1ul);
             foreach(S3_TiledPictureTile tile in tiles)
             {
                 await tile.Write(writer);
             }
-            await writer.EndBlock(startpos);
+            await writer.EndBlock64(startpos);
         }
 
         public SKBitmap AsImage()

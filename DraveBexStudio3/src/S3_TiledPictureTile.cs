@@ -15,6 +15,9 @@ namespace DraveBex.Studio3
         UInt64 x_coordinate;
         UInt64 y_coordinate;
         bool power_2;
+        string type;
+        UInt64 size;
+        byte[] data;
 
         public S3_TiledPictureTile() { }
         public async Task<S3_TiledPictureTile> Read(Stream reader)
@@ -25,9 +28,9 @@ namespace DraveBex.Studio3
             x_coordinate = await reader.ReadUInt64();
             y_coordinate = await reader.ReadUInt64();
             power_2 = await reader.S3Bool();
-            string type = await reader.S3String64();
-            UInt64 size = await reader.ReadUInt64();
-            string data = await reader.S3String64();
+            type = await reader.S3String64();
+            size = await reader.ReadUInt64();
+            data = await reader.ReadBytes64len();
             Property("resize_level", resize_level.ToString());
             Property("x_coordinate", x_coordinate.ToString());
             Property("y_coordinate", y_coordinate.ToString());
@@ -46,8 +49,16 @@ namespace DraveBex.Studio3
         }
         public async Task Write(Stream writer)
         {
-            long startpos = await writer.StartBlockWrite();
-            await writer.EndBlock(startpos);
+            long startpos = await writer.StartBlockWrite64();
+            await writer.WriteULong(resize_level);
+            await writer.WriteULong(x_coordinate);
+            await writer.WriteULong(y_coordinate);
+            await writer.S3Bool(power_2);
+            await writer.S3String64(type);
+            await writer.WriteULong(size);
+            await writer.WriteULong((UInt64)data.Length);
+            await writer.WriteBytesAsync(data);
+            await writer.EndBlock64(startpos);
             return;
         }
 
@@ -56,7 +67,7 @@ namespace DraveBex.Studio3
             return new SKBitmap(1, 1, SKColorType.Rgba8888, SKAlphaType.Opaque);
         }
 
-        void RawDataSet(string data)
+        void RawDataSet(byte[] data)
         {
         }
     }

@@ -204,6 +204,35 @@ namespace Geo.Tests
             Assert.Equal(new[] { "tex1", "tex2" }, file.GetTextures().Keys.OrderBy(k => k));
         }
 
+        // A tiled picture holding a version of one tile saves the same bytes it was read from.
+        [Fact]
+        public async Task TiledPictureWithVersionSavesAsRead()
+        {
+            var ms = new MemoryStream();
+            using var bitmap = new SKBitmap(2, 2);
+            await new S3_TiledPicture("pic", bitmap).Write(ms);
+            ms.Position = ms.Length - 8;
+            await ms.WriteULong(1);
+            var version = await ms.StartBlockWrite64();
+            await ms.WriteULong(0);
+            await ms.WriteULong(0);
+            var tile = await ms.StartBlockWrite64();
+            foreach (ulong v in new ulong[] { 1, 2, 3 })
+                await ms.WriteULong(v);
+            await ms.S3Bool(true);
+            await ms.S3String64("rgba");
+            await ms.WriteULong(4);
+            await ms.WriteULong(4);
+            await ms.WriteBytesAsync(new byte[] { 200, 1, 2, 255 });
+            await ms.EndBlock64(tile);
+            await ms.EndBlock64(version);
+            await ms.EndBlock64(0);
+            ms.Position = 0;
+            var again = new MemoryStream();
+            await (await new S3_TiledPicture().ReadInit(ms)).Write(again);
+            Assert.Equal(ms.ToArray(), again.ToArray());
+        }
+
         // A stream that is not a Studio file, or one of a later version, is refused.
         [Fact]
         public async Task OtherStreamsAreRefused()
