@@ -53,8 +53,8 @@ namespace DraveBex.Studio3
         public void GetAvailableFonts(Assembly callAssembly)
         {
             // Dictionary.Add throws ArgumentException on a duplicate key. A name that appears
-            // twice across system fonts, the match table and the catalogue ends the load at that
-            // point.
+            // twice in the match table, or a catalogue name already held, ends that load at that
+            // point; a match table name that is also a system font keeps its system entry.
             foreach (string s in fontManager.GetFontFamilies())
             {
                 fonts.Add(s, "");
@@ -76,7 +76,7 @@ namespace DraveBex.Studio3
                         googleFontMatch.Add(familyName, googleMatch);
                         // The "GF:" prefix is three characters long. FindTypeface strips it with
                         // Substring(3) and looks the rest up again in fonts.
-                        fonts.Add(familyName, "GF:" + googleMatch);
+                        fonts.TryAdd(familyName, "GF:" + googleMatch);
                     }
 
 

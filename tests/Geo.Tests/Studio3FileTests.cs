@@ -233,6 +233,20 @@ namespace Geo.Tests
             Assert.Equal(ms.ToArray(), again.ToArray());
         }
 
+        // A match table naming an installed family loads whole: a later row resolves through its match.
+        class MatchTable : System.Reflection.Assembly
+        {
+            public override Stream GetManifestResourceStream(string name) => new MemoryStream(Encoding.ASCII.GetBytes("DejaVu Sans,Roboto\nNoSuchFamily,DejaVu Serif\n"));
+        }
+
+        [Fact]
+        public async Task MatchTableWithInstalledFamilyLoads()
+        {
+            var fonts = new S3_FontManager();
+            fonts.GetAvailableFonts(new MatchTable());
+            Assert.Equal("DejaVu Serif", (await fonts.FindTypeface("NoSuchFamily", "")).FamilyName);
+        }
+
         // A stream that is not a Studio file, or one of a later version, is refused.
         [Fact]
         public async Task OtherStreamsAreRefused()
