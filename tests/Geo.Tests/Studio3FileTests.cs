@@ -126,7 +126,7 @@ namespace Geo.Tests
             Assert.Equal(("tray2", "300,400", "305,610"), (reread.TrayID, reread.MediaSize, reread.MatSize));
         }
 
-        // An empty design saves and reopens empty; the scene block keeps the print bleed written after its optional parts.
+        // An empty design saves and reopens empty; the scene block keeps the nesting after the empty shape list and the print bleed written after its optional parts.
         [Fact]
         public async Task EmptySceneAndPrintBleedReadBack()
         {
@@ -137,9 +137,10 @@ namespace Geo.Tests
             Assert.Null(file.GetTextures());
 
             var ms = new MemoryStream();
-            await new S3_Scene(new S3_SceneProps { print_bleed = 2.5f, shapes = new S3_ShapeA() }).Write(ms);
+            await new S3_Scene(new S3_SceneProps { print_bleed = 2.5f, shapes = new S3_ShapeA(), nesting = new S3_SceneNesting() }).Write(ms);
             ms.Position = 0;
-            Assert.Equal(2.5f, (await new S3_Scene().Read(ms, 5)).props.print_bleed);
+            var read = (await new S3_Scene().Read(ms, 5)).props;
+            Assert.Equal((0, true, 2.5f), (read.shapes.Count, read.has_nesting, read.print_bleed));
         }
 
         // A second file opened with an offset is merged into the one loaded: shapes and textures of both.
@@ -168,23 +169,82 @@ namespace Geo.Tests
             Assert.Null(((S3_InternalShapeGroup)file.GetScene().Shapes[1].InternalShape).Group);
         }
 
-        // A second file of version 4 opened with an offset is merged into the one loaded.
+        // A second file of version 4 opened with an offset is merged into the one loaded: shapes and textures of both.
         [Fact]
         public async Task Version4FileMergesIntoLoadedOne()
         {
             var file = new S3_StudioFile();
-            await file.Open(await Write(Scene(), new Dictionary<string, SKImage>()));
+            await file.Open(await Write(Scene(), new Dictionary<string, SKImage> { { "tex1", Image(8, 4) } }));
             var v4 = new MemoryStream();
             await v4.WriteString("silhouette04;");
             await v4.S3Bool(true);
             await new S3_Scene(new S3_SceneProps { shapes = new S3_ShapeA { Shapes = { Shape(S3_InternalTypes.it_polygonRect, Rect(100, 100, 120, 130)) } } }).Write(v4);
-            await v4.S3Bool(false);
+            await v4.S3Bool(true);
+            long texturesAt = v4.Position;
+            await v4.WriteInt(0);
+            await v4.WriteInt(0);
+            await v4.S3Bool(true);
+            var pic = await v4.StartBlockWrite();
+            await v4.S3String("tex2");
+            await v4.WriteInt(2);
+            await v4.WriteInt(2);
+            var png = Image(2, 2).Encode().ToArray();
+            await v4.WriteByteAsync(0);
+            await v4.WriteInt(png.Length);
+            await v4.WriteBytesAsync(png);
+            await v4.EndBlock(pic);
+            v4.Position = texturesAt;
+            await v4.WriteInt(-(int)(v4.Length - texturesAt));
             v4.Position = 0;
             await file.Open(v4, 1);
 
             Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
             Assert.Equal(6, file.GetScene().Count);
             Assert.Equal(new SKRect(100, 100, 120, 130), file.GetScene().Shapes[5].GetSKPath().Bounds);
+            Assert.Equal(new[] { "tex1", "tex2" }, file.GetTextures().Keys.OrderBy(k => k));
+        }
+
+        // A tiled picture holding a version of one tile saves the same bytes it was read from.
+        [Fact]
+        public async Task TiledPictureWithVersionSavesAsRead()
+        {
+            var ms = new MemoryStream();
+            using var bitmap = new SKBitmap(2, 2);
+            await new S3_TiledPicture("pic", bitmap).Write(ms);
+            ms.Position = ms.Length - 8;
+            await ms.WriteULong(1);
+            var version = await ms.StartBlockWrite64();
+            await ms.WriteULong(0);
+            await ms.WriteULong(0);
+            var tile = await ms.StartBlockWrite64();
+            foreach (ulong v in new ulong[] { 1, 2, 3 })
+                await ms.WriteULong(v);
+            await ms.S3Bool(true);
+            await ms.S3String64("rgba");
+            await ms.WriteULong(4);
+            await ms.WriteULong(4);
+            await ms.WriteBytesAsync(new byte[] { 200, 1, 2, 255 });
+            await ms.EndBlock64(tile);
+            await ms.EndBlock64(version);
+            await ms.EndBlock64(0);
+            ms.Position = 0;
+            var again = new MemoryStream();
+            await (await new S3_TiledPicture().ReadInit(ms)).Write(again);
+            Assert.Equal(ms.ToArray(), again.ToArray());
+        }
+
+        // A match table naming an installed family loads whole: a later row resolves through its match.
+        class MatchTable : System.Reflection.Assembly
+        {
+            public override Stream GetManifestResourceStream(string name) => new MemoryStream(Encoding.ASCII.GetBytes("DejaVu Sans,Roboto\nNoSuchFamily,DejaVu Serif\n"));
+        }
+
+        [Fact]
+        public async Task MatchTableWithInstalledFamilyLoads()
+        {
+            var fonts = new S3_FontManager();
+            fonts.GetAvailableFonts(new MatchTable());
+            Assert.Equal("DejaVu Serif", (await fonts.FindTypeface("NoSuchFamily", "")).FamilyName);
         }
 
         // A stream that is not a Studio file, or one of a later version, is refused.
