@@ -199,7 +199,7 @@ namespace DraveBex.Navigation
             if (page != null)
             {
                 int last = page.Navigation.NavigationStack.Count - 2;
-                int i_lower_limit = (anchestorLevel > 0 && last >= 0) ? (last - anchestorLevel + 1) : 0;
+                int i_lower_limit = (anchestorLevel > 0 && last >= 0) ? Math.Max(0, last - anchestorLevel + 1) : 0;
                 for (int i = last; i >= i_lower_limit; i--)
                 {
                     object bc = page.Navigation.NavigationStack[i].BindingContext;
