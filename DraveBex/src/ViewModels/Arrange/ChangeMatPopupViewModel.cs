@@ -37,12 +37,12 @@ namespace DraveBex.ViewModels.Arrange
                     settings.MatSize = value;
                     if (mediaType == "media_automatic")
                     {
-                        MediaSpec.SetMediaAuto(CuttingMat.name);
+                        MediaSpec.SetMediaAuto(value);
                     }
                 }
             }
         }
-        private readonly string mediaType = "";
+        private string mediaType => string.IsNullOrEmpty(settings.MediaSize) ? "media_automatic" : settings.MediaSize;
 
         public ChangeMatPopupViewModel(ICutJobManager cutJobManager, ISettings settings)
         {
