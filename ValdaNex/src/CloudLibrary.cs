@@ -226,7 +226,10 @@ namespace ValdaNex
                 }.Add("device_name", Cloud.DeviceName).Add("index_hash", indexAtSync.Hash);
 
                 if (firstSync)
+                {
                     clientDiff = new CloudDiff();
+                    diff = new CloudDiff(); // the first compare brings no server diff, so none from an earlier sync is applied
+                }
                 else
                 {
                     clientDiff = indexAtSync.ComputeDiff(Index);
