@@ -108,7 +108,7 @@ namespace DraveBex.Cloud
 					currentLibrarySource = DummyCloudEntry.Create(sourceId);
 
 					dataProvider.Initialize(currentLibrarySource);
-					var t = dataProvider.GetDataAsync();
+					var t = Task.Run(() => dataProvider.GetDataAsync());
 					t.Wait();
 					t.Result?.Dispose();
 					data = new ImmutableData {SourceId = sourceId};
