@@ -346,6 +346,8 @@ namespace DraveBex.Droid
             }
             finally
             {
+                // A failed write or a cancellation leaves bytes queued; they belong to this call only.
+                transmitBuffer.Clear();
                 writing.Release();
             }
         }

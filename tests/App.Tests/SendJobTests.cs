@@ -251,6 +251,31 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TestCutSentWhileTheCutterRestartsLeavesNothingForTheNextJob()
+        {
+            Press(Start("CAMEO 4"), "Send");
+            Press(WaitTop<SettingsView>(), "TestSettings");
+            Press(WaitTop<ModifySettingsView>(), "Connect");
+            var vm = Pick("CAMEO 4");
+            Until(() => Get<bool>(vm, "IsConnected"));
+            Click(system.Shown.Last(), "Continue");
+            Press(WaitTop<TestSettingsView>(), "Continue");
+            var arrows = WaitTop<TestSettingsArrowsView>();
+            // The cutter restarts (its link drops) before the test cut goes out, so none of it is written.
+            Environment.SetEnvironmentVariable("DRAVEBEX_BT_CUTTERS", Environment.GetEnvironmentVariable("DRAVEBEX_BT_CUTTERS") + "|rssi=-50");
+            _ = CutterSimulation.Air.Cutters;
+            Until(() => ViewModelLocator.Resolve<ISRTBluetoothManager>().getActiveDevice().GetState() == BluetoothState.Disconnected);
+            var sent = Received.Length;
+            Press(arrows, "Continue");
+            var result = WaitTop<WorkingTestView>();
+            Until(() => Get<bool>(Vm(result), "IsJobComplete"));
+            Press(result, "Make");
+            // Connected again, the job carries no part of the test box.
+            SendFrom(WaitTop<ActionPreView>(), "CAMEO 4");
+            Assert.DoesNotContain("D580,330\u0003", Received.Substring(sent));
+        }
+
+        [Fact]
         public void AutoCrossCutFeedLengthAndForceReachTheJob()
         {
             var arrange = Start("CAMEO 5", "cutter-cameo5", job: j => { j.CuttingMat.SetMatByName("matType_None"); j.SetMaterial(0, "v4_media_VinylWood"); j.SetTool(0, "tooltype-autoadjust"); });
