@@ -439,7 +439,7 @@ namespace DraveBex.Droid
 		
         /// <summary>
         /// One write is in flight at a time. The completion source is replaced for each packet and
-        /// completed by OnCharacteristicWrite. If WriteCharacteristic is refused or there is no
+        /// completed by OnCharacteristicWrite, or as failed when the link drops. If WriteCharacteristic is refused or there is no
         /// GATT connection, this returns false without waiting. Cancelling cancels the source, so
         /// the await throws, and the failure is still logged.
         /// </summary>
@@ -560,6 +560,8 @@ namespace DraveBex.Droid
             {
                 SetState(BluetoothState.Disconnected);
                 isConnected = false;
+                // No write answer comes once the link is gone: the write in flight has failed.
+                sendingCompletionSource?.TrySetResult(false);
                 Android.Util.Log.Debug("BTStateChange", newState.ToString());
                 gatt.Close();
                 // A late callback from an older GATT object must not clear the current one. Close
