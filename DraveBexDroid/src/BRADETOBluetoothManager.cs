@@ -284,7 +284,8 @@ namespace DraveBex.Droid
         #region leScanCallback
         private void deviceFound(object sender, ScanResult result)
         {
-            AddDevice(result.Device, result.Rssi, true);
+            // On the main thread, where Devices is changed, so the check for a listed device and the add go together.
+            MainThread.BeginInvokeOnMainThread(() => AddDevice(result.Device, result.Rssi, true));
         }
         #endregion //leScanCallback
 

@@ -103,6 +103,16 @@ namespace App.Tests
         }
 
         [Fact]
+        public void CutterAdvertisingWhileTheScreenIsBusyIsListedOnce()
+        {
+            Press(ToPreview(Start("CAMEO 4")), "Connect");
+            var ble = WaitTop<BluetoothLEView>();
+            // The screen is busy for a second as a rescan starts; the cutter's adverts meanwhile are for one device.
+            Main(() => { ((IButtonController)All(ble).OfType<Button>().First(b => b.Text == T("RescanDevices"))).SendClicked(); Thread.Sleep(1200); });
+            Assert.Single(Main(() => ViewModelLocator.Resolve<ISRTBluetoothManager>().getDevices().ToList()));
+        }
+
+        [Fact]
         public void AnotherModelSwitchedToGoesBackToArrangeWithTheJobOnIt()
         {
             var arrange = Start("CAMEO 4 PLUS");
