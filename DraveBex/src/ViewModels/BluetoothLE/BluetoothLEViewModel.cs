@@ -507,12 +507,15 @@ namespace DraveBex.ViewModels.BluetoothLE
 
             if (index != -1)
             {
-                // The replacement has only Name and Warning set. Assigning by index raises a
-                // Replace notification so the list redraws that row.
+                // The replacement keeps the row's Bluetooth id and images, with Warning changed.
+                // Assigning by index raises a Replace notification so the list redraws that row.
                 BTCutter updatedCutter = new BTCutter()
                 {
                     Name = name,
-                    Warning = value
+                    Warning = value,
+                    BluetoothId = FoundCutters[index].BluetoothId,
+                    SignalStrengthImage = FoundCutters[index].SignalStrengthImage,
+                    BluetoothConnectionImage = FoundCutters[index].BluetoothConnectionImage
                 };
                 FoundCutters[index] = updatedCutter;
             }
