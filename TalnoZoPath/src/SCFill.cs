@@ -254,8 +254,7 @@ public class SCFillGradient : SCFill
         int m_count = await reader.GetInt32();
         for (int i = 0; i < m_count; i++)
         {
-            var c = await reader.ReadBytesAsync(4); // gradient colors
-            gradientColors.Add(new SKColor(c[0], c[1], c[2], c[3]));
+            gradientColors.Add(await new SKColor().Read(reader)); // gradient colors
         }
 
         // End with this.

@@ -1,7 +1,6 @@
 using SkiaSharp;
 using System.IO;
 using System.Threading.Tasks;
-using TalnoZo.File;
 
 namespace TalnoZo.Path
 {
@@ -41,7 +40,7 @@ namespace TalnoZo.Path
                     Style = SKPaintStyle.Fill
                 };
         }
-        public override async Task Read(Stream reader) { var c = await reader.ReadBytesAsync(4); color = new SKColor(c[0], c[1], c[2], c[3]); }
+        public override async Task Read(Stream reader) { color = await color.Read(reader); }
         public override async Task Write(Stream reader) { await base.Write(reader); color.Write(reader); }
     }
 }

@@ -235,5 +235,12 @@ public static class SKExtensions
         writer.WriteByte(color.Alpha);
     }
 
+    // Read an SKColor written by Write; returns the colour read.
+    public static async Task<SKColor> Read(this SKColor color, Stream reader)
+    {
+        var c = await reader.ReadBytesAsync(4);
+        return new SKColor(c[0], c[1], c[2], c[3]);
+    }
+
     #endregion
 }

@@ -84,8 +84,7 @@ public class SCStroke
     public async Task<SCStroke> ReadStrokeEdge(Stream reader)
     {
         await reader.StartBlockRead();
-        var c = await reader.ReadBytesAsync(4);
-        color = new SKColor(c[0], c[1], c[2], c[3]);
+        color = await color.Read(reader);
         thickness = await reader.GetSingle();
         StrokeEdge = await reader.GetS3Bool() ? GetPaint() : null;
         if (await reader.GetS3Bool())
