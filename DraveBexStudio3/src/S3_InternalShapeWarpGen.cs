@@ -1,6 +1,7 @@
 using TalnoZo.File;
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace DraveBex.Studio3
@@ -86,12 +87,12 @@ namespace DraveBex.Studio3
         {
             shape_properties = new S3_ShapeProperties(internalShape.shape_properties);
             internalType = internalShape.internalType;
-            bbox = internalShape.bbox;
+            bbox = new S3_Parallelogram(internalShape.bbox);
             name = internalShape.name;
             valid = internalShape.valid;
             hasProps = internalShape.hasProps;
             pathAttach = internalShape.pathAttach;
-            bezierpath = internalShape.bezierpath;
+            bezierpath.contours = internalShape.bezierpath.contours.ConvertAll(c => new S3_BezierPath.Contour { closed = c.closed, points = new List<S3_BezierPoint>(c.points) });
             respawnPoint = internalShape.respawnPoint;
             min_compatible_version = internalShape.min_compatible_version;
         }

@@ -207,44 +207,47 @@ namespace DraveBex.Studio3 {
 		}
 
 		public async Task FastWriteScene( Stream writer ) {
-			await props.grid.FastWrite( writer );
-			await props.page.FastWrite( writer );
-			await props.transform.FastWrite( writer );
-			await props.properties.FastWrite( writer );
-			await props.shapes.FastWrite( writer );
-			await props.weed.FastWrite( writer );
-			await props.layers.FastWrite( writer );
-			await props.layer_info.FastWrite( writer );
-			await props.nesting.FastWrite( writer );
-			await props.spelling.FastWrite( writer );
-			await props.photoscan.FastWrite( writer );
-			await props.offsetter.FastWrite( writer );
-			await props.filter.FastWrite( writer );
+			if( props.has_grid ) await props.grid.FastWrite( writer );
+			if( props.has_page ) await props.page.FastWrite( writer );
+			if( props.has_transform ) await props.transform.FastWrite( writer );
+			if( props.has_properties ) await props.properties.FastWrite( writer );
+			if( props.has_shapes ) await props.shapes.FastWrite( writer );
+			if( props.has_weed ) await props.weed.FastWrite( writer );
+			if( props.has_layers ) await props.layers.FastWrite( writer );
+			if( props.has_layer_info ) await props.layer_info.FastWrite( writer );
+			if( props.has_nesting ) await props.nesting.FastWrite( writer );
+			if( props.has_spelling ) await props.spelling.FastWrite( writer );
+			if( props.has_photoscan ) await props.photoscan.FastWrite( writer );
+			if( props.has_offsetter ) await props.offsetter.FastWrite( writer );
+			if( props.has_filter ) await props.filter.FastWrite( writer );
 		}
 
 		public async Task FastReadScene( Stream fastfile, Stream cachefile ) {
-			await props.grid.FastRead( fastfile, cachefile );
-			await props.page.FastRead( fastfile, cachefile );
-			await props.transform.FastRead( fastfile, cachefile );
-			await props.properties.FastRead( fastfile, cachefile );
-			await props.shapes.FastRead( fastfile, cachefile );
-			await props.weed.FastRead( fastfile, cachefile );
-			await props.layers.FastRead( fastfile, cachefile );
-			await props.layer_info.FastRead( fastfile, cachefile );
-			await props.nesting.FastRead( fastfile, cachefile );
-			await props.spelling.FastRead( fastfile, cachefile );
-			await props.photoscan.FastRead( fastfile, cachefile );
-			await props.offsetter.FastRead( fastfile, cachefile );
-			await props.filter.FastRead( fastfile, cachefile );
+			if( props.has_grid ) await props.grid.FastRead( fastfile, cachefile );
+			if( props.has_page ) await props.page.FastRead( fastfile, cachefile );
+			if( props.has_transform ) await props.transform.FastRead( fastfile, cachefile );
+			if( props.has_properties ) await props.properties.FastRead( fastfile, cachefile );
+			if( props.has_shapes ) await props.shapes.FastRead( fastfile, cachefile );
+			if( props.has_weed ) await props.weed.FastRead( fastfile, cachefile );
+			if( props.has_layers ) await props.layers.FastRead( fastfile, cachefile );
+			if( props.has_layer_info ) await props.layer_info.FastRead( fastfile, cachefile );
+			if( props.has_nesting ) await props.nesting.FastRead( fastfile, cachefile );
+			if( props.has_spelling ) await props.spelling.FastRead( fastfile, cachefile );
+			if( props.has_photoscan ) await props.photoscan.FastRead( fastfile, cachefile );
+			if( props.has_offsetter ) await props.offsetter.FastRead( fastfile, cachefile );
+			if( props.has_filter ) await props.filter.FastRead( fastfile, cachefile );
 		}
 
 		public bool ContainsObjects() {
-			return props.shapes.Count > 0;
+			return props.has_shapes && props.shapes.Count > 0;
 		}
 
 		public void Merge( S3_Scene new_scene ) {
-			if( new_scene.props.has_shapes )
+			if( new_scene.props.has_shapes ) {
+				if( !props.has_shapes )
+					props.shapes = new S3_ShapeA();
 				props.shapes.Merge( new_scene.props.shapes );
+			}
 		}
 
 		public S3_ShapeA GetShapes() {

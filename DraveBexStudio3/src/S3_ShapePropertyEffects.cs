@@ -163,7 +163,7 @@ namespace DraveBex.Studio3
         }
         public override Dictionary<string, Dictionary<string, string>> Property_Defaults()
         {
-            return new Dictionary<string, Dictionary<string, string>>() { { "points", new Dictionary<string, string>() { { "effect", "points" }, { "order", "20" }, { "distance_between_dots", "1.5" }, { "grid_spacing", "30.0" }, { "scale_factor", "0.85" }, { "algorithm", "0" }, { "angle", "0.0" }, { "offset", "0.0" } } } };
+            return new Dictionary<string, Dictionary<string, string>>() { { "repeater", new Dictionary<string, string>() { { "effect", "repeater" }, { "order", "20" }, { "distance_between_dots", "1.5" }, { "grid_spacing", "30.0" }, { "scale_factor", "0.85" }, { "algorithm", "0" }, { "angle", "0.0" }, { "offset", "0.0" } } } };
         }
 
     }

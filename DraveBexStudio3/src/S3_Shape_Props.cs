@@ -32,6 +32,12 @@ namespace DraveBex.Studio3
         public string creation_string = "";
         public int additional_backward_compatibility_versions_ubound = -1;
         public S3_Shape_Props() { }
-        public S3_Shape_Props Clone() { return (S3_Shape_Props)MemberwiseClone(); }
+        public S3_Shape_Props Clone()
+        {
+            var copy = (S3_Shape_Props)MemberwiseClone();
+            copy.bbox = new S3_Parallelogram(bbox);
+            copy.storage = new Dictionary<string, string>(storage);
+            return copy;
+        }
     }
 }

@@ -150,6 +150,7 @@ namespace DraveBex.Studio3
             id = await reader.S3String();
             width = await reader.ReadInt32();
             height = await reader.ReadInt32();
+            long dataAt = reader.Position;
             // GET THE NEXT BYTE from the stream without advancing its position
             byte peek = await reader.PeekByte(0);
 
@@ -168,6 +169,9 @@ namespace DraveBex.Studio3
             Print();
             S3_Debug.GroupEnd();
             reader.EndBlock();
+            long dataEnd = reader.Position;
+            reader.Position = dataAt;
+            raw = await reader.ReadBytesAsync((int)(dataEnd - dataAt));
         }
 
 
@@ -177,7 +181,7 @@ namespace DraveBex.Studio3
             await writer.S3String(this.id);
             await writer.WriteInt(this.width);
             await writer.WriteInt(this.height);
-            await writer.WriteByteAsync(type);
+            await writer.WriteBytesAsync(raw ?? new[] { type });
             await writer.EndBlock(startpos);
         }
 

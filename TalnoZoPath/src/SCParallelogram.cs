@@ -68,7 +68,7 @@ public class SCParallelogram
 
 public static class SKExtensions
 {
-    public static void Update(this SKRect rect, SKPoint point)
+    public static void Update(this ref SKRect rect, SKPoint point)
     {
         if (point.X < rect.Left)
         {

@@ -25,7 +25,7 @@ namespace TalnoZo.Path
 
         public SCPath(SCPath path)
         {
-            points = path.points;
+            points = path.points.Select(p => p.Clone()).ToList();
             this.path = new SKPath(path.path);
             bounds = path.bounds;
         }
@@ -248,8 +248,8 @@ namespace TalnoZo.Path
         public void InsertCubic(int index, SKPoint c1, SKPoint c2, SKPoint p)
         {
             points.Insert(index, new SCPoint(SKPathVerb.Cubic, c1, true));
-            points.Insert(index, new SCPoint(c2, true));
-            points.Insert(index, new SCPoint(p));
+            points.Insert(index + 1, new SCPoint(SKPathVerb.Cubic, c2, true));
+            points.Insert(index + 2, new SCPoint(SKPathVerb.Cubic, p));
         }
 
         public void DeletePoint(int index)
@@ -378,7 +378,8 @@ namespace TalnoZo.Path
             int alpha = -1;
             while (i < points.Count)
             {
-                paint.Color = paint.Color.WithAlpha((byte)(alpha * 25));
+                if (alpha >= 0)
+                    paint.Color = paint.Color.WithAlpha((byte)(alpha * 25));
                 switch (points[i].GetPathVerb)
                 {
                     case SKPathVerb.Move: first = points[i].Point; break;

@@ -59,6 +59,8 @@ public class SCPoint
     // An on-curve point that can be selected: not a control point, a close or a conic weight.
     public bool IsValidPoint => !controller && verb != SKPathVerb.Close && verb != SKPathVerb.Done;
 
+    public SCPoint Clone() => (SCPoint)MemberwiseClone();
+
     public void Clear()
     {
         Selected = false;

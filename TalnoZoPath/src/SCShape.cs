@@ -930,9 +930,10 @@ public class SCShape
                 tempShapes.Add(child);
             }
         }
+        children.RemoveAll(tempShapes.Contains);
 
         int tempInsertIndex = 0;
-        while (tempInsertIndex < children.Count && (children[tempInsertIndex].LayerID != layerID && children[tempInsertIndex].ParentLayerID != parentLayerID))
+        while (tempInsertIndex < children.Count && (children[tempInsertIndex].LayerID != layerID || children[tempInsertIndex].ParentLayerID != parentLayerID))
         {
             tempInsertIndex++;
         }
@@ -1167,7 +1168,7 @@ public class SCShape
         {
             if (child.NotDeletedAndVisible)
             {
-                child.ToSKPathList(tmat, ref pathout);
+                child.ToSKPathDashedList(tmat, ref pathout, dashPattern, withStrokeFill);
             }
         }
 
@@ -1840,8 +1841,8 @@ public class SCShape
         }
         else
         {
-            scaleX = v1.X / v2.X;
-            scaleY = v1.Y / v2.Y;
+            scaleX = v2.X != 0 ? v1.X / v2.X : 1.0f;
+            scaleY = v2.Y != 0 ? v1.Y / v2.Y : 1.0f;
         }
 
         ScaleSelections(scaleX, scaleY, pivot);
@@ -1900,6 +1901,7 @@ public class SCShape
     {
         var bounds = GetRectFromSelections(selectAll);
         var midX = bounds.MidX;
+        var midY = bounds.MidY;
         var tMat = SKMatrix.CreateIdentity();
         tMat = SKMatrix.CreateScaleTranslation(flipVertical ? -1 : 1, flipHorizontal ? -1 : 1, 0, 0);
 
@@ -1908,12 +1910,15 @@ public class SCShape
             if (child.Selected && !child.Deleted)
             {
                 child.matrix.TransX -= midX;
+                child.matrix.TransY -= midY;
                 SKMatrix.Concat(ref child.matrix, tMat, child.matrix);
                 child.matrix.TransX += midX;
+                child.matrix.TransY += midY;
             }
         }
 
         paintStale = true;
+        boundsStale = true;
     }
 
     public void AlignSelection(SKRect alignBox, SCAlignPosition alignPosition)

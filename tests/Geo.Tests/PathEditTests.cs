@@ -30,17 +30,20 @@ namespace Geo.Tests
         }
 
         // Touching a point selects it, moving the selection moves it, and touching a line inserts a point there.
+        // A copy taken before (as undo keeps one) does not move with it.
         [Fact]
         public void TouchSelectMoveAndInsertPoints()
         {
             var path = new SCPath();
             path.FromSVG("M0 0 L10 0 L10 10 Z");
+            var copy = new SCPath(path);
 
             Assert.Equal(1, path.TouchPathPoint(new SKPoint(10.5f, 0.5f), false, 1));
             path.TranslateSelected(new SKPoint(0, 5));
             path.Update();
             Assert.Equal(new SKPoint(10, 5), path.Path.Points[1]);
             Assert.Equal(new SKPoint(0, 0), path.Path.Points[0]);
+            Assert.Equal((new SKPoint(10, 0), false), (copy.Points[1].Point, copy.Points[1].Selected));
 
             path.clearSelections();
             path.SelectionRect(new SKRect(-1, -1, 1, 1));
@@ -53,6 +56,11 @@ namespace Geo.Tests
             Assert.Equal(4, path.Path.PointCount);
             Assert.Equal(10, path.Path.Points[2].X, 3);
             Assert.Equal(8, path.Path.Points[2].Y, 1);
+
+            // An inserted cubic keeps its control points and end in order.
+            copy.InsertCubic(1, new SKPoint(2, 5), new SKPoint(8, 5), new SKPoint(10, 0));
+            Assert.Equal(new[] { SKPathVerb.Move, SKPathVerb.Cubic, SKPathVerb.Cubic, SKPathVerb.Cubic, SKPathVerb.Line }, copy.Points.Take(5).Select(p => p.GetPathVerb));
+            Assert.Equal(new[] { new SKPoint(2, 5), new SKPoint(8, 5), new SKPoint(10, 0) }, copy.Points.Skip(1).Take(3).Select(p => p.Point));
         }
     }
 }

@@ -68,6 +68,13 @@ namespace Geo.Tests
 
             var dashes = Contours(paths.Single()).Select(c => (c.Points[0].X, c.Points[^1].X)).ToList();
             Assert.Equal(new[] { (0f, 2f), (5f, 7f), (10f, 12f), (15f, 17f) }, dashes.Select(d => (MathF.Round(d.Item1, 3), MathF.Round(d.Item2, 3))));
+
+            // In a group, each child is dashed too.
+            var group = new SCShape();
+            group.AddChild(shape);
+            paths.Clear();
+            group.ToSKPathDashedList(SKMatrix.Identity, ref paths, new SCDashPattern(new float[] { 2, 3 }, 0, 1));
+            Assert.Equal(4, Contours(paths[0]).Count);
         }
 
         // A pattern of one length is used twice, as on and off runs of that length.

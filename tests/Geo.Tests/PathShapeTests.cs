@@ -89,11 +89,39 @@ namespace Geo.Tests
             var flipped = t.GetTransformedPath(t.Matrix);
             Assert.True(flipped.Contains(9, 9));
             Assert.False(flipped.Contains(1, 9));
+            flipScene.FlipSelections(false, true);
+            flipped = t.GetTransformedPath(t.Matrix);
+            Assert.True(flipped.Contains(8, 8));
+            Assert.False(flipped.Contains(2, 2));
 
             root.SetSelections(false);
             a.Selected = true;
             root.AlignSelection(new SKRect(50, 50, 200, 200), SCShape.SCAlignPosition.Left);
             Assert.Equal(50, root.GetRectFromSelections().Left, 3);
+
+            // Dragging a handle straight down from the pivot stretches only the height.
+            var r = root.GetRectFromSelections();
+            root.ScaleDragSelections(new SKPoint(r.Left, r.Bottom), new SKPoint(r.Left, r.Bottom + r.Height), new SKPoint(r.Left, r.Top), false);
+            AssertRect(new SKRect(r.Left, r.Top, r.Right, r.Bottom + r.Height), root.GetRectFromSelections());
+
+            var box = new SKRect(0, 0, 1, 1);
+            box.Update(new SKPoint(5, -2));
+            Assert.Equal(new SKRect(0, -2, 5, 1), box);
+        }
+
+        // Selected shapes move, once, to the shape of their layer: the one that matches both ids.
+        [Fact]
+        public void SelectedShapesMoveIntoTheirLayer()
+        {
+            SCShape other = Rect(0, 0, 1, 1), layer = Rect(0, 0, 2, 2), moved = Rect(0, 0, 3, 3);
+            other.LayerID = 2; other.ParentLayerID = 9;
+            layer.LayerID = 2; layer.ParentLayerID = 0;
+            moved.Selected = true;
+            var root = Scene(other, moved, layer);
+
+            root.InsertShapesIntoLayer(0, 2);
+            Assert.Equal(new[] { other, moved, layer }, root.Children);
+            Assert.Equal((2, 0, false), (moved.LayerID, moved.ParentLayerID, moved.Selected));
         }
 
         // Grouping makes one selected group of copies; ungrouping puts them back where the group was moved.

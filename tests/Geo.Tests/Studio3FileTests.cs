@@ -101,6 +101,14 @@ namespace Geo.Tests
             Assert.Equal("DejaVu Sans", letter.GetShapeProperties().ShapePropertiesLetter.Family);
             Assert.Equal(new SKRect(0, 0, 1, 2), letter.GetSKPath().Bounds);
             Assert.Equal("10,5", ((S3_InternalShapeAutoRoundRect)read.Shapes[3].InternalShape).AutoParams["p2"]);
+
+            // A copy of a shape is edited apart from it.
+            var bounds = read.Shapes[0].Bounds;
+            var copy = new S3_Shape(read.Shapes[0]) { Name = "copy", Bounds = new SKRect(1, 1, 2, 2) };
+            copy.Storage["k"] = "v";
+            copy.InternalShape.SetBezierPath(Rect(0, 0, 1, 1));
+            Assert.Equal(("rect", bounds, false), (read.Shapes[0].Name, read.Shapes[0].Bounds, read.Shapes[0].Storage.ContainsKey("k")));
+            Assert.Equal(new SKRect(10, 20, 30, 50), read.Shapes[0].GetSKPath().Bounds);
         }
 
         // An opened file saved again gives the same bytes, and the settings set on it are kept.
@@ -131,10 +139,24 @@ namespace Geo.Tests
         public async Task EmptySceneAndPrintBleedReadBack()
         {
             var file = new S3_StudioFile();
-            await file.Open(await Write(new S3_ShapeA(), new Dictionary<string, SKImage>()));
+            var written = await Write(new S3_ShapeA(), new Dictionary<string, SKImage>());
+            await file.Open(written);
             Assert.Equal(S3_StudioFile.studioFileError.OK, file.FileError);
             Assert.Equal(0, file.GetScene().Count);
             Assert.Null(file.GetTextures());
+
+            // Its scene, lacking the optional parts, goes through the fast file and back.
+            var fast = new MemoryStream();
+            await file.FastWrite(fast);
+            fast.Position = 0;
+            await file.FastRead(fast, written);
+            Assert.Equal(fast.Length, fast.Position);
+
+            // Shapes merged into a scene read without any are kept.
+            var noShapes = new S3_Scene();
+            Assert.False(noShapes.ContainsObjects());
+            noShapes.Merge(new S3_Scene(new S3_SceneProps { shapes = new S3_ShapeA { Shapes = { new S3_Shape() } } }));
+            Assert.True(noShapes.ContainsObjects());
 
             var ms = new MemoryStream();
             await new S3_Scene(new S3_SceneProps { print_bleed = 2.5f, shapes = new S3_ShapeA(), nesting = new S3_SceneNesting() }).Write(ms);
@@ -195,6 +217,11 @@ namespace Geo.Tests
             await v4.EndBlock(pic);
             v4.Position = texturesAt;
             await v4.WriteInt(-(int)(v4.Length - texturesAt));
+            // The textures save as they were read.
+            v4.Position = texturesAt;
+            var textures = new MemoryStream();
+            await (await new S3_TexturePicA().Read(v4)).Write(textures);
+            Assert.Equal(v4.ToArray()[(int)texturesAt..], textures.ToArray());
             v4.Position = 0;
             await file.Open(v4, 1);
 
